@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Threading;
+
+namespace ElsaVio
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        /// <summary>
+        /// The main window opens through StartupUri in App.xaml, not here.
+        /// </summary>
+        public App()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ElsaVio
+{
+    /// <summary>
+    /// This class has no members.
+    /// </summary>
+    class TransactionData
+    {
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Text.RegularExpressions;
+
+namespace POSTestClient
+{
+    /// <summary>
+    /// Interaction logic for AdminMenu.xaml
+    /// </summary>
+    public partial class AdminMenu : UserControl
+    {
+        private UInt32 answer = 0;
+        private bool answerready = false;
+        public AdminMenu()
+        {
+            InitializeComponent();
+        }
+
+        private void selectAdminFunc_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                answer = Convert.ToUInt32(textSelectedAdminFunc.Text);
+                answerready = true;
+                Visibility = Visibility.Hidden;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Input has to be positive number");
+            }
+        }
+        private void listAdminFuncs_TextChanged(object sender, TextChangedEventArgs e)
+        {
+
+        }
+        public void SetFunctions(string str)
+        {
+            string listAdminFuncsStr = "";
+            string[] arr;
+            arr = Regex.Split(str, "</TextLine>");
+            for(int i = 0; i < arr.Length - 1;i++)
+            {
+                string cmd = readPropertyValue("Command", arr[i]);
+                string cmdName = arr[i].Substring(arr[i].IndexOf(">")+1);
+                listAdminFuncsStr = listAdminFuncsStr + cmd + ": " + cmdName + "\n";
+                    
+            }
+            Dispatcher.Invoke(new MyDelegate(() =>
+            {
+                listAdminFuncs.Text = listAdminFuncsStr;
+            }));
+            Console.WriteLine("text: " + str);
+        }
+        private void textSelectedAdminFunc_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (textSelectedAdminFunc.Text.Length > 0)
+            {
+                selectAdminFunc.IsEnabled = true;
+            }
+        }
+        public UInt32 GetAnswer()
+        {
+            while (!answerready)
+            { }
+            return answer;
+        }
+        public string readPropertyValue(string value, string inputXML)
+        {
+            if (inputXML.Contains(value))
+            {
+                int start = inputXML.IndexOf(value) + value.Length + 2;
+                int end = inputXML.IndexOf("\"", start);
+                string str = inputXML.Substring(start, end - start);
+                return str;
+            }
+            return "";
+        }
+
+        private void cancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            answer = 0;
+            answerready = true;
+            Dispatcher.Invoke(new MyDelegate(() =>
+            {
+                posAdminMenu.Visibility = Visibility.Hidden;
+            }));
+        }
+
+        public void SetVisibility(Visibility visibility)
+        {
+            if (visibility.Equals(Visibility.Visible))
+            {
+                answer = 0;
+                answerready = false;
+                Dispatcher.Invoke(new MyDelegate(() =>
+                {
+                    textSelectedAdminFunc.Text = "";
+                    posAdminMenu.Visibility = Visibility.Visible;
+                }));
+            }
+            else if (visibility.Equals(Visibility.Hidden))
+            {
+                answer = 0;
+                answerready = true;
+                Dispatcher.Invoke(new MyDelegate(() =>
+                    {
+                        posAdminMenu.Visibility = Visibility.Hidden;
+                    }));
+            }
+        }
+        private delegate void MyDelegate();
+    }
+}

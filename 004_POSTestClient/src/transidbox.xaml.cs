@@ -1,0 +1,78 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace POSTestClient
+{
+    /// <summary>
+    /// Interaction logic for TransIDBox.xaml
+    /// </summary>
+    public partial class TransIDBox : UserControl
+    {
+        private UInt32 answer = 0;
+        private bool answerready = false;
+        public TransIDBox()
+        {
+            InitializeComponent();
+        }
+
+        private void buttonCancel_Click(object sender, RoutedEventArgs e)
+        {
+            answer = 0;
+            answerready = true;
+            Dispatcher.Invoke(new MyDelegate(() =>
+                {
+                    posTransIDBox.Visibility = Visibility.Hidden;
+                }));
+        }
+
+        private void buttonOK_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                answer = Convert.ToUInt32(textTransID.Text);
+                answerready = true;
+                Dispatcher.Invoke(new MyDelegate(() =>
+                {
+                    posTransIDBox.Visibility = Visibility.Hidden;
+                }));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Transaction ID has to be positive number");
+            }
+        }
+
+        public UInt32 GetTransID()
+        {
+            while (!answerready)
+            {
+            }
+            return answer;
+        }
+
+        public void SetVisibility(Visibility visibility)
+        {
+            if (visibility.Equals(Visibility.Visible))
+            {
+                answer = 0;
+                answerready = false;
+                Dispatcher.Invoke(new MyDelegate(() =>
+                {
+                    textTransID.Text = "";
+                    posTransIDBox.Visibility = Visibility.Visible;
+                }));
+            }
+            else if (visibility.Equals(Visibility.Hidden))
+            {
+                answer = 0;
+                answerready = true;
+                Dispatcher.Invoke(new MyDelegate(() =>
+                    {
+                        posTransIDBox.Visibility = Visibility.Hidden;
+                    }));
+            }
+        }
+        private delegate void MyDelegate();
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+
+namespace ZALVOTRA
+{
+	/// <summary>
+	/// Lightweight string-based readers for attribute and element values in incoming XML.
+	/// </summary>
+	public static class ParseHelper
+	{
+		public static bool DebugMode = true;
+
+		/// <summary>
+		/// Attribute names match case-insensitively; the value starts after the name plus '="'.
+		/// pos1 cannot be -1 here, so only a missing closing quote returns empty.
+		/// </summary>
+		public static string ReadPropertyValue(string value, string inputXML)
+		{
+			if(inputXML.IndexOf(value, StringComparison.OrdinalIgnoreCase) != -1)
+			{
+				int pos1 = inputXML.IndexOf(value, StringComparison.OrdinalIgnoreCase) + value.Length + 2;
+				int pos2 = inputXML.IndexOf("\"", pos1, StringComparison.OrdinalIgnoreCase);
+				if(pos1 == -1 || pos2 == -1)
+				{
+					return "";
+				}
+				else
+				{
+					string ret = inputXML.Substring(pos1, pos2 - pos1);
+					return ret;
+				}
+			}
+			else
+			{
+				return "";
+			}
+		}
+
+		/// <summary>
+		/// Element names match case-sensitively; a missing closing tag makes Substring throw, which
+		/// returns an empty string.
+		/// </summary>
+		public static string ReadXMLValue(string value, string inputXML)
+		{
+			if(inputXML.Contains(value))
+			{
+				try
+				{
+					int pos1 = inputXML.IndexOf("<" + value + ">") + value.Length + 2;
+					int pos2 = inputXML.IndexOf("</" + value + ">", pos1);
+					string ret = inputXML.Substring(pos1, pos2 - pos1);
+					return ret;
+				}
+				catch(Exception)
+				{
+					return "";
+				}
+			}
+			else
+			{
+				return "";
+			}
+		}
+	}
+}

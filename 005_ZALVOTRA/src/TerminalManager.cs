@@ -1,0 +1,156 @@
+using System.Collections.Generic;
+using System;
+
+namespace ZALVOTRA
+{
+	/// <summary>
+	/// Keeps the running terminals and gives each one a request port and a device port.
+	/// </summary>
+	static class TerminalManager
+	{
+		public static List<Terminal> termList = new List<Terminal>();
+
+		public static int DynamicPortAllocationStart = 0;
+		public static bool ReuseInitializedTerminals = false;
+
+		public static List<POSSystem> fixedPosSysyems = new List<POSSystem>();
+
+		private static object InstanceLock = new object();
+
+		/// <summary>Starts a new terminal or, when reuse is enabled, finds a running one based on PosID and COM port or IP address</summary>
+		/// <param name="initPort"></param>
+		/// <param name="PosID"></param>
+		/// <param name="ComPortOrIPAddress"></param>
+		/// <param name="IntegrationType"></param>
+		/// <param name="dllPath"></param>
+		/// <param name="enableSNMP"></param>
+		/// <returns>The terminal associated with the PosID and COM port or IP address</returns>
+		public static Terminal initTerm(int initPort, string PosID, string ComPortOrIPAddress, INTEGRATIONTYPE IntegrationType, String dllPath, bool enableSNMP)
+		{
+			Logger.DoLog("termList.Count()" + termList.Count, PosID);
+
+			//Check if already initialized
+			if(ReuseInitializedTerminals)
+			{
+				Terminal terminal = findTerminal(PosID, ComPortOrIPAddress);
+				if(terminal != null) return terminal;
+			}
+
+			lock(InstanceLock)
+			{
+				//Else create new
+				Terminal tempTerminal = new Terminal(IntegrationType, dllPath, enableSNMP, PosID);
+
+				//Assign free ports
+				int[] ports = findAvailablePorts(PosID);
+				tempTerminal.setRequestPort(ports[0]);
+				tempTerminal.setDevicePort(ports[1]);
+				tempTerminal.setComPortOrIPAddress(ComPortOrIPAddress);
+
+				Logger.DoLog("Ports: " + tempTerminal.getRequestPort() + " " + tempTerminal.getDevicePort(), PosID);
+
+				termList.Add(tempTerminal);
+				return tempTerminal;
+			}
+		}
+
+		/// <summary>Returns the fixed ports of the POS system, or finds an available request/device port pair starting at DynamicPortAllocationStart</summary>
+		/// <returns>An integer-array containing the ports</returns>
+		private static int[] findAvailablePorts(string posID)
+		{
+			//Check if a port is fixed
+			for(int i = 0; i < fixedPosSysyems.Count; i++)
+			{
+				if(fixedPosSysyems[i].POSID.Equals(posID, StringComparison.OrdinalIgnoreCase))
+				{
+					int[] fixedPorts = new int[] { fixedPosSysyems[i].RequestPort, fixedPosSysyems[i].DevicePort };
+					return fixedPorts;
+				}
+			}
+
+			int j;
+			for(j = DynamicPortAllocationStart; j < 65535; j += 2)
+			{
+				bool portIsTaken = false;
+
+				for(int i = 0; i < termList.Count; i++)
+				{
+					if(termList[i].RequestPort == j)
+					{
+						portIsTaken = true;
+						break;
+					}
+				}
+
+				if(!portIsTaken)
+				{
+					break;
+				}
+			}
+			int[] ports = new int[] { j, j + 1 };
+			return ports;
+		}
+
+		/// <summary>Uses PosID and ComPortOrIPAddress to identify a unique Terminal from the termList</summary>
+		/// <param name="PosID"></param>
+		/// <param name="COMPortOrIPAddress"></param>
+		/// <returns>The terminal object associated with the PosID and ComPortOrIPAddress</returns>
+		public static Terminal findTerminal(string PosID, string COMPortOrIPAddress)
+		{
+			foreach(Terminal t in termList)
+			{
+				if(t.PosID == PosID && t.getComPortOrIPAddress() == COMPortOrIPAddress)
+				{
+					return t;
+				}
+			}
+			return null;
+		}
+
+		public static Terminal findTerminal(string PosID)
+		{
+			foreach(Terminal t in termList)
+			{
+				if(t.PosID == PosID)
+				{
+					return t;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Removes the last matching terminal only; matching is case-sensitive.
+		/// </summary>
+		public static void RemoveTerminal(string PosID, string COMPortOrIPAddress)
+		{
+			int tempStorePlaceHolder = -1;
+
+			for(int i = 0; i < termList.Count; i++)
+			{
+				Terminal tempTerminal;
+				tempTerminal = termList[i];
+				if(tempTerminal.PosID == PosID && tempTerminal.getComPortOrIPAddress() == COMPortOrIPAddress)
+				{
+					tempStorePlaceHolder = i;
+				}
+			}
+
+			if(tempStorePlaceHolder != -1)
+			{
+				termList.RemoveAt(tempStorePlaceHolder);
+			}
+		}
+
+		/// <summary>
+		/// The terminal is closed before being removed from the list.
+		/// </summary>
+		internal static void CloseTerminalAndFreeResources(Terminal t)
+		{
+
+			Logger.DoLog("Closing terminal " + t.PosID + " " + t.getComPortOrIPAddress(), t.PosID);
+			t.CloseTerminalAndFreeResources();
+			RemoveTerminal(t.PosID, t.getComPortOrIPAddress());
+		}
+	}
+}

@@ -1,0 +1,42 @@
+using System;
+
+namespace AlnoRia
+{
+	public static class ParseHelper
+	{
+		public static bool DebugMode;
+		public static string ReadPropertyValue(string value, string inputXML)
+		{
+			if (inputXML.IndexOf(value, StringComparison.OrdinalIgnoreCase) != -1)
+			{
+				// Skips the matched name plus two characters, so for name="x" the value begins
+				// right after the opening quote; the name is matched case-insensitively.
+				int start = inputXML.IndexOf(value, StringComparison.OrdinalIgnoreCase) + value.Length + 2;
+				int end = inputXML.IndexOf("\"", start, StringComparison.OrdinalIgnoreCase);
+				return start == -1 || end == -1 
+					? string.Empty 
+					: inputXML.Substring(start, end - start);
+			}
+			return string.Empty;
+		}
+
+		public static string ReadXMLValue(string value, string inputXML)
+		{
+			if (inputXML.Contains(value))
+			{
+				try
+				{
+					// Searches the exact tag, while the Contains check above matches the bare
+					// name; a missing tag or closing tag throws and yields empty text.
+					int start = inputXML.IndexOf("<" + value + ">") + value.Length + 2;
+					int end = inputXML.IndexOf("</" + value + ">", start);
+					return inputXML.Substring(start, end - start);
+				}
+				catch (Exception)
+				{
+				}
+			}
+			return string.Empty;
+		}
+	}
+}
