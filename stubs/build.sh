@@ -1,0 +1,4 @@
+#!/bin/sh
+# Builds the native stand-ins in stubs/ (gcc).
+set -e
+cd "$(dirname "$0")"
