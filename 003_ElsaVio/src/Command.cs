@@ -136,10 +136,10 @@ namespace ElsaVio
         {
             Logger.DoLog("TransactionFinished: " + (RETURN_VALUES)e.Result + " Error: " + e.Error);
 
-            // Only RETURN_VALUES.SUCCEEDED counts as success; any other driver result, including
-            // one this code has no name for, maps to FAILED.
-            TransAdminResult = (e.Result == (uint)RETURN_VALUES.SUCCEEDED)
-                ? TRANSRESULT.SUCCESS : TRANSRESULT.FAILED;
+            // Only RETURN_VALUES.SUCCESS counts as success; any other driver result, including
+            // one this code has no name for, maps to AFVIST.
+            TransAdminResult = (e.Result == (uint)RETURN_VALUES.SUCCESS)
+                ? TRANSRESULT.GODKENDT : TRANSRESULT.AFVIST;
             // The null check avoids a NullReferenceException when no listener has subscribed yet.
             if (TransResultChanged != null)
             {
@@ -151,7 +151,7 @@ namespace ElsaVio
 
             // Copies the receipt only when the configuration flag is on and the transaction
             // succeeded; failed transactions never get a copy.
-            if (ConfigurationParameters.WriteApprovedTransactionReceiptInSeperateFolder && e.Result == (uint)RETURN_VALUES.SUCCEEDED)
+            if (ConfigurationParameters.WriteApprovedTransactionReceiptInSeperateFolder && e.Result == (uint)RETURN_VALUES.SUCCESS)
             {
                 try
                 {
@@ -179,7 +179,7 @@ namespace ElsaVio
 
         private static void LogApprovedResultToCSV(FlexTransactionData e)
         {
-            if (e.Result != (uint)RETURN_VALUES.SUCCEEDED)
+            if (e.Result != (uint)RETURN_VALUES.SUCCESS)
                 return;
 
             string Header = "" +
@@ -448,9 +448,9 @@ namespace ElsaVio
         {
             Logger.DoLog("AdminFinished: " + (RETURN_VALUES)e.Result);
 
-            // Same mapping as for transactions: only SUCCEEDED becomes SUCCESS.
-            TransAdminResult = (e.Result == (uint)RETURN_VALUES.SUCCEEDED)
-                ? TRANSRESULT.SUCCESS : TRANSRESULT.FAILED;
+            // Same mapping as for transactions: only SUCCESS becomes GODKENDT.
+            TransAdminResult = (e.Result == (uint)RETURN_VALUES.SUCCESS)
+                ? TRANSRESULT.GODKENDT : TRANSRESULT.AFVIST;
             if (TransResultChanged != null)
             {
                 TransResultChanged(null, EventArgs.Empty);
@@ -475,9 +475,9 @@ namespace ElsaVio
         {
             Logger.DoLog("SetTerminalConfiguration");
             TerminalInUse = TERMINAL_IN_USE_STATE.IN_USE;
-            // The boolean FlexTraceEnabled picks between only two trace levels: EXCHANGE_TIMING
-            // when it is on and DEACTIVATED when it is off.
-            FLX_TRACE_LEVEL tr = ConfigurationParameters.FlexTraceEnabled ? FLX_TRACE_LEVEL.EXCHANGE_TIMING : FLX_TRACE_LEVEL.DEACTIVATED;
+            // The boolean FlexTraceEnabled picks between only two trace levels: FLX_CONF_EXTTRACE
+            // when it is on and FLX_NO_TRACE_AT_ALL when it is off.
+            FLX_TRACE_LEVEL tr = ConfigurationParameters.FlexTraceEnabled ? FLX_TRACE_LEVEL.FLX_CONF_EXTTRACE : FLX_TRACE_LEVEL.FLX_NO_TRACE_AT_ALL;
             // ComPortOrIPAddress and BAUDRATEorTCPIPPORT are each read as a serial or a network
             // value depending on ComType.
             bool result = PointTerminalUsercontrol.SetTerminalConfiguration(
@@ -667,8 +667,8 @@ namespace ElsaVio
         {
             Logger.DoLog("LoadFinished: PWE (" + (CONNECT_RETURN_VALUES)e.Result + ")");
 
-            // Only PASS_SUCCESSFUL opens the terminal; every other result leaves it CLOSED.
-            TerminalState = (e.Result == (uint)CONNECT_RETURN_VALUES.PASS_SUCCESSFUL) ? TERMINALSTATE.OPEN : TERMINALSTATE.CLOSED;
+            // Only CONNECT_OK opens the terminal; every other result leaves it CLOSED.
+            TerminalState = (e.Result == (uint)CONNECT_RETURN_VALUES.CONNECT_OK) ? TERMINALSTATE.OPEN : TERMINALSTATE.CLOSED;
 
             if (TerminalStateChanged != null)
             {
@@ -677,7 +677,7 @@ namespace ElsaVio
             }
             TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
 
-            if (e.Result == (uint)CONNECT_RETURN_VALUES.PASS_SUCCESSFUL)
+            if (e.Result == (uint)CONNECT_RETURN_VALUES.CONNECT_OK)
             {
                 PointTerminalUsercontrol.LoadFinished -= LoadFinished;
             }
@@ -933,7 +933,7 @@ namespace ElsaVio
             TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
             // Success gives WELCOME, not OPEN, so DoTransaction still refuses to run until
             // OpenTerminal has completed.
-            TerminalState = (e.Result == (uint)RETURN_VALUES.SUCCEEDED) ? TERMINALSTATE.WELCOME : TERMINALSTATE.CLOSED;
+            TerminalState = (e.Result == (uint)RETURN_VALUES.SUCCESS) ? TERMINALSTATE.WELCOME : TERMINALSTATE.CLOSED;
             if (TerminalStateChanged != null)
             {
                 TerminalStateChanged(null, EventArgs.Empty);
@@ -969,8 +969,8 @@ namespace ElsaVio
         {
             Logger.DoLog("OpenFinished: " + e.Result);
             TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
-            // Any result other than SUCCEEDED falls back to CLOSED, not to WELCOME.
-            TerminalState = (e.Result == (uint)RETURN_VALUES.SUCCEEDED) ? TERMINALSTATE.OPEN : TERMINALSTATE.CLOSED;
+            // Any result other than SUCCESS falls back to CLOSED, not to WELCOME.
+            TerminalState = (e.Result == (uint)RETURN_VALUES.SUCCESS) ? TERMINALSTATE.OPEN : TERMINALSTATE.CLOSED;
             if (TerminalStateChanged != null)
             {
                 TerminalStateChanged(null, EventArgs.Empty);
@@ -1006,7 +1006,7 @@ namespace ElsaVio
             Logger.DoLog("CloseFinished: " + e.Result);
             // A successful close leaves the terminal connected in WELCOME, while a failed close is
             // treated as CLOSED.
-            TerminalState = (e.Result == (uint)RETURN_VALUES.SUCCEEDED) ? TERMINALSTATE.WELCOME : TERMINALSTATE.CLOSED;
+            TerminalState = (e.Result == (uint)RETURN_VALUES.SUCCESS) ? TERMINALSTATE.WELCOME : TERMINALSTATE.CLOSED;
             if (TerminalStateChanged != null)
             {
                 TerminalStateChanged(null, EventArgs.Empty);
@@ -1080,7 +1080,7 @@ namespace ElsaVio
             Logger.DoLog("DoAdministrationCheckCard started");
             TerminalInUse = TERMINAL_IN_USE_STATE.IN_USE;
             PointTerminalUsercontrol.AdministrationFinished += CheckCardFinished;
-            return PointTerminalUsercontrol.Administration((int)FLX_ADMIN_FUNCTION.CHECKCARD);
+            return PointTerminalUsercontrol.Administration((int)FLX_ADMIN_FUNCTION.ADMIN_CHECK_CARD);
         }
 
         /// <summary>

@@ -186,7 +186,7 @@ namespace ElsaVio
                 case "ComType":
                     // Only the exact text "IP" selects TCP/IP. Anything else, including "ip" or
                     // "TCPIP", selects RS232.
-                    ComType = (value == "IP")?COMTYPE.TCPIP:COMTYPE.RS232;
+                    ComType = (value == "IP")?COMTYPE.IP:COMTYPE.RS232;
                     break;
                 case "ComPortOrIPAddress":
                     ComPortOrIPAddress = value;

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
 using System.Windows.Input;
-using FLEX_PC;
-using FLEX_TerminalAPI;
 using System.Windows.Media;
 using System.ComponentModel;
 using Microsoft.Win32;

@@ -22,7 +22,7 @@ namespace ElsaVio
 		internal void AppendPrint(string print, bool printImmediately, double topPosition, double leftPosition)
 		{
 			// In other print modes the receipt is neither stored nor shown.
-			if(ConfigurationParameters.PrintType == PrintType.ScreenPrinting)
+			if(ConfigurationParameters.PrintType == PRINT_TYPE.SCREEN)
 			{
 				Top = (topPosition < Int32.MinValue || topPosition > Int32.MaxValue ? 0 : topPosition);
 				// Out-of-range positions fall back to 0. Subtracting Width puts the right edge at
