@@ -4,7 +4,7 @@ namespace PointTerminal
     /// Implicit values run from 0 to 3; callers may store or compare these as ints, so the order
     /// matters.
     /// </summary>
-    enum CONNECTION_STATE
+    public enum CONNECTION_STATE
     {
         DISCONNECTED,
         CONNECTED,

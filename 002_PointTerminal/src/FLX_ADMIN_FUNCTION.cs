@@ -5,7 +5,7 @@ namespace PointTerminal
     /// <summary>
     /// Commands are numbered 1 to 51 in one unbroken run so they can be used as indexes.
     /// </summary>
-    enum FLX_ADMIN_FUNCTION
+    public enum FLX_ADMIN_FUNCTION
     {
         ADMIN_ENDOFDAY = 1,
         ADMIN_ENDOFDAYLOG = 2,

@@ -1,6 +1,6 @@
 namespace PointTerminal
 {
-    enum FLX_ECREXTCMD
+    public enum FLX_ECREXTCMD
     {
         /// <summary>
         /// These values lie outside the FLX_ADMIN_FUNCTION range and are sent as admin commands.

@@ -1,6 +1,6 @@
 namespace PointTerminal
 {
-    enum FLX_MERCHANT_INITIATIVE
+    public enum FLX_MERCHANT_INITIATIVE
     {
         /// <summary>
         /// The FORCED values all have bit 7 set.

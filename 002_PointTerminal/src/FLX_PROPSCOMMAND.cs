@@ -4,7 +4,7 @@ namespace PointTerminal
     /// The comments state which data format each command expects; sending the wrong format is not
     /// covered here.
     /// </summary>
-    enum FLX_PROPSCOMMAND
+    public enum FLX_PROPSCOMMAND
     {
         ADMIN_PROPS_NONE = 0,                     /* No data needed */
         ADMIN_PROPS_GET = 1,                      /* Get in xml, text or properties format */

@@ -3,7 +3,7 @@ namespace PointTerminal
     /// <summary>
     /// These numbers are not the CONF_E ones: no trace is 5 here but 16 in CONF_E.
     /// </summary>
-    enum FLX_TRACE_LEVEL
+    public enum FLX_TRACE_LEVEL
     {
         FLX_CONF_PARAM			= 1,  /**< Trace parametric settings  */
         FLX_CONF_TRACE		= 2,  /**< Trace with some details */

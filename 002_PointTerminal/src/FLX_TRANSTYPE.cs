@@ -3,7 +3,7 @@ namespace PointTerminal
     /// <summary>
     /// Values 0x00 to 0x0F are one unbroken run; new types go after 0x0F.
     /// </summary>
-    enum FLX_TRANSTYPE
+    public enum FLX_TRANSTYPE
     {
         FLX_TRANS_PURCHASE = 0x00,
         FLX_TRANS_REFUND = 0x01,
@@ -25,5 +25,7 @@ namespace PointTerminal
         // Post purchase and refund
         FLX_TRANS_POST_PURCHASE = 0x0E,
         FLX_TRANS_POST_REFUND = 0x0F,
+        // Key entered card number: a flag bit OR-ed into the type, as FLX_KEY_ENTRY.KEY_ENTRY
+        FLX_TRANS_MANUALLY = 0x80,
     }
 }

@@ -3,7 +3,7 @@ namespace PointTerminal
     /// <summary>
     /// Rejection codes have bit 7 set; success codes are 0 and 1.
     /// </summary>
-    enum PRERESULT_RETURN_VALUES
+    public enum PRERESULT_RETURN_VALUES
     {
         SUCCESS = 0,
         SUCCESS_SIGNATURE_ACCEPTED = 1,

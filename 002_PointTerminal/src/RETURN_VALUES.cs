@@ -3,7 +3,7 @@ namespace PointTerminal
     /// <summary>
     /// The numbers jump from 2 to 7 and the local card codes are 0x10 and 0x11.
     /// </summary>
-    enum RETURN_VALUES
+    public enum RETURN_VALUES
     {
         SUCCESS = 0,	/**< Operation done ok */
         FAILURE = 1,	/**< Failure in operation */
