@@ -9,16 +9,10 @@ namespace ElsaVio
     using System.Windows.Controls;
     using System.Windows.Input;
 
-    public class GratuityWindow : Window, System.Windows.Markup.IComponentConnector 
+    public partial class GratuityWindow : Window 
     {
         private bool LockOkButton;
-        private bool _contentLoaded;
         private uint Gratuity;
-        internal Label GratuityLabel;
-        internal TextBox GratuityText;
-        internal Button CancelButton;
-        internal Button OKButton;
-        internal Button EnterGratuity;
 
         public GratuityWindow() 
         {
@@ -216,60 +210,12 @@ namespace ElsaVio
             this.LockOkButton = true;
             new KeyboardWindow(ref this.GratuityText, Convert.ToInt32(this.Top), Convert.ToInt32(this.Left + 330.0)).ShowDialog();
             this.LockOkButton = false;
-            this.GratuityText.TextChanged += new TextChangedEventHandler(this.GratuityText_TextChanged);
+            this.GratuityText.TextChanged -= new TextChangedEventHandler(this.GratuityText_TextChanged);
         }
 
         private void GratuityText_TextChanged(object sender, TextChangedEventArgs e) 
         {
             this.AmountChanged();
-        }
-
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [DebuggerNonUserCode]
-        public void InitializeComponent() 
-        {
-            if (this._contentLoaded) 
-            {
-                return;
-            }
-            this._contentLoaded = true;
-            Application.LoadComponent(this, new Uri("/ElsaVio;component/gratuitywindow.xaml", UriKind.Relative));
-        }
-
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [DebuggerNonUserCode]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) 
-        {
-            switch (connectionId) 
-            {
-                case 1:
-                    ((GratuityWindow)target).KeyDown += new KeyEventHandler(this.GratuityWindow_KeyDown);
-                    break;
-                case 2:
-                    this.GratuityLabel = (System.Windows.Controls.Label)target;
-                    break;
-                case 3:
-                    this.GratuityText = (System.Windows.Controls.TextBox)target;
-                    this.GratuityText.KeyUp += new KeyEventHandler(this.GratuityText_KeyUp);
-                    this.GratuityText.GotFocus += new RoutedEventHandler(this.GratuityText_Event);
-                    break;
-                case 4:
-                    this.CancelButton = (System.Windows.Controls.Button)target;
-                    this.CancelButton.Click += new RoutedEventHandler(this.CancelButton_Click);
-                    break;
-                case 5:
-                    this.OKButton = (System.Windows.Controls.Button)target;
-                    this.OKButton.Click += new RoutedEventHandler(this.OKButton_Click);
-                    break;
-                case 6:
-                    this.EnterGratuity = (System.Windows.Controls.Button)target;
-                    this.EnterGratuity.Click += new RoutedEventHandler(this.EnterGratuity_Click);
-                    break;
-                default:
-                    this._contentLoaded = true;
-                    break;
-            }
         }
 
         private delegate void MyDelegate();
