@@ -177,6 +177,8 @@ namespace ElsaVio
             PointTerminalUsercontrol.TransactionFinished -= TransactionFinished;
         }
 
+        internal static string ApprovedTransactionsCSVFile = "GodkendteTransaktioner.csv";
+
         private static void LogApprovedResultToCSV(FlexTransactionData e)
         {
             if (e.Result != (uint)RETURN_VALUES.SUCCESS)
@@ -322,6 +324,19 @@ namespace ElsaVio
             TransActionResult += "\"" + e.Token + "\",";
             TransActionResult += "\"" + e.RefNr + "\",";
             TransActionResult += "\"" + e.BarCode + "\"";
+
+            // The header is written once, when the file is created; every approved transaction
+            // adds one row below it.
+            try
+            {
+                if (!System.IO.File.Exists(ApprovedTransactionsCSVFile))
+                    System.IO.File.WriteAllText(ApprovedTransactionsCSVFile, Header + "\r\n");
+                System.IO.File.AppendAllText(ApprovedTransactionsCSVFile, TransActionResult + "\r\n");
+            }
+            catch (Exception ex)
+            {
+                Logger.DoLog("Could not write " + ApprovedTransactionsCSVFile, ex);
+            }
         }
 
         /// <summary>

@@ -230,6 +230,9 @@ namespace ElsaVio
                     DeleteTokenAfterTransaction = value == "1" ? true : false;
                     Logger.DoLog("DeleteTokenAfterTransaction set (" + DeleteTokenAfterTransaction.ToString() + ")");
                     break;
+                case "AcceptLocalCards":
+                    AcceptLocalCards = value == "1" ? true : false;
+                    break;
                 case "SavingOfReceiptsInFolder":
                     SavingOfReceiptsInFolder = value == "1" ? true : false;
                     Logger.DoLog("SavingOfReceiptsInFolder set (" + SavingOfReceiptsInFolder.ToString() + ")");

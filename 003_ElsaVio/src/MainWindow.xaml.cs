@@ -108,6 +108,7 @@ namespace ElsaVio
     private void SystemEvents_SessionEnding(object sender, SessionEndingEventArgs e)
     {
       Logger.DoLog("Logoff event executing");
+      if (!ConfigurationParameters.CloseTerminalAtLogoff) return;
       // Unloading runs on a separate thread so that the fixed ten-second wait below bounds how
       // long logoff is held up.
       Thread t = new Thread(() =>
@@ -1212,7 +1213,7 @@ namespace ElsaVio
         !OriginalAuthMenuItem.IsChecked && !SuppAuthMenuItem.IsChecked && !CaptupeAuthMenuItem.IsChecked && !ReversalAuthMenuItem.IsChecked &&
         !PrepaidPurchaseMenuItem.IsChecked && !PrepaidRefundMenuItem.IsChecked && !PrepaidAuthMenuItem.IsChecked &&
         !PrepaidScanPurchaseMenuItem.IsChecked && !PrepaidScanRefundMenuItem.IsChecked && !PrepaidScanAuthMenuItem.IsChecked &&
-        !PostPurchaseMenuItem.IsChecked && !PostRefundMenuItem.IsChecked && !SwippMenuItem.IsChecked)
+        !PostPurchaseMenuItem.IsChecked && !PostRefundMenuItem.IsChecked && !SwippMenuItem.IsChecked && !MobilePayMenuItem.IsChecked)
       {
         // With no type checked, the selection falls back to payment through its own click handler.
         PaymentMenuItem_Click(new object(), new RoutedEventArgs());
