@@ -43,7 +43,7 @@ namespace POSTestClient
             for(int i = 0; i < arr.Length - 1;i++)
             {
                 string cmd = readPropertyValue("Command", arr[i]);
-                string cmdName = arr[i].Substring(arr[i].IndexOf(">")+1);
+                string cmdName = arr[i].Substring(arr[i].LastIndexOf(">")+1);
                 listAdminFuncsStr = listAdminFuncsStr + cmd + ": " + cmdName + "\n";
                     
             }
