@@ -296,7 +296,7 @@ namespace POSTestClient
             string text = "";
             foreach (string line in request.Split(new string[] { "</TextLine>" }, StringSplitOptions.None))
                 if (line.Contains("<TextLine"))
-                    text += line.Substring(line.LastIndexOf(">") + 1) + "\n";
+                    text += (text.Length > 0 ? "\n" : "") + line.Substring(line.LastIndexOf(">") + 1);
             if (res.RequestType == DeviceRequestTypes.GetMenu.ToString())
                 res.Value = answers.GetMenu(request).ToString();
             else if (res.RequestType == "GetConfirmation")
