@@ -265,6 +265,8 @@ namespace ElsaVio
       Dispatcher.Invoke(new MyDelegate(delegate
       {
         notifyIcon_Click(new object(), new EventArgs());
+        // The file interface sets the amount before it raises this event.
+        SetAmountText();
       }));
     }
     #endregion
