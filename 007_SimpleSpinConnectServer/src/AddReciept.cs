@@ -17,7 +17,7 @@ namespace SimpleSpinConnectServer
         {
             HomePath = HomePathT;
             ReceiptXML = new XmlDocument();
-            ReceiptXML.Load(HomePath + @"\Receipts.xml");
+            ReceiptXML.Load(System.IO.Path.Combine(HomePath, "Receipts.xml"));
             dS = ci.NumberFormat.CurrencyDecimalSeparator;
             countReciept();
         }

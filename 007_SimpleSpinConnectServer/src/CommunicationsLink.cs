@@ -30,8 +30,12 @@ namespace SimpleSpinConnectServer
             BB = new MessageProcessor(Main, this);
         }
 
-        public void ServerStartStop(bool StartStop)
+        /// <summary>
+        /// Returnerer false, når serveren ikke kunne startes.
+        /// </summary>
+        public bool ServerStartStop(bool StartStop)
         {
+            bool started = false;
             if (StartStop)
             {
                  
@@ -39,8 +43,8 @@ namespace SimpleSpinConnectServer
                 {
                     try
                     {
-                        IPport = Convert.ToInt16(Main.IpPort.Text);
-                        IPServStarter();
+                        IPport = Convert.ToInt32(Main.IpPort.Text);
+                        started = IPServStarter();
                     }
                     catch
                     {
@@ -54,7 +58,7 @@ namespace SimpleSpinConnectServer
                     try
                     {
                         comBaud = Convert.ToInt32(Main.ComBaud.Text);
-                        SerialServStart();
+                        started = SerialServStart();
                     }
                     catch
                     {
@@ -74,6 +78,7 @@ namespace SimpleSpinConnectServer
                     SerialServStop();
                 }
             }
+            return started;
         }
 
         private void IPListen()
@@ -87,7 +92,7 @@ namespace SimpleSpinConnectServer
                 TW.Start(TCPclient);
             }
         }
-        private void IPServStarter()
+        private bool IPServStarter()
         {
             try
             {
@@ -102,10 +107,13 @@ namespace SimpleSpinConnectServer
 
                 //start den anden tråd
                 listenwatcher.Start();
+                return true;
             }
             catch (Exception ex)
             {
                 Main.ShowMessage(ex.Message + "\n" + ex.Source.ToString());
+                Main.ActivaterMenuConnectionsParam();
+                return false;
             }
         }
         private void IPServStop()
@@ -191,7 +199,7 @@ namespace SimpleSpinConnectServer
             }
         }
       
-        private void SerialServStart()
+        private bool SerialServStart()
         {
             try
             {
@@ -200,10 +208,13 @@ namespace SimpleSpinConnectServer
                 RS232.Encoding = System.Text.Encoding.GetEncoding("ISO-8859-15");
                 RS232.DataReceived += new SerialDataReceivedEventHandler (DataRecived);
                 RS232.Open();
+                return true;
             }
             catch (Exception ex)
             {
                 Main.ShowMessage(ex.Message);
+                Main.ActivaterMenuConnectionsParam();
+                return false;
             }
         }
         private void SerialServStop()

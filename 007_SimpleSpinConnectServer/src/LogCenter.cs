@@ -22,22 +22,22 @@ namespace SimpleSpinConnectServer
             // Clearing the resolver stops Load from fetching external DTDs or entities referenced
             // by the file.
             LogsXML.XmlResolver = null;
-            if (File.Exists(Main.HomePath + "\\Logs.xml"))
+            if (File.Exists(Path.Combine(Main.HomePath, "Logs.xml")))
             {
-                LogsXML.Load(Main.HomePath + "\\Logs.xml");
+                LogsXML.Load(Path.Combine(Main.HomePath, "Logs.xml"));
             }
             else
             {
                 CreateLogFile();
                 // The file is reloaded from disk after creating it, so the in-memory document and
                 // the file start out identical.
-                LogsXML.Load(Main.HomePath + "\\Logs.xml");
+                LogsXML.Load(Path.Combine(Main.HomePath, "Logs.xml"));
             }
             InitLogCounter();
         }
         private void CreateLogFile()
         {
-            StreamWriter KeysFile = new StreamWriter(Main.HomePath + "\\Logs.xml");
+            StreamWriter KeysFile = new StreamWriter(Path.Combine(Main.HomePath, "Logs.xml"));
             KeysFile.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
             KeysFile.WriteLine("<Logs>");
             KeysFile.WriteLine("  <LogCount>0</LogCount>");
@@ -185,7 +185,7 @@ namespace SimpleSpinConnectServer
             LogCounterData.InnerText = LogCounter.ToString();
             // The whole document is rewritten on every call, so each save takes longer as the file
             // grows.
-            LogsXML.Save(Main.HomePath + "\\Logs.xml");
+            LogsXML.Save(Path.Combine(Main.HomePath, "Logs.xml"));
         }
         /// <summary>
         /// Codes are single, case-sensitive letters. Any other value, including null, is recorded

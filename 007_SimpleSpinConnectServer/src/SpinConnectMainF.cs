@@ -27,9 +27,9 @@ namespace SimpleSpinConnectServer
 
         public SpinConnectMainF()
         {
-            // Location is the full path of the executable, so cutting at the last backslash leaves
-            // only its folder. AddReciept is then given that folder.
-            HomePath = HomePath.Substring(0, HomePath.LastIndexOf("\\"));
+            // Location is the full path of the executable; its folder is kept. AddReciept is then
+            // given that folder.
+            HomePath = System.IO.Path.GetDirectoryName(HomePath);
             
             // Com and AddR must exist before the combo box selection below runs. The
             // connection-type handler writes Com.conTyp and calls Com.ResetCRC.
@@ -127,10 +127,11 @@ namespace SimpleSpinConnectServer
             if (startToolStripMenuItem.Text == "Start")
             {
                 DeactivateMenuConnectionsParam();
-                Com.ServerStartStop(true);
-
-                startToolStripMenuItem.Text = "Stop";
-                toolStripStaStoLBL.Text = "Server Open";
+                if (Com.ServerStartStop(true))
+                {
+                    startToolStripMenuItem.Text = "Stop";
+                    toolStripStaStoLBL.Text = "Server Open";
+                }
             }
             else
             {
