@@ -108,7 +108,8 @@ namespace ElsaVio
             // be used again during the transaction.
             this.Hide();
 
-            Command.DoTransaction();
+            // Through the main window, so the DEMO limit counts this transaction too.
+            ((MainWindow)Application.Current.MainWindow).DoTransaction();
 
             this.Close();
         }

@@ -728,7 +728,7 @@ namespace ElsaVio
       }
     }
 
-    private void DoTransaction()
+    internal void DoTransaction()
     {
 
       // The demo limit is checked before anything else. The counter rises in TransactionFinished,
