@@ -4,8 +4,7 @@ using Xunit;
 
 namespace ElsaVio.Tests
 {
-    // The classes under test keep their state in static fields, so the tests run one at a time.
-    [Collection("static ElsaVio state")]
+    // The classes under test keep their state in static fields; xunit runs one class's tests one at a time.
     public class ElsaVioTests
     {
         static string TempFile(string name)
