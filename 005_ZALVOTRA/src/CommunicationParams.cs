@@ -1,4 +1,5 @@
 using System;
+using PointTerminal;
 
 namespace ZALVOTRA
 {
