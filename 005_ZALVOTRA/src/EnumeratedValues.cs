@@ -7,10 +7,15 @@ namespace ZALVOTRA
 	static class EnumeratedValues
 	{
 	    /// <summary>
-	    /// Root folder for AdminFunctions.xml and the log directory; it must end with a backslash
-	    /// because paths are built by concatenation.
+	    /// Root folder for AdminFunctions.xml, the driver and the log directory; it must end with a
+	    /// separator because paths are built by concatenation. Program sets it from the StaticPath
+	    /// setting before the first log line.
 	    /// </summary>
-	    public const string StaticPath = @"C:\ZALVOTRA-EPS\";
+	    public static string StaticPath = @"C:\ZALVOTRA-EPS\";
+	    /// <summary>
+	    /// Paths are built with backslashes; this turns them into the separator of the running system.
+	    /// </summary>
+	    public static string MapPath(string path) { return path.Replace('\\', System.IO.Path.DirectorySeparatorChar); }
 		public const string Default = "Default";
 		/// <summary>
 		/// Every built message starts with this prologue declaring ISO-8859-15, so the bytes sent

@@ -21,7 +21,7 @@ namespace ZALVOTRA
 
 		private static Thread th = new Thread(WriteLogToDisc);
 
-		private static string dirPath = EnumeratedValues.StaticPath + @"log\";
+		private static string dirPath = EnumeratedValues.MapPath(EnumeratedValues.StaticPath + @"log\");
 
 		private static string[] logFiles = new string[] { dirPath + @"POSTestClientLog.txt", dirPath + @"AlnoRiaLog.txt", dirPath + @"ZALVOTRAServiceLog.txt" };
 
@@ -118,8 +118,8 @@ namespace ZALVOTRA
 				DateTime now = DateTime.Now;
 
 				//path
-				string datePath = dirPath + now.Date.ToString("yyyy-MM-dd") + @"\";
-				string logPath = datePath + logElement.PosID + @"\";
+				string datePath = EnumeratedValues.MapPath(dirPath + now.Date.ToString("yyyy-MM-dd") + @"\");
+				string logPath = EnumeratedValues.MapPath(datePath + logElement.PosID + @"\");
 				// A PosID with ".." or a rooted path could leave the date folder, so such lines
 				// are written to the date folder itself.
 				if(!IsInsideFolder(logPath, datePath))
@@ -163,7 +163,7 @@ namespace ZALVOTRA
 					List<string> tempDirs = new List<string>(Directory.GetDirectories(dirPath));
 					foreach(string tdir in tempDirs)
 					{
-						string tdir2 = tdir.Substring(tdir.LastIndexOf(@"\") + 1);
+						string tdir2 = Path.GetFileName(tdir);
 						// Only folders named like dates (with or without dashes) are touched;
 						// other folders under log stay.
 						string pattern = @"^\d\d\d\d-?\d\d-?\d\d$";

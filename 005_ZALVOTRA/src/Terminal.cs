@@ -1,4 +1,5 @@
 using System;
+using PointTerminal;
 using System.IO;
 using System.IO.Ports;
 using System.Net;
@@ -10,7 +11,7 @@ using System.Threading;
 using SnmpSharpNet;
 
 using ZALVOTRA.FOS5;
-using ZALVOTRA.FOS5.Enums;
+using static ZALVOTRA.FOS5.Enums;
 
 namespace ZALVOTRA
 {
@@ -200,7 +201,7 @@ namespace ZALVOTRA
             {
                 cParam = new communicationParams();
                 RegisterCallBacks();
-                Logger.DoLog("Initialized: C:\\ZALVOTRA-EPS\\" + DLLPath + "flxdrv.dll", PosID);
+                Logger.DoLog("Initialized: " + EnumeratedValues.StaticPath + DLLPath + "flxdrv.dll", PosID);
             }
             // Initializing for FOS5
             else if (IntegrationType.Equals(INTEGRATIONTYPE.FOS5))
@@ -224,7 +225,7 @@ namespace ZALVOTRA
         {
             try
             {
-                string dllPath = "C:\\ZALVOTRA-EPS\\" + DLLPath + "flxdrv.dll";
+                string dllPath = EnumeratedValues.MapPath(EnumeratedValues.StaticPath + DLLPath + "flxdrv.dll");
                 Logger.DoLog("Using DLL: " + dllPath, PosID);
 
                 // Map all delegates used in the application from the flxdrv.dll
@@ -672,7 +673,6 @@ namespace ZALVOTRA
                         else // Another transaction is running
                         {
                             SendRequestDataResponse(EnumeratedValues.XMLStart + "<Message>Already processing a former request. Your request is declined. Only abort on transactions allowed.</Message>");
-                            return;
                         }
                     }
                 }
@@ -699,7 +699,7 @@ namespace ZALVOTRA
                         Logger.DoLog("IP address " + ComPortORIPAdress + " and IP Port " + BAUDRATEorTCPIPPORT.ToString(), PosID);
                         Logger.DoLog("applying flxSetConfiguration(1, " + (int)RS232orTCPIP + ", " + ComPortORIPAdress + ", " + BAUDRATEorTCPIPPORT + ")", PosID);
                         flxSetTrace(TerminalTraceLevel);
-                        string traceLogPath = "C:\\ZALVOTRA-EPS\\log\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + PosID + "\\";
+                        string traceLogPath = EnumeratedValues.MapPath(EnumeratedValues.StaticPath + "log\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + PosID + "\\");
                         Directory.CreateDirectory(traceLogPath);
                         flxSetConfiguration(5, (int)RS232orTCPIP, traceLogPath, 0);
                         flxSetConfiguration(1, (int)RS232orTCPIP, ComPortORIPAdress, BAUDRATEorTCPIPPORT);
@@ -920,6 +920,7 @@ namespace ZALVOTRA
         {
             OpenDeviceConnection();
             FOS5ReceiptPrinted = false;
+            ThreadTestCase = null;
             bool IsXMLData = true;
             if (IsXMLData)
             {
@@ -939,7 +940,7 @@ namespace ZALVOTRA
                     }
                     if (IntegrationType == INTEGRATIONTYPE.FOS5)
                     {
-                        while (!FOS5ReceiptPrinted)
+                        while (!FOS5ReceiptPrinted && ThreadTestCase != null)
                         {
                             Thread.Sleep(5);
                         }
@@ -964,7 +965,7 @@ namespace ZALVOTRA
                     sr.RequestID = requestID;
                     if (IntegrationType == INTEGRATIONTYPE.FOS5)
                     {
-                        while (!FOS5ReceiptPrinted)
+                        while (!FOS5ReceiptPrinted && ThreadTestCase != null)
                         {
                             Thread.Sleep(5);
                         }
@@ -1134,9 +1135,9 @@ namespace ZALVOTRA
             else if (sr.RequestType.Equals(EnumeratedValues.Diagnosis)) // status request, aka diagnosis -> the ServiceResponse
             {
                 sr.OverallResult = EnumeratedValues.Success;
-                sr.SystemState = cParam.connect_result.ToString();
-                sr.Error = cParam.error.ToString();
-                sr.TerminalConnectionState = cParam.terminalConnectionState.ToString();
+                sr.SystemState = GetSystemState();
+                sr.Error = GetError();
+                sr.TerminalConnectionState = GetTerminalConnectionState();
                 sr.SendAdviceFlag = SendAdviceFlag;
                 sr.SendGetCardConfirmation = SendGetCardConfirmation;
                 sr.AskForAuthCode = AskForAuthCode;
@@ -1386,9 +1387,10 @@ namespace ZALVOTRA
             Logger.DoLog("Get Previous Result started (" + transID + ")", PosID, TraceType.XML);
             Logger.DoLog("TransID: " + transID, PosID, TraceType.NoSearch);
             ser.clearData();
+            ser.TransactionID = transID;
             ser.OverallResult = EnumeratedValues.NoData;
 
-            string path = "C:\\ZALVOTRA-EPS\\log\\";
+            string path = EnumeratedValues.MapPath(EnumeratedValues.StaticPath + "log\\");
             string[] dirs;
             DateTime dateTimeToday = DateTime.Now;
             dateTimeToday = dateTimeToday.Date;
@@ -1958,16 +1960,38 @@ namespace ZALVOTRA
         void vYesNoSelection(string text)
         {
             Console.WriteLine("vYesNoSelection: " + text);
+            string answer = AskPOS("GetConfirmation", text);
+            if (answer == "")
+                ThreadTestCase.vSendCancel();
+            else
+                ThreadTestCase.vSendYesNoSelectionResult(answer == "Y");
         }
 
         void vTextInput(string text)
         {
             Console.WriteLine("vTextInput: " + text);
+            string answer = AskPOS("GetKeyInput", text);
+            if (answer == "")
+                ThreadTestCase.vSendCancel();
+            else
+                ThreadTestCase.vSendTextInputResult(answer);
+        }
+
+        string AskPOS(string requestType, string text)
+        {
+            DeviceRequest dr = new DeviceRequest(requestType);
+            dr.OutDeviceTarget = EnumeratedValues.CashierDisplay;
+            dr.Message = text;
+            dr.PosID = PosID;
+            dr.RequestID = requestID;
+            dr.SequenceID = sequenceID.ToString();
+            return ParseHelper.ReadXMLValue("Value", SendDeviceData(dr.BuildXMLRequestGetConfirmation()));
         }
 
         void vEndOfTest()
         {
             Console.WriteLine("vEndOfTest");
+            FOS5ReceiptPrinted = true;
         }
 
         void vSaveTransData(string strDateTime, string strRefNr)
@@ -3063,7 +3087,9 @@ namespace ZALVOTRA
             myList = null;
             tcpClientSendData = null;
             DeviceStream = null;
-            bool isLibraryFreed = NativeMethods.FreeLibrary(pDll);
+            bool isLibraryFreed = false;
+            try { isLibraryFreed = NativeMethods.FreeLibrary(pDll); }
+            catch (Exception e) { Logger.DoLog("FreeLibrary: " + e.Message, PosID); }
             if (isLibraryFreed)
             {
                 Logger.DoLog("Closed terminal: " + PosID + " " + ComPortORIPAdress, PosID);
@@ -3072,7 +3098,7 @@ namespace ZALVOTRA
             {
                 Logger.DoLog("Could not free library: " + PosID + " " + ComPortORIPAdress, PosID);
             }
-            try { File.Delete("C:\\ZALVOTRA-EPS\\" + DLLPath + "flxdrv.dll"); }
+            try { File.Delete(EnumeratedValues.MapPath(EnumeratedValues.StaticPath + DLLPath + "flxdrv.dll")); }
             catch (Exception e) { Logger.DoLog("Could not delete flxdrv.dll: " + e.StackTrace + " " + e.Source + " " + e.Message, PosID); }
         }
 
