@@ -172,6 +172,7 @@ namespace ZALVOTRA
         FlxPcbGetExtendedAmount flxPcbGetExtendedAmount;
         PcbSetExtendedAmountDelegate flxPcbSetExtendedAmount;
         PreResultDelegate flxPreResult;
+        PcbHostAdviceDelegate flxPcbHostAdvice;
         FlxTerminalProperties flxTerminalProperties;
         FlxAdministration flxAdministration;
         FlxCardTransaction flxCardTransaction;
@@ -313,6 +314,10 @@ namespace ZALVOTRA
                 flxInitCallback(FLX_CALLBACK.FLX_CALLBACK_SET_EXTENDED_AMOUNT, flxPcbSetExtendedAmount);
                 flxPreResult = new PreResultDelegate(PreResult);
                 flxInitCallback(FLX_CALLBACK.FLX_CALLBACK_PRE_RESULT, flxPreResult);
+                flxPcbGetExtendedAmount = new FlxPcbGetExtendedAmount(GetExtendedAmount);
+                flxInitCallback(FLX_CALLBACK.FLX_CALLBACK_GET_EXTENDED_AMOUNT, flxPcbGetExtendedAmount);
+                flxPcbHostAdvice = new PcbHostAdviceDelegate(PcbHostAdvice);
+                flxInitCallback(FLX_CALLBACK.FLX_CALLBACK_HOSTADVICE, flxPcbHostAdvice);
                 FlexDriverInitialisedCorrectly = true;
             }
             catch (Exception e)
@@ -361,6 +366,9 @@ namespace ZALVOTRA
 
 		[UnmanagedFunctionPointer(CallingConvention.StdCall)]
 		private delegate void PreResultDelegate(PRERESULT_RETURN_VALUES result, ref int rc);
+
+		[UnmanagedFunctionPointer(CallingConvention.StdCall)]
+		private delegate void PcbHostAdviceDelegate(char tag, [MarshalAs(UnmanagedType.BStr)] String text);
 
 		[UnmanagedFunctionPointer(CallingConvention.StdCall)]
 		private delegate void PrintReceiptDelegate(int receipt_status, [MarshalAs(UnmanagedType.BStr)] String data, ref FLX_RECEIPT_CALLBACK_RETURN_VALUE rc);

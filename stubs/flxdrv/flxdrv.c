@@ -839,7 +839,7 @@ EXPORT(int, flx_administration, "_flxAdministrationVB_8", (int function, unsigne
         break;
     case 25: case 44:
         if (ip[0][0])
-            appendf(out, sizeof out, "IP %s\nNetmaske %s\nGateway %s\nDNS %s %s\nVært %s\n", ip[0], ip[1], ip[2], ip[3], ip[4], teledone[0]);
+            appendf(out, sizeof out, "IP %s\nNetmaske %s\nGateway %s\nDNS %s %s\n", ip[0], ip[1], ip[2], ip[3], ip[4]);
         else
             appendf(out, sizeof out, "DHCP\nForbundet via %s\n", port);
         break;
