@@ -19,7 +19,7 @@ namespace ZALVOTRA
 	{
 		static string ServerIP;
 
-		static void Main(string[] args)
+		internal static void Main(string[] args)
 		{
 			string staticPath = ConfigurationManager.AppSettings["StaticPath"];
 			if(string.IsNullOrEmpty(staticPath))

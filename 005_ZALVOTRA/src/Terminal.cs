@@ -3076,20 +3076,20 @@ namespace ZALVOTRA
             Logger.DoLog("Closing terminal: " + PosID + " " + ComPortORIPAdress, PosID);
             try
             {
+                ReceiveDataThread.Abort();
+            }
+            catch (Exception e)
+            {
+                Logger.DoLog("Could not abort ReceiveDataThread" + e.StackTrace + e.Source + e.Message, PosID);
+            }
+            try
+            {
                 myList.Stop();
                 myList = null;
             }
             catch (Exception e)
             {
                 Logger.DoLog("Could not CloseTcpListener" + e.StackTrace + e.Source + e.Message, PosID);
-            }
-            try
-            {
-                ReceiveDataThread.Abort();
-            }
-            catch (Exception e)
-            {
-                Logger.DoLog("Could not abort ReceiveDataThread" + e.StackTrace + e.Source + e.Message, PosID);
             }
             socket = null;
             myList = null;

@@ -1,0 +1,118 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+/// <summary>
+/// ZALVOTRA's jobs as a POS on loopback sees them: Program.Main runs with this assembly's config
+/// (init port 29500, ports from 29510).
+/// </summary>
+public class ServiceTests
+{
+    static string Payment(string posID, string transactionID, uint amount)
+    {
+        return "<CardRequest RequestType=\"Payment\" PosID=\"" + posID + "\" RequestID=\"1\" TransactionID=\"" + transactionID +
+            "\"><TransactionAmount>" + amount + "</TransactionAmount><TransactionCurrency>DKK</TransactionCurrency></CardRequest>";
+    }
+
+    [Fact]
+    public void NetworkTestOnlyPaymentDisplaysFourLinesAndPrintsOnce()
+    {
+        Pos pos = Pos.Start("NTO1", "FOS5", "127.0.0.1", "1", true);
+        Assert.Equal("Success", Pos.Attribute("OverallResult", pos.InitResponse));
+
+        string response = pos.Send(Payment("NTO1", "101", 10000));
+
+        Assert.Equal("Success", Pos.Attribute("OverallResult", response));
+        Assert.Equal("10000", Pos.Element("TransactionAmount", response));
+        Assert.Equal(new[] { "NetworkTestOnly1", "NetworkTestOnly2", "NetworkTestOnly3", "NetworkTestOnly4" },
+            pos.Requests("Display").ConvertAll(r => r.Substring(r.IndexOf("\">", r.IndexOf("<TextLine")) + 2, 16)));
+        Assert.Single(pos.Requests("Print"));
+    }
+
+    [Fact]
+    public void WrongPosIdAnswersSubCode40AndTheNextRequestIsServed()
+    {
+        Pos pos = Pos.Start("NTO2", "FOS5", "127.0.0.1", "1", true);
+
+        Assert.Equal("40", Pos.Attribute("SubCode", pos.Send(Payment("OTHER", "201", 100))));
+        Assert.Equal("0", Pos.Attribute("SubCode", pos.Send(Payment("NTO2", "202", 100))));
+    }
+
+    [Fact]
+    public void AbortDuringPaymentAnswersAborted()
+    {
+        Pos pos = Pos.Start("NTO3", "FOS5", "127.0.0.1", "1", true);
+        pos.SendOnly(Payment("NTO3", "301", 100));
+        Thread.Sleep(800);
+        pos.SendOnly("<CardRequest RequestType=\"Abort\" PosID=\"NTO3\" RequestID=\"2\"/>");
+
+        Assert.Equal("Aborted", Pos.Attribute("OverallResult", pos.Receive()));
+    }
+
+    [Fact]
+    public void GetPreviousResultReturnsTheEarlierResponseWithItsTransactionID()
+    {
+        Pos pos = Pos.Start("NTO4", "FOS5", "127.0.0.1", "1", true);
+        pos.Send(Payment("NTO4", "401401", 4200));
+        Thread.Sleep(1000);
+
+        string response = pos.Send("<ServiceRequest RequestType=\"GetPreviousResult\" PosID=\"NTO4\" RequestID=\"2\" TransactionID=\"401401\"/>");
+
+        Assert.Equal("401401", Pos.Attribute("TransactionID", response));
+        Assert.Equal("Success", Pos.Attribute("OverallResult", response));
+        Assert.Contains("<TransactionAmount>4200</TransactionAmount>", response);
+    }
+
+    [Fact]
+    public void AdminMenuListsAdminFunctionsOfTheDefaultLanguage()
+    {
+        Pos pos = Pos.Start("NTO5", "FOS5", "127.0.0.1", "1", true);
+        pos.Answer = type => "0";
+
+        string response = pos.Send("<ServiceRequest RequestType=\"AdminMenu\" PosID=\"NTO5\" RequestID=\"1\"/>");
+
+        Assert.Equal("AdminMenu", Pos.Attribute("RequestType", response));
+        Assert.Contains("<TextLine Command=\"1\" Description=\"End of day\">Afstemning</TextLine>", Assert.Single(pos.Requests("GetMenu")));
+    }
+
+    [Fact]
+    public void SecondTerminalGetsOtherPortsAndUninitializeRemovesIt()
+    {
+        Pos first = Pos.Start("TWO1", "FOS5", "127.0.0.1", "1", true);
+        Pos second = Pos.Start("TWO2", "FOS5", "127.0.0.1", "1", true);
+        Assert.NotEqual(first.RequestPort, second.RequestPort);
+        Assert.NotEqual(first.DevicePort, second.DevicePort);
+        string listed = Pos.Init("<InitTermRequest RequestType=\"GetInitializedTerminal\" PosID=\"TWO1\"/>");
+        Assert.Contains("<Terminal PosID=\"TWO1\"><RequestPort>" + first.RequestPort + "</RequestPort>", listed);
+        Assert.Contains("<Terminal PosID=\"TWO2\"><RequestPort>" + second.RequestPort + "</RequestPort>", listed);
+
+        Assert.Equal("Success", Pos.Attribute("OverallResult", Pos.Init("<InitTermRequest RequestType=\"UninitializeTerminal\" PosID=\"TWO2\"/>")));
+        second.Close();
+
+        listed = Pos.Init("<InitTermRequest RequestType=\"GetInitializedTerminal\" PosID=\"TWO1\"/>");
+        Assert.Contains("PosID=\"TWO1\"", listed);
+        Assert.DoesNotContain("PosID=\"TWO2\"", listed);
+    }
+
+    [Fact]
+    public void MissingRs232PortSendsAnSnmpTrap()
+    {
+        using(UdpClient receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 162)))
+        {
+            receiver.Client.ReceiveTimeout = 5000;
+            Pos.Init("<InitTermRequest RequestType=\"InitializeTerminal\" PosID=\"SNMP1\"><IntegrationType>FOS5</IntegrationType><ComType>RS232</ComType>" +
+                "<ComPortOrIPAddress>COM77</ComPortOrIPAddress><BAUDRATEorTCPIPPORT>9600</BAUDRATEorTCPIPPORT></InitTermRequest>");
+            IPEndPoint from = null;
+            byte[] trap = receiver.Receive(ref from);
+
+            Assert.Equal(0x30, trap[0]);
+            string text = Encoding.ASCII.GetString(trap);
+            Assert.Contains("public", text);
+            Assert.Contains("Terminal disconnected from SNMP1", text);
+            Pos.Init("<InitTermRequest RequestType=\"UninitializeTerminal\" PosID=\"SNMP1\"/>");
+        }
+    }
+}
