@@ -248,6 +248,8 @@ namespace DnsCheck
         {
             string resString = string.Format("{0} DNS lookup ", HostName.PadRight(20));
             int res = 0;
+            // The expected address is the appSettings entry keyed by the host name, else IPname.
+            IPname = System.Configuration.ConfigurationManager.AppSettings[HostName] ?? IPname;
 
             string hostIP = GetIPofHost(HostName);
             // "Empty" is the sentinel from GetIPofHost for a failed lookup.
@@ -348,8 +350,8 @@ namespace DnsCheck
 
         static void Main(string[] args)
         {
-            // One 2048-byte receive buffer is shared by every check in Main. It is never cleared,
-            // so bytes beyond a shorter reply still hold data from an earlier reply.
+            // One 2048-byte receive buffer is shared by every check in Main. Each APACS check
+            // clears it before receiving, so no reply is parsed with an earlier reply's bytes.
             byte[] Buf = new byte[2048];
             string outs;
             int errorCount;
@@ -540,7 +542,8 @@ namespace DnsCheck
 
                     client.Client.Send(byte61, SocketFlags.None);
                     // The byte count returned by Receive is ignored. Parsing runs over the whole
-                    // buffer, including any stale bytes past the end of this reply.
+                    // buffer, cleared first, so a host that sends nothing gives APACS Error.
+                    Array.Clear(Buf, 0, Buf.Length);
                     client.Client.Receive(Buf);
                     string errorString = "";
                     TLVstuff myTLV = new TLVstuff();
@@ -607,6 +610,7 @@ namespace DnsCheck
                     client.Connect(ep);
 
                     client.Client.Send(byte61, SocketFlags.None);
+                    Array.Clear(Buf, 0, Buf.Length);
                     client.Client.Receive(Buf);
 
                     string errorString = "";
@@ -671,6 +675,7 @@ namespace DnsCheck
                     client.Connect(ep);
 
                     client.Client.Send(byte61, SocketFlags.None);
+                    Array.Clear(Buf, 0, Buf.Length);
                     client.Client.Receive(Buf);
 
                     string errorString = "";
@@ -733,6 +738,7 @@ namespace DnsCheck
                     ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("test2.payhost.example")), 22000);
                     client.Connect(ep);
                     client.Client.Send(byte61, SocketFlags.None);
+                    Array.Clear(Buf, 0, Buf.Length);
                     client.Client.Receive(Buf);
 
                     string errorString = "";
