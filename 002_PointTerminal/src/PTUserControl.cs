@@ -217,9 +217,14 @@ namespace PointTerminal
         /// </summary>
         public void ForcePrint()
         {
+            Flush(true);
+        }
+
+        private void Flush(bool immediately)
+        {
             lock (receipt)
             {
-                if (receipt.Length > printed) Print(receipt.ToString(printed, receipt.Length - printed), true);
+                if (receipt.Length > printed) Print(receipt.ToString(printed, receipt.Length - printed), immediately);
                 printed = receipt.Length;
             }
         }
@@ -232,7 +237,7 @@ namespace PointTerminal
             else if (printType == PRINT_TYPE.WINDOWS)
                 PrintWindows(text);
             else
-                File.AppendAllText(printer, text, Latin9);
+                File.AppendAllText(printer, text + "\n", Latin9);
         }
 
         private void PrintWindows(string text)
@@ -251,7 +256,7 @@ namespace PointTerminal
         /// </summary>
         private void EndReceipt(string name)
         {
-            ForcePrint();
+            Flush(false);
             lock (receipt)
             {
                 if (saveReceipts && receipt.Length > 0)
@@ -271,7 +276,7 @@ namespace PointTerminal
 
         public void LoadTerminal()
         {
-            Run(DISPLAY_STATE.MESSAGE, () =>
+            Run(null, () =>
             {
                 uint r = (uint)FlexLayer.flxConnect(licence);
                 if (r == 0 && (r = (uint)FlexLayer.flxOpen()) != 0) FlexLayer.flxDisconnect();
@@ -287,7 +292,7 @@ namespace PointTerminal
 
         public void UnloadTerminal()
         {
-            Run(DISPLAY_STATE.MESSAGE, () =>
+            Run(null, () =>
             {
                 FlexLayer.flxClose();
                 return (uint)FlexLayer.flxDisconnect();
@@ -296,13 +301,13 @@ namespace PointTerminal
 
         public void ConnectTerminal()
         {
-            Run(DISPLAY_STATE.MESSAGE, () => (uint)FlexLayer.flxConnect(licence),
+            Run(null, () => (uint)FlexLayer.flxConnect(licence),
                 r => ConnectFinished?.Invoke(this, new FlexTermResult { Result = r }));
         }
 
         public void OpenTerminal()
         {
-            Run(DISPLAY_STATE.MESSAGE, () =>
+            Run(null, () =>
             {
                 uint r = (uint)FlexLayer.flxOpen();
                 if (r == 0) ReadTerminalData();
@@ -316,13 +321,13 @@ namespace PointTerminal
 
         public void CloseTerminal()
         {
-            Run(DISPLAY_STATE.MESSAGE, () => (uint)FlexLayer.flxClose(),
+            Run(null, () => (uint)FlexLayer.flxClose(),
                 r => CloseFinished?.Invoke(this, new FlexTermResult { Result = r }));
         }
 
         public void DisconnectTerminal()
         {
-            Run(DISPLAY_STATE.MESSAGE, () => (uint)FlexLayer.flxDisconnect(),
+            Run(null, () => (uint)FlexLayer.flxDisconnect(),
                 r => DisconnectFinished?.Invoke(this, new FlexTermResult { Result = r }));
         }
 
@@ -351,13 +356,14 @@ namespace PointTerminal
 
         /// <summary>
         /// Starts work on a worker thread unless a job runs already, then raises finished with the
-        /// driver's result (CONNECT_SYSTEM_ERROR when the driver could not be called).
+        /// driver's result (CONNECT_SYSTEM_ERROR when the driver could not be called). state is the
+        /// display state of a transaction (MESSAGE) or admin function (RECONCILATION), else null.
         /// </summary>
-        private bool Run(DISPLAY_STATE state, Func<uint> work, Action<uint> finished)
+        private bool Run(DISPLAY_STATE? state, Func<uint> work, Action<uint> finished)
         {
             if (Interlocked.CompareExchange(ref busy, 1, 0) != 0) return false;
             FlexLayer.abort_transaction_selected = 0;
-            if (window != null) WindowStart(state);
+            if (window != null) WindowStart(state ?? DISPLAY_STATE.SHOW);
             new Thread(() =>
             {
                 uint result;
@@ -373,7 +379,7 @@ namespace PointTerminal
                 }
                 busy = 0;
                 // A failed load, connect etc. leaves the driver's last message showing.
-                if (window != null && (state != DISPLAY_STATE.MESSAGE || result == 0)) WindowEnd();
+                if (window != null && (state != null || result == 0)) WindowEnd();
                 finished(result);
             }) { IsBackground = true }.Start();
             return true;
@@ -391,7 +397,7 @@ namespace PointTerminal
                 TransType = type, MI = mi, BarCode = barcode ?? "", AuthCode = authCode ?? "", RefNr = refNo, Password = ""
             };
             uint error = 0;
-            return Run(DISPLAY_STATE.VERIFYSIGNATURE, () =>
+            return Run(DISPLAY_STATE.MESSAGE, () =>
             {
                 data = d;
                 this.vat = vat;
@@ -635,19 +641,21 @@ namespace PointTerminal
         private void WindowStart(DISPLAY_STATE state)
         {
             DisplayWindow w = (DisplayWindow)window;
-            w.CurrentlyInTransaction = state == DISPLAY_STATE.VERIFYSIGNATURE;
+            w.CurrentlyInTransaction = state == DISPLAY_STATE.MESSAGE;
             w.VerSigAnswer = w.MenuAnswer = w.AuthAnswer = DISPLAY_ANSWER.IKKEKLARENDNU;
             w.AllowDisplayStateChange = true;
             w.SetRetryButtonVisible(false);
             w.SetStopButtonVisible(false);
             asked = DISPLAY_STATE.MESSAGE;
-            w.SetState(state == DISPLAY_STATE.RECONCILATION ? state : DISPLAY_STATE.MESSAGE);
+            w.SetState(state);
         }
 
+        // While the auth code is asked for, SHOW keeps the newest text visible beside it.
         private void WindowText(string text, int line)
         {
-            ((DisplayWindow)window).UpdateText(text, line);
-            ((DisplayWindow)window).SetState(DISPLAY_STATE.SHOW);
+            DisplayWindow w = (DisplayWindow)window;
+            w.UpdateText(text, line);
+            if (!w.AllowDisplayStateChange) w.SetState(DISPLAY_STATE.SHOW);
         }
 
         /// <summary>
@@ -688,6 +696,7 @@ namespace PointTerminal
         private void WindowLoaded(bool loaded)
         {
             DisplayWindow w = (DisplayWindow)window;
+            if (!loaded) w.UpdateText("Terminalen kunne ikke indlæses", 1);
             w.SetRetryButtonVisible(!loaded);
             w.SetStopButtonVisible(!loaded);
         }
