@@ -47,7 +47,7 @@ namespace PointTerminal
         private int fontStyle;
         private uint fontSize = 10, printTop, printLeft;
 
-        private string[] labels = new string[0], extLabels = new string[0];
+        private string[] extLabels = new string[0];
         private FlexTerminalData terminalData = new FlexTerminalData();
         // Receipt text of the running job; the part up to printed has been printed.
         private readonly StringBuilder receipt = new StringBuilder();
@@ -80,8 +80,7 @@ namespace PointTerminal
             try
             {
                 FlexLayer.flxSetTrace((FLX_TRACE_LEVEL)traceLevel);
-                return terminalType == (int)TERMINALTYPE.PSAM &&
-                    FlexLayer.flxSetConfiguration((int)CONF_E.CONF_PARAM, comType, portOrIp, (int)baudOrPort) == RETURN_VALUES.SUCCESS;
+                return FlexLayer.flxSetConfiguration((int)CONF_E.CONF_PARAM, comType, portOrIp, (int)baudOrPort) == RETURN_VALUES.SUCCESS;
             }
             catch (Exception)
             {
@@ -334,7 +333,7 @@ namespace PointTerminal
         private void ReadTerminalData()
         {
             uint error = 0;
-            labels = FlexLayer.TerminalProperties(FLX_PROPSCOMMAND.ADMIN_PROPS_GET_LABELS, "", ref error).Split(';');
+            string[] labels = FlexLayer.TerminalProperties(FLX_PROPSCOMMAND.ADMIN_PROPS_GET_LABELS, "", ref error).Split(';');
             extLabels = FlexLayer.TerminalProperties(FLX_PROPSCOMMAND.ADMIN_PROPS_GET_EXT_LABELS, "", ref error).Split(';');
             terminalData = new FlexTerminalData();
             Fill(terminalData, "", labels, FlexLayer.TerminalProperties(FLX_PROPSCOMMAND.ADMIN_PROPS_GET, "", ref error).Split(','));
