@@ -665,7 +665,7 @@ namespace ZALVOTRA
                     else
                     {
                         abort_transaction_selected = 0;
-                        if (!inCardOrServiceRequest) // No current transaction is running
+                        if (!inCardOrServiceRequest || ProcessInput.Join(1000)) // No current transaction is running, or the last one is just past its reply
                         {
                             inCardOrServiceRequest = true;
                             ProcessInput = new Thread(() =>
@@ -1022,7 +1022,7 @@ namespace ZALVOTRA
                     else
                         amt = "      ,00";
                     Logger.DoLog("GetKeyInput: " + amt, PosID);
-                    if (ForceOfflineOn || cr.ForcedCapability.Equals(EnumeratedValues.OFFLINE, StringComparison.OrdinalIgnoreCase))
+                    if (IntegrationType.Equals(INTEGRATIONTYPE.PSAM) && (ForceOfflineOn || cr.ForcedCapability.Equals(EnumeratedValues.OFFLINE, StringComparison.OrdinalIgnoreCase)))
                         cParam.authorizationCode = amt;
                 }
                 else if (data.Contains(@"RequestType=""GetMenu"""))
