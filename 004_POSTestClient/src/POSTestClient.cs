@@ -213,8 +213,9 @@ namespace POSTestClient
         }
 
         /// <summary>
-        /// Sends a card request and returns ZALVOTRA's CardResponse; Abort is sent on the same
-        /// connection while another request runs, and the running request's reply answers it.
+        /// Sends a card request and returns ZALVOTRA's CardResponse; its TransactionID is the time of
+        /// day in milliseconds, for GetPreviousResult. Abort is sent on the same connection while
+        /// another request runs, and the running request's reply answers it.
         /// </summary>
         public string SendCardRequest(CardRequestTypes type, uint amount, string currency, uint cashback, uint vat, MerchantInitiative initiative, bool keyEntered, string barcode)
         {
@@ -224,7 +225,7 @@ namespace POSTestClient
                 Send(new CardRequest { RequestType = "Abort", PosID = PosID, RequestID = requestID.ToString() });
                 return "";
             }
-            CardRequest req = new CardRequest { RequestType = type.ToString().Replace("ScanBarcode", "PrepaidScan"), PosID = PosID, RequestID = requestID.ToString(), TransactionID = requestID.ToString(), TransactionAmount = amount.ToString(), CashbackAmount = cashback.ToString(), VatAmount = vat.ToString(), TransactionCurrency = currency };
+            CardRequest req = new CardRequest { RequestType = type.ToString().Replace("ScanBarcode", "PrepaidScan"), PosID = PosID, RequestID = requestID.ToString(), TransactionID = ((uint)DateTime.Now.TimeOfDay.TotalMilliseconds).ToString(), TransactionAmount = amount.ToString(), CashbackAmount = cashback.ToString(), VatAmount = vat.ToString(), TransactionCurrency = currency };
             if (initiative == MerchantInitiative.ForcedPin)
                 req.ForcedCVM = "PIN";
             else if (initiative == MerchantInitiative.ForcedSignature || initiative == MerchantInitiative.ForcedOffline)
