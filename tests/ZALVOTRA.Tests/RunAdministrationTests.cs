@@ -34,7 +34,7 @@ public class RunAdministrationTests
     Terminal Driver()
     {
         Pos.StartService();
-        Terminal t = new Terminal(INTEGRATIONTYPE.PSAM, "", false, "ADM");
+        Terminal t = new Terminal(INTEGRATIONTYPE.PSAM, @"none\", false, "ADM");
         foreach(string name in new[] { "Administration", "Properties" })
         {
             FieldInfo field = typeof(Terminal).GetField("flx" + (name == "Properties" ? "TerminalProperties" : name), BindingFlags.NonPublic | BindingFlags.Instance);

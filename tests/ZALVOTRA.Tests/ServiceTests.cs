@@ -98,6 +98,16 @@ public class ServiceTests
     }
 
     [Fact]
+    public void OpenAndCloseTerminalActOnTheNamedTerminalOnly()
+    {
+        Pos.Start("OPEN1", "FOS5", "127.0.0.1", "1", false);
+        string open = Pos.Init("<InitTermRequest RequestType=\"OpenTerminal\" PosID=\"OPEN1\"/>");
+        Assert.Equal(new[] { "OpenTerminal", "Success" }, new[] { Pos.Attribute("RequestType", open), Pos.Attribute("OverallResult", open) });
+        Assert.Equal("Success", Pos.Attribute("OverallResult", Pos.Init("<InitTermRequest RequestType=\"CloseTerminal\" PosID=\"OPEN1\"/>")));
+        Assert.Equal("Failure", Pos.Attribute("OverallResult", Pos.Init("<InitTermRequest RequestType=\"OpenTerminal\" PosID=\"NONE\"/>")));
+    }
+
+    [Fact]
     public void MissingRs232PortSendsAnSnmpTrap()
     {
         using(UdpClient receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 162)))
