@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+[assembly: TestFramework("Kernel32Preload", "ZALVOTRA.Tests")]
+
+/// <summary>
+/// xunit runs a shadow copy of ZALVOTRA.exe, away from the kernel32 stand-in (libkernel32.so) copied
+/// beside it, and Mono remembers a failed load. Loaded from the output folder before any test
+/// (RTLD_NOW | RTLD_GLOBAL), the stand-in is what ZALVOTRA.exe.config's dllmap finds by its name.
+/// </summary>
+public class Kernel32Preload : XunitTestFramework
+{
+    [DllImport("libdl.so.2")]
+    static extern IntPtr dlopen(string file, int mode);
+
+    public Kernel32Preload(IMessageSink messageSink) : base(messageSink)
+    {
+        dlopen(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libkernel32.so"), 0x102);
+    }
+}
+
+/// <summary>
+/// ZALVOTRA's PSAM integration as a POS on loopback sees it, running on the flxdrv stand-in
+/// (stubs/flxdrv, copied beside ZALVOTRA.exe as flxdrv.dll) through the kernel32 stand-in.
+/// </summary>
+public class PsamTests
+{
+    static Pos Login(string posID)
+    {
+        Pos pos = Pos.Start(posID, "PSAM", "127.0.0.1", "9100", false);
+        ZALVOTRA.CardResponse cr = ZALVOTRA.TerminalManager.findTerminal(posID).cr;
+        cr.Asw1Asw2InCardResponse = cr.CardCircuitInCardResponse = cr.StanInCardResponse = true;
+        Assert.Equal("Success", Pos.Attribute("OverallResult", Send(pos, "<ServiceRequest RequestType=\"Login\" PosID=\"" + posID + "\" RequestID=\"1\"/>")));
+        return pos;
+    }
+
+    /// <summary>ZALVOTRA takes a new request only a moment after it answered the last one.</summary>
+    static string Send(Pos pos, string request)
+    {
+        Thread.Sleep(300);
+        return pos.Send(request);
+    }
+
+    static string Card(string posID, string type, uint amount, string extra)
+    {
+        return "<CardRequest RequestType=\"" + type + "\" PosID=\"" + posID + "\" RequestID=\"2\" TransactionID=\"1\"><TransactionAmount>" + amount +
+            "</TransactionAmount><TransactionCurrency>DKK</TransactionCurrency>" + extra + "</CardRequest>";
+    }
+
+    static string Admin(string posID, int command, string parameters)
+    {
+        return "<ServiceRequest RequestType=\"AdminFunction\" PosID=\"" + posID + "\" RequestID=\"3\"><AdminCommand>" + command + "</AdminCommand>" + parameters + "</ServiceRequest>";
+    }
+
+    [Fact]
+    public void SignaturePaymentRunsThroughTheDriverAndAsksThePos()
+    {
+        Pos pos = Login("PSAM1");
+        pos.Answer = type => type == "GetConfirmation" ? "Y" : "";
+
+        string response = Send(pos, Card("PSAM1", "Payment", 12500, "<ForcedCVM>SIGNATURE</ForcedCVM>"));
+
+        Assert.Equal("Success", Pos.Attribute("OverallResult", response));
+        Assert.Equal("DANKORT", Pos.Element("CardCircuit", response));
+        Assert.Equal("1", Pos.Element("Stan", response));
+        Assert.Contains("Signatur korrekt?", pos.Requests("GetConfirmation")[0]);
+        Assert.Contains(pos.Requests("Print"), r => r.Contains("BELØB DKK 125,00"));
+        Assert.Contains(pos.Requests("Display"), r => r.Contains("Godkendt"));
+    }
+
+    [Fact]
+    public void AdministrationHandsItsParametersToTheDriver()
+    {
+        Pos pos = Login("PSAM2");
+
+        string set = Send(pos, Admin("PSAM2", 45, "<Parameter1>10.1.2.3</Parameter1><Parameter2>255.255.255.0</Parameter2><Parameter3>10.1.2.1</Parameter3>" +
+            "<Parameter4></Parameter4><Parameter5></Parameter5><Parameter6></Parameter6>"));
+        string get = Send(pos, Admin("PSAM2", 44, ""));
+
+        Assert.Equal("Success", Pos.Attribute("OverallResult", set));
+        Assert.Equal("Success", Pos.Attribute("OverallResult", get));
+        Assert.Contains("IP 10.1.2.3", pos.Requests("Print")[1]);
+    }
+
+    [Fact]
+    public void DriverFailuresAnswerFailureWithTheDriverError()
+    {
+        Pos pos = Login("PSAM3");
+
+        string declined = Send(pos, Card("PSAM3", "Payment", 1051, ""));
+        string badBatch = Send(pos, Admin("PSAM3", 38, "<Parameter1>DKK</Parameter1><Parameter2>x</Parameter2>"));
+
+        Assert.Equal("Failure", Pos.Attribute("OverallResult", declined));
+        Assert.Equal("1051", Pos.Attribute("Asw1Asw2", declined));
+        Assert.Equal("Failure", Pos.Attribute("OverallResult", badBatch));
+        Assert.Equal("1", Pos.Attribute("SubCode", badBatch));
+        Assert.Equal("2001", Pos.Attribute("Asw1Asw2", badBatch));
+    }
+
+    [Fact]
+    public void AbortDuringPsamPaymentStopsTheDriver()
+    {
+        Pos pos = Login("PSAM4");
+        Thread.Sleep(300);
+        pos.SendOnly(Card("PSAM4", "Payment", 5000, ""));
+        Thread.Sleep(700);
+        pos.SendOnly("<CardRequest RequestType=\"Abort\" PosID=\"PSAM4\" RequestID=\"4\"/>");
+
+        string response = pos.Receive();
+
+        Assert.Equal("Aborted", Pos.Attribute("OverallResult", response));
+        Assert.Equal("1001", Pos.Attribute("Asw1Asw2", response));
+    }
+}
