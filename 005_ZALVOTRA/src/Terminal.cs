@@ -1291,6 +1291,10 @@ namespace ZALVOTRA
                 GetPreviousResult(sr.TransactionID, sr);
                 FOS5ReceiptPrinted = true;
             }
+            else
+            {
+                processAdminToolRequest(inputXML);
+            }
         }
 
         public void DoLogoffLoop()
