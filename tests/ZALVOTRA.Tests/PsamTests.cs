@@ -1,28 +1,7 @@
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Xunit;
-using Xunit.Abstractions;
-using Xunit.Sdk;
-
-[assembly: TestFramework("Kernel32Preload", "ZALVOTRA.Tests")]
-
-/// <summary>
-/// xunit runs a shadow copy of ZALVOTRA.exe, away from the kernel32 stand-in (libkernel32.so) copied
-/// beside it, and Mono remembers a failed load. Loaded from the output folder before any test
-/// (RTLD_NOW | RTLD_GLOBAL), the stand-in is what ZALVOTRA.exe.config's dllmap finds by its name.
-/// </summary>
-public class Kernel32Preload : XunitTestFramework
-{
-    [DllImport("libdl.so.2")]
-    static extern IntPtr dlopen(string file, int mode);
-
-    public Kernel32Preload(IMessageSink messageSink) : base(messageSink)
-    {
-        dlopen(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libkernel32.so"), 0x102);
-    }
-}
 
 /// <summary>
 /// ZALVOTRA's PSAM integration as a POS on loopback sees it, running on the flxdrv stand-in
