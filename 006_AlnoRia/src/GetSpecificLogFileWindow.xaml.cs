@@ -41,6 +41,8 @@ namespace AlnoRia
 
         private void HandleClick(object sender, MouseButtonEventArgs e)
         {
+            // The main window fetches the file through its selected terminal and shows it.
+            ((MainWindow)Application.Current.MainWindow).ShowLogFile((string)((ListBoxItem)sender).Content);
         }
    }
 }
