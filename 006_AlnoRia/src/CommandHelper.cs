@@ -4,6 +4,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Windows;
 
 namespace AlnoRia
@@ -23,33 +24,45 @@ namespace AlnoRia
         /// <summary>
         /// Sends one request in UTF-8 on its own connection and returns ZALVOTRA's ISO-8859-15
         /// reply without its length prefix. The prefix gives the reply's length plus 4 in four
-        /// digits, or more digits for a longer reply.
+        /// digits, or more digits for a longer reply. ZALVOTRA restarts a terminal's listener when
+        /// a client leaves, so a connection made in that moment is refused or reset before any
+        /// reply: the request is then sent again.
         /// </summary>
         internal string SendRequest(string serverIP, int port, string request)
         {
-            using (TcpClient client = new TcpClient(serverIP, port))
+            for (int attempt = 1; ; attempt++)
             {
-                NetworkStream stream = client.GetStream();
-                byte[] data = Encoding.UTF8.GetBytes(request);
-                stream.Write(data, 0, data.Length);
-
                 string prefix = "";
-                int next;
-                while ((next = stream.ReadByte()) != '<')
+                try
                 {
-                    if (next == -1)
-                        throw new IOException("ZALVOTRA closed the connection without a reply");
-                    prefix += (char)next;
+                    using (TcpClient client = new TcpClient(serverIP, port))
+                    {
+                        NetworkStream stream = client.GetStream();
+                        byte[] data = Encoding.UTF8.GetBytes(request);
+                        stream.Write(data, 0, data.Length);
+
+                        int next;
+                        while ((next = stream.ReadByte()) != '<')
+                        {
+                            if (next == -1)
+                                throw new IOException("ZALVOTRA closed the connection without a reply");
+                            prefix += (char)next;
+                        }
+                        byte[] reply = new byte[Convert.ToInt32(prefix) - 4];
+                        reply[0] = (byte)'<';
+                        for (int read = 1, n; read < reply.Length; read += n)
+                        {
+                            n = stream.Read(reply, read, reply.Length - read);
+                            if (n == 0)
+                                throw new IOException("ZALVOTRA closed the connection in the middle of its reply");
+                        }
+                        return Encoding.GetEncoding("ISO-8859-15").GetString(reply);
+                    }
                 }
-                byte[] reply = new byte[Convert.ToInt32(prefix) - 4];
-                reply[0] = (byte)'<';
-                for (int read = 1, n; read < reply.Length; read += n)
+                catch (Exception e) when ((e is SocketException || e is IOException) && prefix == "" && attempt < 10)
                 {
-                    n = stream.Read(reply, read, reply.Length - read);
-                    if (n == 0)
-                        throw new IOException("ZALVOTRA closed the connection in the middle of its reply");
+                    Thread.Sleep(100);
                 }
-                return Encoding.GetEncoding("ISO-8859-15").GetString(reply);
             }
         }
 
