@@ -22,12 +22,12 @@ namespace AlnoRia
         public MainWindow()
         {
             InitializeComponent();
+            PageTabs.SelectedIndex = (int)Pages.ActiveTerminals;
             foreach (Languages language in Enum.GetValues(typeof(Languages)))
             {
                 LanguageBox.Items.Add(language);
             }
             LanguageBox.SelectedItem = Languages.DK;
-            PageTabs.SelectedIndex = (int)Pages.ActiveTerminals;
         }
 
         private void ShowInfo(string text)
