@@ -855,8 +855,8 @@ namespace ZALVOTRA
                             Byte[] data = new Byte[socket.ReceiveBufferSize];
                             Int32 bytes = socket.Receive(data);
                             if (bytes > 0)
-                                recv += Encoding.UTF8.GetString(data);
-                            if (bytes < socket.ReceiveBufferSize) //check receive buffer for extended data, exit if empty
+                                recv += Encoding.UTF8.GetString(data, 0, bytes);
+                            if (bytes == 0 || bytes < socket.ReceiveBufferSize && !socket.Poll(100000, SelectMode.SelectRead)) //exit when no more data arrives within 100 ms
                                 break;
                         }
 

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Threading;
 using Xunit;
 
@@ -107,7 +109,8 @@ namespace AlnoRia.Tests
         {
             ActiveTerminal terminal = terminals.Value[0];
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, "ZALVOTRA 2");
+            string content = string.Concat(Enumerable.Repeat("ZALVOTRA 2\n", 20000)); // larger than one socket read
+            File.WriteAllText(file, content);
             DateTime start = new DateTime(2026, 12, 18, 7, 0, 0);
 
             string set = helper.SetUpdateFlag(Server, terminal, true, start, start.AddHours(16), file, "");
@@ -119,8 +122,8 @@ namespace AlnoRia.Tests
             Assert.Equal("Y", ParseHelper.ReadXMLValue("DoUpdate", flag));
             Assert.Equal(start, DateTime.Parse(ParseHelper.ReadXMLValue("UpdateIntervalStart", flag)));
             Assert.Equal(start.AddHours(16), DateTime.Parse(ParseHelper.ReadXMLValue("UpdateIntervalEnd", flag)));
-            Assert.Equal("491F5B8704EA6111537F63DAC8F49731239591CC56D73E5F02C8B9B6A3DED4DF", ParseHelper.ReadXMLValue("ZALVOTRAHash", update));
-            Assert.Equal("ZALVOTRA 2", System.Text.Encoding.ASCII.GetString(Convert.FromBase64String(ParseHelper.ReadXMLValue("ZALVOTRAFile", update))));
+            Assert.Equal(BitConverter.ToString(SHA256.Create().ComputeHash(System.Text.Encoding.ASCII.GetBytes(content))).Replace("-", ""), ParseHelper.ReadXMLValue("ZALVOTRAHash", update));
+            Assert.Equal(content, System.Text.Encoding.ASCII.GetString(Convert.FromBase64String(ParseHelper.ReadXMLValue("ZALVOTRAFile", update))));
             Assert.Equal("", ParseHelper.ReadXMLValue("DLLHash", update));
         }
     }
