@@ -278,10 +278,16 @@ namespace POSTestClient
                 {
                     NetworkStream stream = device.GetStream();
                     string request;
-                    while ((request = ReadPrefixed(stream)) != null)
+                    try
                     {
-                        byte[] reply = ToXml(AnswerDeviceRequest(request));
-                        stream.Write(reply, 0, reply.Length);
+                        while ((request = ReadPrefixed(stream)) != null)
+                        {
+                            byte[] reply = ToXml(AnswerDeviceRequest(request));
+                            stream.Write(reply, 0, reply.Length);
+                        }
+                    }
+                    catch (IOException) // ZALVOTRA closed the connection before the answer
+                    {
                     }
                 }
             }

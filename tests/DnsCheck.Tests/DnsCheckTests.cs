@@ -7,20 +7,28 @@ namespace DnsCheck.Tests
 {
     public class DnsCheckTests
     {
-        static int CheckOneDNS(string host, string expected)
+        // CheckOneDNS's result and the line it prints.
+        static string CheckOneDNS(string host, string expected, out int result)
         {
             MethodInfo m = typeof(Program).GetMethod("CheckOneDNS", BindingFlags.NonPublic | BindingFlags.Static);
-            return (int)m.Invoke(null, new object[] { host, expected });
+            System.IO.TextWriter stdout = Console.Out;
+            System.IO.StringWriter line = new System.IO.StringWriter();
+            Console.SetOut(line);
+            try { result = (int)m.Invoke(null, new object[] { host, expected }); }
+            finally { Console.SetOut(stdout); }
+            return line.ToString();
         }
 
         [Fact]
         public void DnsCheck_TakesExpectedAddressFromSettingElseFromCode()
         {
-            // App.config: localhost = 127.0.0.1, so the literal passed in is not used.
-            Assert.Equal(0, CheckOneDNS("localhost", "203.0.113.10"));
+            int result;
+            // App.config: localhost = 203.0.113.99, so the literal passed in is not used.
+            Assert.Contains("lookup DNS IP:203.0.113.99,", CheckOneDNS("localhost", "203.0.113.10", out result));
+            Assert.Equal(2, result);
             // No setting for this name: the literal passed in stays the expected address.
-            Assert.Equal(0, CheckOneDNS("127.0.0.1", "127.0.0.1"));
-            Assert.Equal(2, CheckOneDNS("127.0.0.1", "203.0.113.10"));
+            Assert.Contains("lookup DNS IP:203.0.113.10,", CheckOneDNS("127.0.0.1", "203.0.113.10", out result));
+            Assert.Equal(2, result);
         }
 
         // The time response as Main parses it: container from offset 4, then the APACS message.
