@@ -73,8 +73,6 @@ namespace PointTerminal
         internal delegate void PcbGetTokenDelegate(int tokenLength, ref IntPtr tokenData, [MarshalAs(UnmanagedType.BStr)] string tokenID, ref FLX_RECEIPT_CALLBACK_RETURN_VALUE rc);
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         internal delegate void PcbPutTokenDelegate(ref int tokenLength, ref IntPtr tokenData);
-        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-        internal delegate void CardSwipeDelegate(int status);
 
         // Registered delegates are kept here so the collector never frees one the driver calls.
         private static readonly List<Delegate> callbacks = new List<Delegate>();

@@ -217,6 +217,8 @@ namespace PointTerminal
         public void ForcePrint()
         {
             Flush(true);
+            // Outside a driver job the printed text is not part of the next job's receipt.
+            if (busy == 0) lock (receipt) { receipt.Clear(); printed = 0; }
         }
 
         private void Flush(bool immediately)
@@ -228,15 +230,23 @@ namespace PointTerminal
             }
         }
 
+        // A printer fault is traced; it does not change the result of the driver's job.
         private void Print(string text, bool immediately)
         {
             text = printHeader + text + printFooter;
-            if (printType == PRINT_TYPE.SCREEN)
-                GetReceiptPrintImmediately?.Invoke(this, new ReceiptStrImmediately { Receipt = text, PrintImmediately = immediately });
-            else if (printType == PRINT_TYPE.WINDOWS)
-                PrintWindows(text);
-            else
-                File.AppendAllText(printer, text + "\n", Latin9);
+            try
+            {
+                if (printType == PRINT_TYPE.SCREEN)
+                    GetReceiptPrintImmediately?.Invoke(this, new ReceiptStrImmediately { Receipt = text, PrintImmediately = immediately });
+                else if (printType == PRINT_TYPE.WINDOWS)
+                    PrintWindows(text);
+                else
+                    File.AppendAllText(printer, text + "\n", Latin9);
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine("PointTerminal: " + e);
+            }
         }
 
         private void PrintWindows(string text)
@@ -688,7 +698,7 @@ namespace PointTerminal
             w.CurrentlyInTransaction = false;
             w.AllowDisplayStateChange = true;
             w.SetState(DISPLAY_STATE.MESSAGE);
-            new Thread(() => w.HideAfter(3000)) { IsBackground = true }.Start();
+            new Thread(() => { Thread.Sleep(3000); if (busy == 0) w.HideAfter(0); }) { IsBackground = true }.Start();
         }
 
         // A failed load leaves the window open with "Prøv igen" and "Stop".

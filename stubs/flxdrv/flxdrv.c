@@ -579,8 +579,15 @@ EXPORT(int, flx_card_transaction, "_flxCardTransactionVB_24", (int transtype, un
     if (err == 0 && offline) {
         int rc = 0;
         BSTR code = bstr("      ,00");
-        if (cb[CB_STOPLIST - 100])
-            ((cb_pbstr_pint)cb[CB_STOPLIST - 100])(&code, &rc);
+        /* Polled, as the signature: rc 0 is "not answered yet". */
+        for (i = 0; i < 600 && rc == 0 && !abort_wanted(); i++) {
+            if (cb[CB_STOPLIST - 100])
+                ((cb_pbstr_pint)cb[CB_STOPLIST - 100])(&code, &rc);
+            else
+                rc = 1;
+            if (rc == 0)
+                usleep(100000);
+        }
         bstr_to_ascii(code, code_text, sizeof code_text);
         bstr_free(code);
         if (rc == 1 && strncmp(code_text, "      ", 6) != 0 && strlen(code_text) >= 6 && strstr(code_text, ",80") == NULL)
