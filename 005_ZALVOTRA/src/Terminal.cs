@@ -1976,7 +1976,7 @@ namespace ZALVOTRA
             if (answer == "")
                 ThreadTestCase.vSendCancel();
             else
-                ThreadTestCase.vSendYesNoSelectionResult(answer == "Y");
+                ThreadTestCase.vSendYesNoSelectionResult(answer.Equals("Y", StringComparison.OrdinalIgnoreCase));
         }
 
         void vTextInput(string text)

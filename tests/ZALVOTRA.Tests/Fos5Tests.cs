@@ -88,6 +88,7 @@ public class Fos5Tests : IClassFixture<Fos5Terminal>
         pos.Answer = type => "3";
         pos.DeviceRequests.Clear();
         Assert.Equal("Success", Pos.Attribute("OverallResult", pos.Send(Service("F5ADM", "AdminMenu", ""))));
+        Assert.Contains("<TextLine Command=\"1\" Description=\"End of day\">Afstemning</TextLine>", Assert.Single(pos.Requests("GetMenu")));
         Assert.Contains(pos.Requests("Print"), r => r.Contains(">PROGRAMINFORMATION<"));
     }
 

@@ -73,6 +73,7 @@ class Pos
             try
             {
                 pos.requestStream = new TcpClient("127.0.0.1", pos.RequestPort).GetStream();
+                pos.requestStream.ReadTimeout = 60000; // a reply that never comes fails the test
             }
             catch(SocketException) when(i < 50)
             {

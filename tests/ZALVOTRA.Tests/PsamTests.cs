@@ -14,15 +14,8 @@ public class PsamTests
         Pos pos = Pos.Start(posID, "PSAM", "127.0.0.1", "9100", false);
         ZALVOTRA.CardResponse cr = ZALVOTRA.TerminalManager.findTerminal(posID).cr;
         cr.Asw1Asw2InCardResponse = cr.CardCircuitInCardResponse = cr.StanInCardResponse = true;
-        Assert.Equal("Success", Pos.Attribute("OverallResult", Send(pos, "<ServiceRequest RequestType=\"Login\" PosID=\"" + posID + "\" RequestID=\"1\"/>")));
+        Assert.Equal("Success", Pos.Attribute("OverallResult", pos.Send("<ServiceRequest RequestType=\"Login\" PosID=\"" + posID + "\" RequestID=\"1\"/>")));
         return pos;
-    }
-
-    /// <summary>ZALVOTRA takes a new request only a moment after it answered the last one.</summary>
-    static string Send(Pos pos, string request)
-    {
-        Thread.Sleep(300);
-        return pos.Send(request);
     }
 
     static string Card(string posID, string type, uint amount, string extra)
@@ -42,7 +35,7 @@ public class PsamTests
         Pos pos = Login("PSAM1");
         pos.Answer = type => type == "GetConfirmation" ? "Y" : "";
 
-        string response = Send(pos, Card("PSAM1", "Payment", 12500, "<ForcedCVM>SIGNATURE</ForcedCVM>"));
+        string response = pos.Send(Card("PSAM1", "Payment", 12500, "<ForcedCVM>SIGNATURE</ForcedCVM>"));
 
         Assert.Equal("Success", Pos.Attribute("OverallResult", response));
         Assert.Equal("DANKORT", Pos.Element("CardCircuit", response));
@@ -57,9 +50,9 @@ public class PsamTests
     {
         Pos pos = Login("PSAM2");
 
-        string set = Send(pos, Admin("PSAM2", 45, "<Parameter1>10.1.2.3</Parameter1><Parameter2>255.255.255.0</Parameter2><Parameter3>10.1.2.1</Parameter3>" +
+        string set = pos.Send(Admin("PSAM2", 45, "<Parameter1>10.1.2.3</Parameter1><Parameter2>255.255.255.0</Parameter2><Parameter3>10.1.2.1</Parameter3>" +
             "<Parameter4></Parameter4><Parameter5></Parameter5><Parameter6></Parameter6>"));
-        string get = Send(pos, Admin("PSAM2", 44, ""));
+        string get = pos.Send(Admin("PSAM2", 44, ""));
 
         Assert.Equal("Success", Pos.Attribute("OverallResult", set));
         Assert.Equal("Success", Pos.Attribute("OverallResult", get));
@@ -71,8 +64,8 @@ public class PsamTests
     {
         Pos pos = Login("PSAM3");
 
-        string declined = Send(pos, Card("PSAM3", "Payment", 1051, ""));
-        string badBatch = Send(pos, Admin("PSAM3", 38, "<Parameter1>DKK</Parameter1><Parameter2>x</Parameter2>"));
+        string declined = pos.Send(Card("PSAM3", "Payment", 1051, ""));
+        string badBatch = pos.Send(Admin("PSAM3", 38, "<Parameter1>DKK</Parameter1><Parameter2>x</Parameter2>"));
 
         Assert.Equal("Failure", Pos.Attribute("OverallResult", declined));
         Assert.Equal("1051", Pos.Attribute("Asw1Asw2", declined));
@@ -85,7 +78,6 @@ public class PsamTests
     public void AbortDuringPsamPaymentStopsTheDriver()
     {
         Pos pos = Login("PSAM4");
-        Thread.Sleep(300);
         pos.SendOnly(Card("PSAM4", "Payment", 5000, ""));
         Thread.Sleep(700);
         pos.SendOnly("<CardRequest RequestType=\"Abort\" PosID=\"PSAM4\" RequestID=\"4\"/>");

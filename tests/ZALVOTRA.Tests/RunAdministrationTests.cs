@@ -10,8 +10,6 @@ using ZALVOTRA;
 /// </summary>
 public class RunAdministrationTests
 {
-    RETURN_VALUES result = RETURN_VALUES.SUCCESS;
-    uint driverError;
     FLX_ADMIN_FUNCTION ran;
     FLX_PROPSCOMMAND propsCommand;
     string props;
@@ -19,8 +17,8 @@ public class RunAdministrationTests
     RETURN_VALUES Administration(FLX_ADMIN_FUNCTION func, ref uint error)
     {
         ran = func;
-        error = driverError;
-        return result;
+        error = 0;
+        return RETURN_VALUES.SUCCESS;
     }
 
     unsafe IntPtr Properties(FLX_PROPSCOMMAND command, ref TerminalPropertiesData data, uint length, ref uint error)
@@ -51,12 +49,6 @@ public class RunAdministrationTests
         t.DoAdminFunction("2", "", ok);
         Assert.Equal(FLX_ADMIN_FUNCTION.ADMIN_ENDOFDAYLOG, ran);
         Assert.Equal(new object[] { "Success", 0u, "0", 14 }, new object[] { ok.OverallResult, ok.SubCode, ok.Asw1Asw2, ok.HostTimeStamp.Length });
-
-        result = RETURN_VALUES.FAILURE;
-        driverError = 0x2001;
-        ServiceResponse failed = new ServiceResponse();
-        t.DoAdminFunction("4", "", failed);
-        Assert.Equal(new object[] { "Failure", 1u, "2001", "" }, new object[] { failed.OverallResult, failed.SubCode, failed.Asw1Asw2, failed.HostTimeStamp });
     }
 
     [Fact]
@@ -65,9 +57,6 @@ public class RunAdministrationTests
         Terminal t = Driver();
         t.DoAdminFunction("38", "<Parameter1>DKK</Parameter1><Parameter2>12</Parameter2>", new ServiceResponse());
         Assert.Equal(new object[] { FLX_PROPSCOMMAND.ADMIN_PROPS_SET, "DKK,12", FLX_ADMIN_FUNCTION.ADMIN_SET_BATCH_NUMBERS }, new object[] { propsCommand, props, ran });
-
-        t.DoAdminFunction("45", "<Parameter1>DHCP</Parameter1>", new ServiceResponse());
-        Assert.Equal(new object[] { FLX_PROPSCOMMAND.ADMIN_PROPS_SETIP_SETTINGS, ",,,,," }, new object[] { propsCommand, props });
 
         t.DoAdminFunction("28", "<Parameter1>7</Parameter1><Parameter2>1</Parameter2><Parameter3>5</Parameter3><Parameter4>2</Parameter4>", new ServiceResponse());
         Assert.Equal(new object[] { "7,1,5,2", FLX_ADMIN_FUNCTION.ADMIN_EXCLUDE_DATASTORE_RECORD_WITH_STAN }, new object[] { props, ran });

@@ -56,26 +56,15 @@ public class ServiceTests
     public void GetPreviousResultReturnsTheEarlierResponseWithItsTransactionID()
     {
         Pos pos = Pos.Start("NTO4", "FOS5", "127.0.0.1", "1", true);
-        pos.Send(Payment("NTO4", "401401", 4200));
+        string id = DateTime.Now.ToString("HHmmssfff"); // each run its own: the earlier requests are sent again
+        pos.Send(Payment("NTO4", id, 4200));
         Thread.Sleep(1000);
 
-        string response = pos.Send("<ServiceRequest RequestType=\"GetPreviousResult\" PosID=\"NTO4\" RequestID=\"2\" TransactionID=\"401401\"/>");
+        string response = pos.Send("<ServiceRequest RequestType=\"GetPreviousResult\" PosID=\"NTO4\" RequestID=\"2\" TransactionID=\"" + id + "\"/>");
 
-        Assert.Equal("401401", Pos.Attribute("TransactionID", response));
+        Assert.Equal(id, Pos.Attribute("TransactionID", response));
         Assert.Equal("Success", Pos.Attribute("OverallResult", response));
         Assert.Contains("<TransactionAmount>4200</TransactionAmount>", response);
-    }
-
-    [Fact]
-    public void AdminMenuListsAdminFunctionsOfTheDefaultLanguage()
-    {
-        Pos pos = Pos.Start("NTO5", "FOS5", "127.0.0.1", "1", true);
-        pos.Answer = type => "0";
-
-        string response = pos.Send("<ServiceRequest RequestType=\"AdminMenu\" PosID=\"NTO5\" RequestID=\"1\"/>");
-
-        Assert.Equal("AdminMenu", Pos.Attribute("RequestType", response));
-        Assert.Contains("<TextLine Command=\"1\" Description=\"End of day\">Afstemning</TextLine>", Assert.Single(pos.Requests("GetMenu")));
     }
 
     [Fact]
