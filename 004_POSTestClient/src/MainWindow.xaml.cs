@@ -31,13 +31,17 @@ namespace POSTestClient
         private void buttonInitialize_Click(object sender, RoutedEventArgs e)
         {
             client.ServerAddress = textServerAddress.Text;
-            client.InitPort = Convert.ToInt32(textInitPort.Text);
+            string initPort = textInitPort.Text;
             client.PosID = textPosID.Text;
             ComType comType = (ComType)comboComType.SelectedItem;
             IntegrationType integrationType = (IntegrationType)comboIntegrationType.SelectedItem;
             string address = textComPortOrIPAddress.Text, port = textBaudrateOrTcpipPort.Text;
             bool networkTestOnly = checkNetworkTestOnly.IsChecked == true;
-            Run(() => client.Initialize(comType, address, port, integrationType, networkTestOnly));
+            Run(() =>
+            {
+                client.InitPort = Convert.ToInt32(initPort);
+                return client.Initialize(comType, address, port, integrationType, networkTestOnly);
+            });
         }
 
         private void buttonCardRequest_Click(object sender, RoutedEventArgs e)
@@ -52,11 +56,11 @@ namespace POSTestClient
 
         private void SendCardRequest(CardRequestTypes type)
         {
-            uint amount = Convert.ToUInt32(textAmount.Text), cashback = Convert.ToUInt32(textCashback.Text), vat = Convert.ToUInt32(textVat.Text);
+            string amount = textAmount.Text, cashback = textCashback.Text, vat = textVat.Text;
             string currency = textCurrency.Text, barcode = textBarcode.Text;
             MerchantInitiative initiative = (MerchantInitiative)comboMerchantInitiative.SelectedItem;
             bool keyEntered = checkKeyEntered.IsChecked == true;
-            Run(() => client.SendCardRequest(type, amount, currency, cashback, vat, initiative, keyEntered, barcode));
+            Run(() => client.SendCardRequest(type, Convert.ToUInt32(amount), currency, Convert.ToUInt32(cashback), Convert.ToUInt32(vat), initiative, keyEntered, barcode));
         }
 
         private void buttonServiceRequest_Click(object sender, RoutedEventArgs e)

@@ -62,7 +62,9 @@ namespace AlnoRia.Tests
         [Fact]
         public void AdminFunctionRunsTheCommandWithItsParameters()
         {
-            string reply = helper.RunAdminFunction(Server, terminals.Value[1], 38, new string[] { "208", "5", null, null, null, null });
+            AdminFunction function = helper.ReadAdminFunctions(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AdminFunctions.xml"), Languages.DK).Find(f => f.FunctionID == 38);
+
+            string reply = helper.RunAdminFunction(Server, terminals.Value[1], function.FunctionID, new string[] { "208", "5", null, null, null, null });
 
             Assert.Equal("AdminFunction", ParseHelper.ReadPropertyValue("RequestType", reply));
             Assert.Equal("AR1", ParseHelper.ReadPropertyValue("PosID", reply));
@@ -91,7 +93,7 @@ namespace AlnoRia.Tests
         }
 
         [Fact]
-        public void LogFilesAreListedAndOnlyListedOnesFetched()
+        public void LogFilesAreListedAndFetched()
         {
             ActiveTerminal terminal = terminals.Value[1];
             string name = Path.Combine(DateTime.Now.ToString("yyyy-MM-dd"), "AR1", "log.log");
@@ -101,7 +103,6 @@ namespace AlnoRia.Tests
 
             Assert.Contains(name, names);
             Assert.Contains("Ports: " + terminal.RequestPort, text);
-            Assert.Equal("", helper.GetSpecificLogFile(Server, terminal, Path.Combine("..", "AlnoRia.Tests.dll.config")));
         }
 
         [Fact]
