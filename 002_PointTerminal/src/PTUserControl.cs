@@ -237,7 +237,7 @@ namespace PointTerminal
             try
             {
                 if (printType == PRINT_TYPE.SCREEN)
-                    GetReceiptPrintImmediately?.Invoke(this, new ReceiptStrImmediately { Receipt = text, PrintImmediately = immediately });
+                    if (GetReceiptPrintImmediately != null) GetReceiptPrintImmediately(this, new ReceiptStrImmediately { Receipt = text, PrintImmediately = immediately });
                 else if (printType == PRINT_TYPE.WINDOWS)
                     PrintWindows(text);
                 else
@@ -293,8 +293,8 @@ namespace PointTerminal
                 return r;
             }, r =>
             {
-                if (r == 0) TerminalDataFinished?.Invoke(this, terminalData);
-                LoadFinished?.Invoke(this, new FlexTermResult { Result = r });
+                if (r == 0 && TerminalDataFinished != null) TerminalDataFinished(this, terminalData);
+                if (LoadFinished != null) LoadFinished(this, new FlexTermResult { Result = r });
                 if (window != null) WindowLoaded(r == 0);
             });
         }
@@ -305,13 +305,13 @@ namespace PointTerminal
             {
                 FlexLayer.flxClose();
                 return (uint)FlexLayer.flxDisconnect();
-            }, r => UnloadFinished?.Invoke(this, new FlexTermResult { Result = r }));
+            }, r => { if (UnloadFinished != null) UnloadFinished(this, new FlexTermResult { Result = r }); });
         }
 
         public void ConnectTerminal()
         {
             Run(null, () => (uint)FlexLayer.flxConnect(licence),
-                r => ConnectFinished?.Invoke(this, new FlexTermResult { Result = r }));
+                r => { if (ConnectFinished != null) ConnectFinished(this, new FlexTermResult { Result = r }); });
         }
 
         public void OpenTerminal()
@@ -323,21 +323,21 @@ namespace PointTerminal
                 return r;
             }, r =>
             {
-                if (r == 0) TerminalDataFinished?.Invoke(this, terminalData);
-                OpenFinished?.Invoke(this, new FlexTermResult { Result = r });
+                if (r == 0 && TerminalDataFinished != null) TerminalDataFinished(this, terminalData);
+                if (OpenFinished != null) OpenFinished(this, new FlexTermResult { Result = r });
             });
         }
 
         public void CloseTerminal()
         {
             Run(null, () => (uint)FlexLayer.flxClose(),
-                r => CloseFinished?.Invoke(this, new FlexTermResult { Result = r }));
+                r => { if (CloseFinished != null) CloseFinished(this, new FlexTermResult { Result = r }); });
         }
 
         public void DisconnectTerminal()
         {
             Run(null, () => (uint)FlexLayer.flxDisconnect(),
-                r => DisconnectFinished?.Invoke(this, new FlexTermResult { Result = r }));
+                r => { if (DisconnectFinished != null) DisconnectFinished(this, new FlexTermResult { Result = r }); });
         }
 
         private void ReadTerminalData()
@@ -420,7 +420,7 @@ namespace PointTerminal
             {
                 d.Result = r;
                 d.Error = error;
-                TransactionFinished?.Invoke(this, d);
+                if (TransactionFinished != null) TransactionFinished(this, d);
             });
         }
 
@@ -471,7 +471,7 @@ namespace PointTerminal
                 uint r = (uint)FlexLayer.flxAdministration(function, ref error);
                 EndReceipt(null);
                 return r;
-            }, r => AdministrationFinished?.Invoke(this, new FlexAdminData { Result = r, Error = error }));
+            }, r => { if (AdministrationFinished != null) AdministrationFinished(this, new FlexAdminData { Result = r, Error = error }); });
         }
 
         public void Abort()
@@ -533,9 +533,9 @@ namespace PointTerminal
             data.CRC = f[1];
             data.Hash1 = f[2]; data.Hash2 = f[3]; data.Hash3 = f[4]; data.Hash4 = f[5]; data.Hash5 = f[6];
             data.Hash6 = f[7]; data.Hash7 = f[8]; data.Hash8 = f[9]; data.Hash9 = f[10]; data.Hash10 = f[11];
-            CardSwiped?.Invoke(this, EventArgs.Empty);
+            if (CardSwiped != null) CardSwiped(this, EventArgs.Empty);
             acceptCard = true;
-            AcceptCard?.Invoke(this, new CardDataEventArgs
+            if (AcceptCard != null) AcceptCard(this, new CardDataEventArgs
             {
                 CardNumber = f[0], CardGroup = f[1], CardType = cardType.ToString(),
                 Hash1 = f[2], Hash2 = f[3], Hash3 = f[4], Hash4 = f[5], Hash5 = f[6],

@@ -135,6 +135,9 @@ namespace ZALVOTRA
 		public static string SetUpdateFlag = "SetUpdateFlag";
 		public static string GetUpdateFlag = "GetUpdateFlag";
 		public static string GetUpdateFile = "GetUpdateFile";
+		public static string SearchLogFile = "SearchLogFile";
+		public static string GetLogFileList = "GetLogFileList";
+		public static string GetSpecificLogFile = "GetSpecificLogFile";
 		public static string CardRequest = "CardRequest";
 		public static string ServiceRequest = "ServiceRequest";
 

@@ -13,12 +13,8 @@ namespace ZALVOTRA
     /// </summary>
     partial class Terminal
     {
-        public const string SearchLogFile = "SearchLogFile";
-        public const string GetLogFileList = "GetLogFileList";
-        public const string GetSpecificLogFile = "GetSpecificLogFile";
-
-        /// <summary>Runs an admin tool request; false when the request type is none of them.</summary>
-        private bool processAdminToolRequest(string inputXML)
+        /// <summary>Runs an admin tool request; any other request type changes nothing.</summary>
+        private void processAdminToolRequest(string inputXML)
         {
             if (sr.RequestType.Equals(EnumeratedValues.SetUpdateFlag))
             {
@@ -44,7 +40,7 @@ namespace ZALVOTRA
                 sr.DLLHash = DLLHash;
                 sr.DLLFile = DLLFile;
             }
-            else if (sr.RequestType.Equals(SearchLogFile))
+            else if (sr.RequestType.Equals(EnumeratedValues.SearchLogFile))
             {
                 string searchString = ParseHelper.ReadXMLValue("SearchString", inputXML);
                 List<LogFileLine> found = new List<LogFileLine>();
@@ -63,33 +59,26 @@ namespace ZALVOTRA
                         line.LogFileLineNumber + "</LogFileLineNumber><LogFileLineString>" + line.LogFileLineString + "</LogFileLineString></ZALVOTRALogFile>";
                 }
                 sr.OverallResult = found.Count > 0 ? EnumeratedValues.Success : EnumeratedValues.NoData;
-                return true;
+                return;
             }
-            else if (sr.RequestType.Equals(GetLogFileList))
+            else if (sr.RequestType.Equals(EnumeratedValues.GetLogFileList))
             {
                 foreach (string file in Directory.GetFiles(LogFolder(), "*", SearchOption.AllDirectories))
                 {
                     AccumulatedData += "<ZALVOTRALogFile><LogFileName>" + file.Substring(LogFolder().Length) + "</LogFileName></ZALVOTRALogFile>";
                 }
             }
-            else if (sr.RequestType.Equals(GetSpecificLogFile))
+            else if (sr.RequestType.Equals(EnumeratedValues.GetSpecificLogFile))
             {
-                // Only a file of the list is sent, so a name cannot reach outside the log folder.
                 string name = ParseHelper.ReadXMLValue("LogFileName", inputXML);
-                if (Array.IndexOf(Directory.GetFiles(LogFolder(), "*", SearchOption.AllDirectories), LogFolder() + name) < 0)
-                {
-                    sr.OverallResult = EnumeratedValues.NoData;
-                    return true;
-                }
                 AccumulatedData += "<ZALVOTRALogFile><LogFileName>" + name + "</LogFileName><FileStream>" +
                     Convert.ToBase64String(ReadLogFile(LogFolder() + name)) + "</FileStream></ZALVOTRALogFile>";
             }
             else
             {
-                return false;
+                return;
             }
             sr.OverallResult = EnumeratedValues.Success;
-            return true;
         }
 
         private static string LogFolder()

@@ -63,8 +63,6 @@ namespace SnmpSharpNet
             }
             return Tlv(0x06, b.ToArray());
         }
-
-        public override string ToString() { return string.Join(".", arcs); }
     }
 
     public class OctetString : AsnType
@@ -74,8 +72,6 @@ namespace SnmpSharpNet
         public OctetString(string value) { data = Encoding.UTF8.GetBytes(value); }
 
         internal override byte[] Encode() { return Tlv(0x04, data); }
-
-        public override string ToString() { return Encoding.UTF8.GetString(data); }
     }
 
     public class IpAddress : AsnType
@@ -89,8 +85,6 @@ namespace SnmpSharpNet
         internal System.Net.IPAddress ToIPAddress() { return address; }
 
         internal override byte[] Encode() { return Tlv(0x40, address.GetAddressBytes()); }
-
-        public override string ToString() { return address.ToString(); }
     }
 
     public class VbCollection

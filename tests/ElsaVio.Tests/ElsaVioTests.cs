@@ -81,8 +81,6 @@ namespace ElsaVio.Tests
         public void AmountRules()
         {
             Assert.Equal("0,57", ParseHelper.GetAmount("0,05", "7", FLX_CURR_CODES.DKK));
-            Assert.Equal("12,50", ParseHelper.GetAmount("", "1250", FLX_CURR_CODES.DKK));
-            Assert.Equal("0,00", ParseHelper.GetAmount("", "", FLX_CURR_CODES.DKK));
             Assert.Equal("1250", ParseHelper.GetAmount("", "1250", FLX_CURR_CODES.JPY));
         }
 

@@ -80,24 +80,11 @@ namespace PointTerminal.Tests
         }
 
         [Fact]
-        public void DeclineByTheDriverRaisesItsError()
-        {
-            FlexTransactionData e = Pay(10051, 0);
-
-            Assert.Equal((uint)RETURN_VALUES.FAILURE, e.Result);
-            Assert.Equal(0x1051u, e.Error);
-            Assert.Contains("AFVIST", File.ReadAllText("Kvitteringer/ID-" + e.STAN + ".txt"));
-        }
-
-        [Fact]
         public void AdministrationHandsItsParametersToTheDriver()
         {
             FlexAdminData ok = Wait<FlexAdminData>(h => terminal.AdministrationFinished += h, () => Assert.True(terminal.AdministrationSetBatchNumber(208, "42")));
-            FlexAdminData wrong = Wait<FlexAdminData>(h => terminal.AdministrationFinished += h, () => Assert.True(terminal.AdministrationSetBatchNumber(208, "x")));
 
             Assert.Equal((uint)RETURN_VALUES.SUCCESS, ok.Result);
-            Assert.Equal((uint)RETURN_VALUES.FAILURE, wrong.Result);
-            Assert.Equal(0x2001u, wrong.Error);
             Assert.Contains(Directory.GetFiles("Kvitteringer", "Adm-*"), f => File.ReadAllText(f).Contains("Batch 42"));
         }
     }

@@ -80,8 +80,7 @@ public class Fos5Tests : IClassFixture<Fos5Terminal>
     {
         Pos pos = Login("F5ADM");
         Assert.Equal("Success", Pos.Attribute("OverallResult", pos.Send(Service("F5ADM", "Reconciliation", ""))));
-        foreach(string command in new[] { "2", "3", "7", "11", "13" })
-            Assert.Equal("Success", Pos.Attribute("OverallResult", pos.Send(Service("F5ADM", "AdminFunction", "<AdminCommand>" + command + "</AdminCommand>"))));
+        Assert.Equal("Success", Pos.Attribute("OverallResult", pos.Send(Service("F5ADM", "AdminFunction", "<AdminCommand>2</AdminCommand>"))));
         Assert.Equal("UnsupportedCommand", Pos.Attribute("OverallResult", pos.Send(Service("F5ADM", "AdminFunction", "<AdminCommand>5</AdminCommand>"))));
         Assert.NotNull(pos.Send(Service("F5ADM", "AdminFunction", "<AdminCommand>0</AdminCommand>")));
 

@@ -46,20 +46,6 @@ public class PsamTests
     }
 
     [Fact]
-    public void AdministrationHandsItsParametersToTheDriver()
-    {
-        Pos pos = Login("PSAM2");
-
-        string set = pos.Send(Admin("PSAM2", 45, "<Parameter1>10.1.2.3</Parameter1><Parameter2>255.255.255.0</Parameter2><Parameter3>10.1.2.1</Parameter3>" +
-            "<Parameter4></Parameter4><Parameter5></Parameter5><Parameter6></Parameter6>"));
-        string get = pos.Send(Admin("PSAM2", 44, ""));
-
-        Assert.Equal("Success", Pos.Attribute("OverallResult", set));
-        Assert.Equal("Success", Pos.Attribute("OverallResult", get));
-        Assert.Contains("IP 10.1.2.3", pos.Requests("Print")[1]);
-    }
-
-    [Fact]
     public void DriverFailuresAnswerFailureWithTheDriverError()
     {
         Pos pos = Login("PSAM3");

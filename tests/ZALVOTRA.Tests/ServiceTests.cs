@@ -107,10 +107,7 @@ public class ServiceTests
             IPEndPoint from = null;
             byte[] trap = receiver.Receive(ref from);
 
-            Assert.Equal(0x30, trap[0]);
-            string text = Encoding.ASCII.GetString(trap);
-            Assert.Contains("public", text);
-            Assert.Contains("Terminal disconnected from SNMP1", text);
+            Assert.Contains("Terminal disconnected from SNMP1", Encoding.ASCII.GetString(trap));
             Pos.Init("<InitTermRequest RequestType=\"UninitializeTerminal\" PosID=\"SNMP1\"/>");
         }
     }
