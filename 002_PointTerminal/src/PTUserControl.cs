@@ -237,7 +237,9 @@ namespace PointTerminal
             try
             {
                 if (printType == PRINT_TYPE.SCREEN)
+                {
                     if (GetReceiptPrintImmediately != null) GetReceiptPrintImmediately(this, new ReceiptStrImmediately { Receipt = text, PrintImmediately = immediately });
+                }
                 else if (printType == PRINT_TYPE.WINDOWS)
                     PrintWindows(text);
                 else
