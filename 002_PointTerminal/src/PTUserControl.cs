@@ -436,9 +436,10 @@ namespace PointTerminal
             return Administration(FLX_ADMIN_FUNCTION.ADMIN_SET_BATCH_NUMBERS, FLX_PROPSCOMMAND.ADMIN_PROPS_SET, currency + "," + batch);
         }
 
-        public bool AdministrationExcludeDatastoreWithSTAN(uint p1, uint p2, uint p3, uint p4)
+        // The driver takes "stan,file_id,file_type,psam_sub".
+        public bool AdministrationExcludeDatastoreWithSTAN(uint psamSlot, uint fileId, uint fileType, uint stan)
         {
-            return Administration(FLX_ADMIN_FUNCTION.ADMIN_EXCLUDE_DATASTORE_RECORD_WITH_STAN, FLX_PROPSCOMMAND.ADMIN_PROPS_SET, p1 + "," + p2 + "," + p3 + "," + p4);
+            return Administration(FLX_ADMIN_FUNCTION.ADMIN_EXCLUDE_DATASTORE_RECORD_WITH_STAN, FLX_PROPSCOMMAND.ADMIN_PROPS_SET, stan + "," + fileId + "," + fileType + "," + psamSlot);
         }
 
         public bool AdministrationIPSettingsDHCP()
@@ -557,8 +558,11 @@ namespace PointTerminal
         // The transaction's fields, ';'-separated, named by the driver's extended labels.
         private void GetBinaryReceipt(string text)
         {
-            Fill(data, "Binary", extLabels, text.Split(';'));
+            string[] values = text.Split(';');
+            Fill(data, "Binary", extLabels, values);
             data.DTHR = data.BinaryTransactionTime;
+            int tcc = Array.IndexOf(extLabels, "TCC");
+            if (tcc >= 0 && tcc < values.Length) data.TCC = values[tcc];
         }
 
         private void VerSigConfirm(ref FLX_SIGNATURE rc)

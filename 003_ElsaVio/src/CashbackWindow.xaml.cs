@@ -109,7 +109,7 @@ namespace ElsaVio
             this.Hide();
 
             // Through the main window, so the DEMO limit counts this transaction too.
-            ((MainWindow)Application.Current.MainWindow).DoTransaction();
+            ((MainWindow)Owner).DoTransaction();
 
             this.Close();
         }

@@ -19,6 +19,8 @@ namespace ElsaVio
         public ConfigurationWindow()
         {
             InitializeComponent();
+            // The title-bar X hides the password-group window too, so its button can show it again.
+            PasswordGroups.Closing += (s, e) => { if (IsVisible) { e.Cancel = true; PasswordGroups.Hide(); } };
             Top = ConfigurationParameters.ElsaVioPositionTop;
             Left = ConfigurationParameters.ElsaVioPositionLeft;
 

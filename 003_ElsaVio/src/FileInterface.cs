@@ -103,7 +103,6 @@ namespace ElsaVio
                     return;
                 }
                 Command.AuthCode = command.TryGetValue("AUTHCODE", out value) ? value : "";
-                Command.Password = command.TryGetValue("PASSWORD", out value) ? value : "";
 
                 // The clerk approves with Godkend, so password groups and the DEMO limit apply.
                 Command.PointTerminalUsercontrol.TransactionFinished -= TransactionFinished;
@@ -118,7 +117,6 @@ namespace ElsaVio
             Command.PointTerminalUsercontrol.TransactionFinished -= TransactionFinished;
             Command.ReferenceNumber = 0;
             Command.AuthCode = "";
-            Command.Password = "";
             WriteAnswer(AnswerText(e));
             if (MinimizeWindow != null)
                 MinimizeWindow(null, EventArgs.Empty);
@@ -130,7 +128,7 @@ namespace ElsaVio
                 "ERROR=" + e.Error + "\r\n" +
                 "AMOUNT=" + e.Amount + "\r\n" +
                 "STAN=" + e.STAN + "\r\n" +
-                "AUTHCODE=" + e.AuthCode + "\r\n" +
+                "AUTHCODE=" + e.BinaryAuthorizationCode + "\r\n" +
                 "REFNR=" + e.RefNr + "\r\n";
         }
 

@@ -1721,7 +1721,7 @@ namespace ElsaVio
     #region Cashbak
     private void SetCashBack()
     {
-      CashbackWindow gw = new CashbackWindow();
+      CashbackWindow gw = new CashbackWindow { Owner = this };
       gw.ShowDialog();
       SetAmountText();
     }

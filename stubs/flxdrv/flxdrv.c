@@ -25,12 +25,16 @@
  *   0x1005 signature refused                   0x100C unknown transaction type
  *   0x1006 no open authorisation               0x100D no answer to a prompt (60 s)
  *   0x1007 capture above the authorised amount 0x1051 declined by the issuer (amount ends in ,51)
+ *   0x100E token missing or naming no authorisation
  *   0x2001 admin parameters missing or wrong   0x2002 record not found
  *   0x2003 admin function not supported        0x2004 no card in the reader
  * Admin parameters come before flxAdministration through flxTerminalProperties with
  * ADMIN_PROPS_SET / SETIP_SETTINGS / SETTELEDONE_SETTINGS, as text in the data buffer:
  * 28 "stan,file_id,file_type,psam_sub", 37 "file_id", 38 "[currency,]batch", 42 "ip",
- * 45 "ip,netmask,gateway,dns1,dns2,host" (all empty = DHCP), 49 "host,port". */
+ * 45 "ip,netmask,gateway,dns1,dns2,host" (all empty = DHCP), 49 "host,port".
+ * With FLXDRV_TOKEN=1 in the environment the terminal is a token terminal (TOKEN property 1): an
+ * approved authorisation hands the ECR its token (GET_TOKEN), and supplementary authorisation,
+ * capture, reversal, post purchase and post refund ask for one (PUT_TOKEN). */
 #include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -52,10 +56,10 @@ typedef uint16_t *BSTR;
 enum { ST_DISCONNECTED, ST_CONNECTED, ST_OPEN };
 enum { CB_SET_CARDDATA = 100, CB_PRINT_RECEIPT, CB_DISPLAY_STATUS, CB_ABORT, CB_VERSIGCONFIRM = 105,
        CB_ADVICEFLAG, CB_MENU = 113, CB_MENURESULT, CB_GET_BINARY_RECEIPT, CB_EARLY_STAN_PAN,
-       CB_BREAK_IP, CB_STOPLIST = 122, CB_PRE_RESULT, CB_HOSTADVICE = 125, CB_SET_EXTENDED_AMOUNT = 127,
+       CB_BREAK_IP, CB_PUT_TOKEN = 119, CB_GET_TOKEN, CB_STOPLIST = 122, CB_PRE_RESULT, CB_HOSTADVICE = 125, CB_SET_EXTENDED_AMOUNT = 127,
        CB_GET_EXTENDED_AMOUNT, CB_PUT_SCAN_BAR_CODE = 131, CB_LAST = 140 };
 enum { E_ABORTED = 0x1001, E_CARD, E_AMOUNT, E_AUTHCODE, E_SIGNATURE, E_NOAUTH, E_OVERAUTH, E_NOORIG,
-       E_BALANCE, E_NOTCONFIRMED, E_BARCODE, E_TYPE, E_TIMEOUT, E_DECLINED = 0x1051,
+       E_BALANCE, E_NOTCONFIRMED, E_BARCODE, E_TYPE, E_TIMEOUT, E_NOTOKEN, E_DECLINED = 0x1051,
        E_PARAM = 0x2001, E_NOTFOUND, E_UNSUPPORTED, E_NOCARD };
 #define FLOOR_LIMIT 50000u
 #define MAX_AMOUNT 10000000u
@@ -73,6 +77,17 @@ typedef void (API *cb_pbstr_pint)(BSTR *, int *);
 typedef void (API *cb_amount)(unsigned *, int, int *);
 typedef void (API *cb_pint_pbstr_pint)(int *, BSTR *, int *);
 typedef void (API *cb_tag_text)(unsigned char, BSTR);
+
+/* A one-dimensional SAFEARRAY of bytes, as the token callbacks take it. */
+typedef struct {
+    uint16_t dims, features;
+    uint32_t element_size, locks;
+    void *data;
+    uint32_t count;
+    int32_t lower;
+} safearray_t;
+typedef void (API *cb_get_token)(int, safearray_t **, BSTR, int *);
+typedef void (API *cb_put_token)(int *, safearray_t **);
 
 typedef struct {
     unsigned stan, amount, batch;
@@ -249,18 +264,26 @@ static const char *labels =
     "ISSUER_ENVELOPE_EMV_SIZE;TOTAL_ISSUER_ENVELOPE_NON_EMV_SIZE;TOTAL_ISSUER_ENVELOPE_EMV_SIZE;"
     "ERECEIPTSCHEMES;PSAMVERSION;BUILD_DATE;IPADDRESS;NETMASK;GATEWAY;BATCHNUMBER;STAN;CONTRAST";
 
+/* Named after the PointTerminal FlexTransactionData members they fill (Binary + name, '_' aside). */
 static const char *ext_labels =
-    "TERMINALID;STAN;DATE;TIME;TRANSTYPE;AMOUNT;CURRENCY;PAN;CARDTYPE;PSAMID;AUTHCODE;RESULT;ERROR;"
-    "CVM;ENTRY;BATCH;MERCHANTNUMBER;MERCHANTNAME;REFNO;OFFLINE;CASHBACK;VAT;FEE;TOTAL;TCC;AID;"
-    "CARDNAME;LANGUAGE;COUNTRY;RECEIPTNO;ERECEIPTTOKEN;SIGNATURE";
+    "TERMINAL_ID;STAN;TRANSACTION_TIME;TIME;TRANSTYPE;AMOUNT_TOTAL;CURRENCY_CODE;PAN;CARDTYPE;PSAMID;"
+    "AUTHORIZATION_CODE;STATUS;ASW1ASW2;CVM_STATUS;CARD_DATA_SOURCE;BATCH_NUMBER;AGREEMENT_NUMBER;NAME;"
+    "REF_NUMBER;OFFLINE;BACK;VAT;AMOUNT_FEE;TOTAL;TCC;AID;CARD_NAME;LANGUAGE;COUNTRY;RECEIPTNO;"
+    "E_RECEIPT;SIGNATURE";
+
+static int token_terminal(void)
+{
+    const char *v = getenv("FLXDRV_TOKEN");
+    return v != NULL && strcmp(v, "1") == 0;
+}
 
 static void props_values(char *out, size_t size)
 {
     const char *own_ip = ip[0][0] ? ip[0] : (com_type == 2 ? port : "DHCP");
     snprintf(out, size,
-             "%s,1,0,0,1,1,1,1,%d,5512345,Testbutik,K\xc3\xb8" "benhavn,Vestergade 1,1456,33123456,12345678,%d,"
+             "%s,1,0,0,%d,1,1,1,%d,5512345,Testbutik,K\xc3\xb8" "benhavn,Vestergade 1,1456,33123456,12345678,%d,"
              "DA,25,0,208,208,%u,PSAM,0,1,flxdrv stand-in 1.0,1,1,stand-in,0,0,0,0,0,0,0,1.0,%s,%s,%s,%s,%u,%06u,%u",
-             terminal_id(), com_type == 2, trace_level, ecr_ext, __DATE__, own_ip, ip[1], ip[2], batch_no,
+             terminal_id(), token_terminal(), com_type == 2, trace_level, ecr_ext, __DATE__, own_ip, ip[1], ip[2], batch_no,
              stan_no, contrast);
 }
 
@@ -453,6 +476,26 @@ static txn_t *record(void)
     return &journal[journal_len++];
 }
 
+/* A token terminal asks the ECR for the transaction's token: the approved authorisation whose
+ * STAN it names (its field 1), NULL when none comes or it names none. */
+static txn_t *token_auth(void)
+{
+    char buf[512] = "", *f;
+    safearray_t sa = { 1, 0x80, 1, 0, buf, sizeof buf - 1, 0 }, *p = &sa;
+    int len = 0, i;
+    if (cb[CB_PUT_TOKEN - 100])
+        ((cb_put_token)cb[CB_PUT_TOKEN - 100])(&len, &p);
+    if (len <= 0 || len >= (int)sizeof buf)
+        return NULL;
+    buf[len] = 0;
+    if ((f = strchr(buf, ',')) == NULL)
+        return NULL;
+    for (i = journal_len - 1; i >= 0; i--)
+        if (journal[i].type == 2 && journal[i].ok && journal[i].stan == strtoul(f + 1, NULL, 10))
+            return &journal[i];
+    return NULL;
+}
+
 static const char *type_name(int type)
 {
     static const char *names[] = { "KØB", "RETUR", "RESERVATION", "TILLÆG RESERVATION", "INDFRIELSE",
@@ -506,8 +549,10 @@ EXPORT(int, flx_card_transaction, "_flxCardTransactionVB_24", (int transtype, un
     display(text, 1);
     if ((needs_amount && total == 0) || total > MAX_AMOUNT || total < amount)
         err = E_AMOUNT;
+    else if (token_terminal() && (type == 3 || type == 4 || type == 5 || type == 14 || type == 15) && (auth = token_auth()) == NULL)
+        err = E_NOTOKEN;
     else if (type == 3 || type == 4 || type == 5) {
-        if ((auth = find_open_auth()) == NULL)
+        if ((auth = auth != NULL ? auth : find_open_auth()) == NULL || !auth->open_auth)
             err = E_NOAUTH;
         else if (type == 4 && total > auth->amount)
             err = E_OVERAUTH;
@@ -652,6 +697,20 @@ EXPORT(int, flx_card_transaction, "_flxCardTransactionVB_24", (int transtype, un
         else if (type == 7 || type == 10)
             prepaid_balance += total;
     }
+    /* The token: type,stan,time,amount,currency,pan,auth code,terminal,merchant number,name,fee %,
+     * response code (12: signature), handed over with the STAN as its id. */
+    if (t->ok && type == 2 && token_terminal() && cb[CB_GET_TOKEN - 100]) {
+        char token[512], id[8];
+        safearray_t sa = { 1, 0x80, 1, 0, token, 0, 0 }, *p = &sa;
+        int rc = 0;
+        BSTR b;
+        sa.count = (uint32_t)snprintf(token, sizeof token, "%s,%06u,%s,%u,%s,%s,%s,%s,5512345,Testbutik,0,%s", type_name(type),
+                                      t->stan, stamp, total, currency_name(currency), t->pan, t->auth, terminal_id(), signature ? "12" : "00");
+        snprintf(id, sizeof id, "%06u", t->stan);
+        b = bstr(id);
+        ((cb_get_token)cb[CB_GET_TOKEN - 100])((int)sa.count, &p, b, &rc);
+        bstr_free(b);
+    }
     /* The receipt, its fields for the ECR and the amount the terminal settled. */
     appendf(receipt, sizeof receipt, "Testbutik\nVestergade 1\n1456 K\xc3\xb8" "benhavn\n\n%s\n%s\n\n%s\n%s\n%s-%06u\n%s\n",
             stamp, type_name(type), t->circuit, t->pan, terminal_id(), t->stan, tcc);
@@ -667,7 +726,7 @@ EXPORT(int, flx_card_transaction, "_flxCardTransactionVB_24", (int transtype, un
     else
         appendf(receipt, sizeof receipt, "FEJL %04X\n\nAFVIST\n", err);
     print_receipt(0, receipt);
-    snprintf(receipt, sizeof receipt, "%s;%06u;%.10s;%.5s;%d;%u;%d;%s;%d;%s;%s;%d;%04X;%s;%s;%u;5512345;Testbutik;%u;%d;%u;%u;0;%u;%s;%s;%s;DA;208;%u;%s%06u;%d",
+    snprintf(receipt, sizeof receipt, "%s;%06u;%.16s;%.5s;%d;%u;%d;%s;%d;%s;%s;%d;%04X;%s;%s;%u;5512345;Testbutik;%u;%d;%u;%u;0;%u;%s;%s;%s;DA;208;%u;%s%06u;%d",
              terminal_id(), t->stan, stamp, stamp + 11, type, total, currency, t->pan, dankort ? 0 : 1,
              dankort ? "PSAM0001" : "PSAM0002", t->auth, t->ok ? 0 : 1, err, signature ? "SIGNATUR" : offline ? "INGEN" : "PIN",
              keyed ? "MANUEL" : scan ? "SCAN" : "CHIP", batch_no, refno, offline, cashback, vat, total, tcc,
@@ -693,7 +752,7 @@ EXPORT(int, flx_card_transaction, "_flxCardTransactionVB_24", (int transtype, un
     return err ? 1 : 0;
 }
 
-/* Transaction and DCC data of a transaction (command 128: the one with the STAN given, other
+/* Transaction and DCC data of a transaction (command 128: the approved one with the STAN given, other
  * commands: the last one, its STAN written back), as UTF-16 "amount,currency,type,authcode,stan". */
 EXPORT(int, flx_get_dc_properties, "_flxGetDCPropertiesVB_12", (int command, char *stan, uint16_t *result))
 {
@@ -701,7 +760,7 @@ EXPORT(int, flx_get_dc_properties, "_flxGetDCPropertiesVB_12", (int command, cha
     char out[64] = "0,0,,,";
     int i, rc = 1;
     for (i = journal_len - 1; i >= 0; i--)
-        if (command != 128 || journal[i].stan == wanted) {
+        if (command != 128 || (journal[i].stan == wanted && journal[i].ok)) {
             snprintf(out, sizeof out, "%u,%d,%d,%s,%06u", journal[i].amount, journal[i].currency, journal[i].type,
                      journal[i].auth, journal[i].stan);
             if (command != 128 && stan != NULL)

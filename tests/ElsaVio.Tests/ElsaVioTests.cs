@@ -99,9 +99,9 @@ namespace ElsaVio.Tests
             Assert.Equal(42u, Command.ReferenceNumber);
             Assert.Equal("123456", Command.AuthCode);
 
-            FileInterface.TransactionFinished(null, new FlexTransactionData { Result = 0, Amount = 1250, STAN = "000017", AuthCode = "123456", RefNr = 42 });
+            FileInterface.TransactionFinished(null, new FlexTransactionData { Result = 0, Amount = 1250, STAN = "000017", AuthCode = "123456", BinaryAuthorizationCode = "048213", RefNr = 42 });
 
-            Assert.Equal("RESULT=0\r\nERROR=0\r\nAMOUNT=1250\r\nSTAN=000017\r\nAUTHCODE=123456\r\nREFNR=42\r\n",
+            Assert.Equal("RESULT=0\r\nERROR=0\r\nAMOUNT=1250\r\nSTAN=000017\r\nAUTHCODE=048213\r\nREFNR=42\r\n",
                 File.ReadAllText(ConfigurationParameters.PWEAnswerFile));
             Assert.Equal("", Command.AuthCode);
         }

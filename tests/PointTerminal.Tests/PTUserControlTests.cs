@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Threading.Tasks;
 using PointTerminal;
 using Xunit;
@@ -15,6 +16,8 @@ namespace PointTerminal.Tests
 
         public LoadedTerminal()
         {
+            // The stand-in's terminal hands over and takes tokens.
+            Environment.SetEnvironmentVariable("FLXDRV_TOKEN", "1");
             Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "PointTerminal.Tests-" + Guid.NewGuid())).FullName);
             Assert.True(Terminal.SetTerminalConfiguration((int)TERMINALTYPE.PSAM, (int)COM_TYPE.IP, "127.0.0.1", 9999, (int)FLX_TRACE_LEVEL.FLX_NO_TRACE_AT_ALL, false, true));
             Terminal.TerminalDataFinished += (s, e) => Data = e;
@@ -42,11 +45,11 @@ namespace PointTerminal.Tests
             return done.Task.Result;
         }
 
-        private FlexTransactionData Pay(uint amount, uint cashback)
+        private FlexTransactionData Pay(FLX_TRANSTYPE type, uint amount, uint cashback, string tokenPath)
         {
             return Wait<FlexTransactionData>(h => terminal.TransactionFinished += h, () => Assert.True(terminal.Transaction(
-                (int)FLX_TRANSTYPE.FLX_TRANS_PURCHASE, amount, 0, 0, 0, cashback, (int)FLX_CURR_CODES.DKK,
-                (int)FLX_MERCHANT_INITIATIVE.MI_PIN, "", false, "", 17, "")));
+                (int)type, amount, 0, 0, 0, cashback, (int)FLX_CURR_CODES.DKK,
+                (int)FLX_MERCHANT_INITIATIVE.MI_PIN, "", false, tokenPath, 17, "")));
         }
 
         [Fact]
@@ -63,7 +66,8 @@ namespace PointTerminal.Tests
         {
             CardDataEventArgs card = null;
             terminal.AcceptCard += (s, e) => card = e;
-            FlexTransactionData e1 = Pay(12500, 2000);
+            FlexTransactionData e1 = Pay(FLX_TRANSTYPE.FLX_TRANS_PURCHASE, 12500, 2000, "");
+            string receipt = File.ReadAllText("Kvitteringer/ID-" + e1.STAN + ".txt", Encoding.GetEncoding(28605));
 
             Assert.Equal((uint)RETURN_VALUES.SUCCESS, e1.Result);
             Assert.Equal(0u, e1.Error);
@@ -74,9 +78,31 @@ namespace PointTerminal.Tests
             Assert.Matches("^[0-9]{6}$", e1.STAN);
             Assert.Equal(e1.STAN, e1.BinaryStan);
             Assert.Equal(loaded.Data.TERMINALID, e1.BinaryTerminalID);
-            Assert.Contains("GODKENDT", File.ReadAllText("Kvitteringer/ID-" + e1.STAN + ".txt"));
+            Assert.Contains("GODKENDT", receipt);
+            Assert.All(new[] { e1.BinaryAuthorizationCode, e1.DTHR, e1.TCC }, Assert.NotEmpty);
+            Assert.Contains("AUT.KODE " + e1.BinaryAuthorizationCode + " ", receipt);
+            Assert.Contains("\n" + e1.DTHR + "\n", receipt);
+            Assert.Contains("\n" + e1.TCC + "\n", receipt);
+            Assert.Equal("14500", e1.BinaryAmountTotal);
+            Assert.Contains("BELØB DKK 145,00", receipt);
             Tuple<string, string, string, string, string> stored = terminal.GetTransactionResult(int.Parse(e1.STAN));
             Assert.Equal(new[] { "14500", "208", e1.STAN }, new[] { stored.Item1, stored.Item2, stored.Item5 });
+        }
+
+        [Fact]
+        public void AuthorisationHandsOverTheTokenThatACaptureTakes()
+        {
+            FlexTransactionData authorisation = Pay(FLX_TRANSTYPE.FLX_TRANS_ORIGINAL_AUTH, 30000, 0, "");
+            string token = Path.Combine("Tokens", loaded.Data.TERMINALID + "-" + authorisation.STAN + ".tok");
+            FlexTransactionData withoutToken = Pay(FLX_TRANSTYPE.FLX_TRANS_CAPTURE, 25000, 0, "");
+            FlexTransactionData capture = Pay(FLX_TRANSTYPE.FLX_TRANS_CAPTURE, 25000, 0, token);
+
+            Assert.Equal(authorisation.STAN, authorisation.Token);
+            string[] info = terminal.GetTokenInfo(token).Split(',');
+            Assert.True(info.Length >= 12);
+            Assert.Equal(new[] { "30000", "DKK" }, new[] { info[3], info[4] });
+            Assert.Equal((uint)RETURN_VALUES.FAILURE, withoutToken.Result);
+            Assert.Equal((uint)RETURN_VALUES.SUCCESS, capture.Result);
         }
 
         [Fact]
