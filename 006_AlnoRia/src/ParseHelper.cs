@@ -12,8 +12,8 @@ namespace AlnoRia
 				// Skips the matched name plus two characters, so for name="x" the value begins
 				// right after the opening quote; the name is matched case-insensitively.
 				int start = inputXML.IndexOf(value, StringComparison.OrdinalIgnoreCase) + value.Length + 2;
-				int end = inputXML.IndexOf("\"", start, StringComparison.OrdinalIgnoreCase);
-				return start == -1 || end == -1 
+				int end = start > inputXML.Length ? -1 : inputXML.IndexOf("\"", start, StringComparison.OrdinalIgnoreCase);
+				return end == -1 
 					? string.Empty 
 					: inputXML.Substring(start, end - start);
 			}
@@ -27,8 +27,11 @@ namespace AlnoRia
 				try
 				{
 					// Searches the exact tag, while the Contains check above matches the bare
-					// name; a missing tag or closing tag throws and yields empty text.
-					int start = inputXML.IndexOf("<" + value + ">") + value.Length + 2;
+					// name; a missing tag or closing tag yields empty text.
+					int start = inputXML.IndexOf("<" + value + ">");
+					if (start == -1)
+						return string.Empty;
+					start += value.Length + 2;
 					int end = inputXML.IndexOf("</" + value + ">", start);
 					return inputXML.Substring(start, end - start);
 				}

@@ -106,6 +106,12 @@ namespace AlnoRia.Tests
         }
 
         [Fact]
+        public void AnElementWithAttributesReadsAsMissingAndNotAsTheTextBeforeIt()
+        {
+            Assert.Equal("", ParseHelper.ReadXMLValue("LogFileName", "<ZALVOTRALogFile><LogFileName Type=\"log\">log.log</LogFileName></ZALVOTRALogFile>"));
+        }
+
+        [Fact]
         public void SetUpdateFlagIsReadBackWithItsIntervalAndFile()
         {
             ActiveTerminal terminal = terminals.Value[0];
