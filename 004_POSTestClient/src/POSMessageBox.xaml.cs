@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
@@ -16,7 +17,7 @@ namespace POSTestClient
     {
         private Answer answer;
         public string text = "";
-        private bool answerReady = false;
+        private volatile bool answerReady = false;
 
         public POSMessageBox()
         {
@@ -73,7 +74,7 @@ namespace POSTestClient
         /// </summary>
         public Answer getAnswer()
         {
-            while (!answerReady) { }
+            while (!answerReady) { Thread.Sleep(10); }
             return answer;
         }
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Text.RegularExpressions;
@@ -12,7 +13,7 @@ namespace POSTestClient
     public partial class AdminMenu : UserControl
     {
         private UInt32 answer = 0;
-        private bool answerready = false;
+        private volatile bool answerready = false;
         public AdminMenu()
         {
             InitializeComponent();
@@ -63,7 +64,7 @@ namespace POSTestClient
         public UInt32 GetAnswer()
         {
             while (!answerready)
-            { }
+            { Thread.Sleep(10); }
             return answer;
         }
         public string readPropertyValue(string value, string inputXML)

@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -8,7 +9,7 @@ namespace POSTestClient
     /// </summary>
     public partial class ArgumentBox : UserControl
     {
-        public bool answerReady = false;
+        public volatile bool answerReady = false;
         public ArgumentBox()
         {
             InitializeComponent();
@@ -37,7 +38,7 @@ namespace POSTestClient
         public void GetAnswer()
         {
             while(!answerReady)
-            { }
+            { Thread.Sleep(10); }
             return;
         }
 

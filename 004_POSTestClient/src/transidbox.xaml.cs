@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -10,7 +11,7 @@ namespace POSTestClient
     public partial class TransIDBox : UserControl
     {
         private UInt32 answer = 0;
-        private bool answerready = false;
+        private volatile bool answerready = false;
         public TransIDBox()
         {
             InitializeComponent();
@@ -47,6 +48,7 @@ namespace POSTestClient
         {
             while (!answerready)
             {
+                Thread.Sleep(10);
             }
             return answer;
         }
