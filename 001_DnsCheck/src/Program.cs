@@ -201,9 +201,11 @@ namespace DnsCheck
                 // Host lookup
                 matchAddr = System.Net.Dns.GetHostEntry(HostName).AddressList;
                 allIPs = "";
+                // Only IPv4 addresses are listed, separated by ", ": the sockets below are IPv4.
                 for (int j = 0; j < matchAddr.Length; j++)
                 {
-                    allIPs += matchAddr[j];
+                    if (matchAddr[j].AddressFamily == AddressFamily.InterNetwork)
+                        allIPs += (allIPs.Length > 0 ? ", " : "") + matchAddr[j];
                 }
                 resString = allIPs;
             }
@@ -212,8 +214,8 @@ namespace DnsCheck
                 // The host cannot be found, don't return anything.
                 // this is caught elsewhere.
             }
-            // An empty AddressList returns "", not "Empty", so callers see it as a wrong address
-            // rather than missing data.
+            // An AddressList without an IPv4 address returns "", not "Empty", so callers see it as
+            // a wrong address rather than missing data.
             return resString;
         }
 
@@ -241,8 +243,8 @@ namespace DnsCheck
 
         /// <summary>
         /// Resolves HostName, compares the result with the expected address string, prints one
-        /// coloured line and returns 0, 1 or 2 for DnsStatus. The comparison is an exact string
-        /// match, so a host with several addresses always returns 2.
+        /// coloured line and returns 0, 1 or 2 for DnsStatus. The host is correct when one of its
+        /// addresses equals the expected address.
         /// </summary>
         static private int CheckOneDNS(string HostName, string IPname)
         {
@@ -262,7 +264,7 @@ namespace DnsCheck
             }
             else
             {
-                if (hostIP.CompareTo(IPname) == 0)
+                if (Array.IndexOf(hostIP.Split(new string[] { ", " }, StringSplitOptions.None), IPname) >= 0)
                 {
                     // This DNS is correct
                     res = 0;
@@ -293,8 +295,8 @@ namespace DnsCheck
 
         /// <summary>
         /// Opens a TCP connection to URL on testPortNo and reports OK or the socket error. No data
-        /// is sent. Hosts whose DnsStatus is nonzero are not contacted. This keeps the address
-        /// parse below to the single exact-match case.
+        /// is sent. Hosts whose DnsStatus is nonzero are not contacted; the others are connected
+        /// on their first IPv4 address.
         /// </summary>
         static private void testOpenOneDNS(string URL, string description, int testPortNo)
         {
@@ -320,7 +322,7 @@ namespace DnsCheck
                     // The host is resolved a second time here. If its answer now differs from the
                     // one checked earlier, Parse can throw a FormatException, which lands in the
                     // general catch below.
-                    IPEndPoint ep = new IPEndPoint(IPAddress.Parse(GetIPofHost(URL)), testPortNo);
+                    IPEndPoint ep = new IPEndPoint(IPAddress.Parse(GetIPofHost(URL).Split(',')[0]), testPortNo);
                     client.Connect(ep);
                     string resString = FormatResult(URL, description + " OK");
                     Console.ForegroundColor = ConsoleColor.Green;
@@ -467,7 +469,7 @@ namespace DnsCheck
 
                     // Port 13 is the daytime service. The server sends a text line on connect, so
                     // nothing is sent before Receive.
-                    ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("time.payhost.example")), 13);
+                    ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("time.payhost.example").Split(',')[0]), 13);
                     client.Connect(ep);
 
                     // errno is the number of bytes received, not an error code. 0 means the peer
@@ -476,16 +478,13 @@ namespace DnsCheck
 
                     if (errno != 0)
                     {
-                        // The last two received bytes are dropped, and the array is one longer
-                        // than the bytes received, so the string ends in NUL padding. For example,
-                        // 26 bytes decode 24 characters into a 27-character array, leaving 3
-                        // trailing '\0'. With errno == 1 the count is -1, so GetChars throws and
-                        // the general catch reports ERROR.
+                        // The last two received bytes (the line end) are dropped; the string holds
+                        // only the characters decoded.
                         char[] decChars2 = new char[errno + 1];
                         Decoder theDecoder = Encoding.ASCII.GetDecoder();
-                        theDecoder.GetChars(Buf, 0, errno - 2, decChars2, 0);
+                        int decoded = theDecoder.GetChars(Buf, 0, Math.Max(errno - 2, 0), decChars2, 0);
 
-                        String theString = new String(decChars2);
+                        String theString = new String(decChars2, 0, decoded);
                         outs = FormatResult("time.payhost.example", "Verifone clock sync  OK - " + theString);
                         Console.ForegroundColor = ConsoleColor.Green;
                         Console.WriteLine(outs);
@@ -537,7 +536,7 @@ namespace DnsCheck
                     SocketOptionName.DontLinger, 0);
                     // Port 19000 is used for the two production hosts and 22000 for the two test
                     // hosts. All four get the same request and the same reply check.
-                    ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("pbs1.payhost.example")), 19000);
+                    ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("pbs1.payhost.example").Split(',')[0]), 19000);
                     client.Connect(ep);
 
                     client.Client.Send(byte61, SocketFlags.None);
@@ -606,7 +605,7 @@ namespace DnsCheck
                     TcpClient client = new TcpClient();
                     client.Client.SetSocketOption(SocketOptionLevel.Socket,
                     SocketOptionName.DontLinger, 0);
-                    ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("pbs2.payhost.example")), 19000);
+                    ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("pbs2.payhost.example").Split(',')[0]), 19000);
                     client.Connect(ep);
 
                     client.Client.Send(byte61, SocketFlags.None);
@@ -671,7 +670,7 @@ namespace DnsCheck
                     client.Client.SetSocketOption(SocketOptionLevel.Socket,
                         SocketOptionName.DontLinger, 0);
 
-                    ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("test.payhost.example")), 22000);
+                    ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("test.payhost.example").Split(',')[0]), 22000);
                     client.Connect(ep);
 
                     client.Client.Send(byte61, SocketFlags.None);
@@ -735,7 +734,7 @@ namespace DnsCheck
                     client.Client.SetSocketOption(SocketOptionLevel.Socket,
                         SocketOptionName.DontLinger, 0);
 
-                    ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("test2.payhost.example")), 22000);
+                    ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("test2.payhost.example").Split(',')[0]), 22000);
                     client.Connect(ep);
                     client.Client.Send(byte61, SocketFlags.None);
                     Array.Clear(Buf, 0, Buf.Length);

@@ -252,7 +252,7 @@ namespace DnsCheck
 			if(TLV_find_tag(192,ref tmpelem) == 1)
 				Raw_message_len = (tmpelem.Value[0] << 8) + tmpelem.Value[1];
 
-			for(i=(int)BaseElem.Length,j=10+i;j<Raw_message_len+10+i;j++)
+			for(i=(int)BaseElem.Length,j=10+i;j<Raw_message_len+6+i;j++)
 			{
 				APACS_message[j-10-i] = allmessage[j];
 			}
@@ -469,7 +469,7 @@ namespace DnsCheck
 			}
 			
 			pd = "                                                                                            ";
-		pc = pc + pd.Substring(0, (16-i%16)*3 + ((i%16)>7?0:2) ) + ph + "\n";
+		pc = pc + pd.Substring(0, (i%16 == 0) ? 0 : (16-i%16)*3 + ((i%16)>7?0:2) ) + ph + "\n";
 		
 			return pc;
 
@@ -626,7 +626,7 @@ namespace DnsCheck
 			tlv_elem.TagLen=1;
 			if((tagbytes[idx] & 0x1f) == 0x1f)
 			{
-				for(j=1;(j+idx < tagbytes.Length)&&((tagbytes[j+idx] & 0x80) == 0x80)&&(j<4);j++)
+				for(j=1;(j+idx < tagbytes.Length)&&(j == 1 || (tagbytes[j+idx-1] & 0x80) == 0x80)&&(j<4);j++)
 				{
 					tlv_elem.Tag <<= 8;
 					tlv_elem.Tag += tagbytes[j+idx] & 0xffu;
@@ -653,6 +653,7 @@ namespace DnsCheck
 					tlv_elem.Length <<= 8;
 					tlv_elem.Length += ((uint)tagbytes[idx+j+1] & 0xff);
 				}
+				tlv_elem.LengthLen++;
 			}
 
 			long available = (long)tagbytes.Length - idx - tlv_elem.LengthLen;
