@@ -125,7 +125,9 @@ namespace ElsaVio
             {
                 Command.CashbackAmount = Convert.ToUInt32(s);
                 // The field is reformatted after every key, so the caret is moved back to the end.
-                TotalAmount = Command.CashbackAmount + Command.TransactionAmount;
+                // The sum is taken in 64 bits, so a cashback near the 32-bit limit reaches the cap
+                // in SetCBAndTotalAmount instead of wrapping to a small total.
+                TotalAmount = (uint)Math.Min((ulong)Command.CashbackAmount + Command.TransactionAmount, UInt32.MaxValue);
                 SetCBAndTotalAmount();
                 CashbackText.CaretIndex = CashbackText.Text.Length;
                 OKButton.IsEnabled = true;
@@ -204,6 +206,7 @@ namespace ElsaVio
             {
                 OKButton.IsEnabled = false;
                 TotalAmount = 0;
+                Command.CashbackAmount = 0;
                 SetCBAndTotalAmount();
             }
         }
@@ -225,10 +228,12 @@ namespace ElsaVio
 
         private void CashbackWindow_KeyDown(object sender, KeyEventArgs e)
         {
-            // Enter confirms from anywhere in the window, including while a text box has focus.
+            // Enter confirms from anywhere in the window, including while a text box has focus,
+            // but only while OK is enabled.
             if (e.Key == Key.Return)
             {
-                OKButton_Click(this, new RoutedEventArgs());
+                if (OKButton.IsEnabled)
+                    OKButton_Click(this, new RoutedEventArgs());
                 return;
             }
 

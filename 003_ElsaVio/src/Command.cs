@@ -117,11 +117,12 @@ namespace ElsaVio
                 AuthCode);
 
             // A false result means no completion event will follow, so the busy flag is cleared
-            // here instead of in TransactionFinished.
+            // and the handler detached here instead of in TransactionFinished.
             if (!result)    // if not true then transaction failed
             {
                 MessageBox.Show("Funktion fejlede (DoTransaction)");
                 TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
+                PointTerminalUsercontrol.TransactionFinished -= TransactionFinished;
             }
 
             return result;
@@ -451,6 +452,7 @@ namespace ElsaVio
             {
                 MessageBox.Show("Funktion fejlede (DoAdministration)");
                 TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
+                PointTerminalUsercontrol.AdministrationFinished -= AdminFinished;
             }
             return result;
         }
@@ -692,10 +694,9 @@ namespace ElsaVio
             }
             TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
 
-            if (e.Result == (uint)CONNECT_RETURN_VALUES.CONNECT_OK)
-            {
-                PointTerminalUsercontrol.LoadFinished -= LoadFinished;
-            }
+            // A failed load raises no TerminalDataFinished, so that handler is detached here too.
+            PointTerminalUsercontrol.LoadFinished -= LoadFinished;
+            PointTerminalUsercontrol.TerminalDataFinished -= TerminalDataFinished;
         }
 
         #endregion Load terminal
@@ -836,6 +837,7 @@ namespace ElsaVio
             {
                 MessageBox.Show("Funktion fejlede (SetBatchNumber)");
                 TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
+                PointTerminalUsercontrol.AdministrationFinished -= AdminFinished;
             }
             return result;
         }
@@ -860,6 +862,7 @@ namespace ElsaVio
             {
                 MessageBox.Show("Funktion fejlede (ExcludeDatastoreWithSTAN)");
                 TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
+                PointTerminalUsercontrol.AdministrationFinished -= AdminFinished;
             }
             return result;
         }
@@ -879,6 +882,7 @@ namespace ElsaVio
             {
                 MessageBox.Show("Funktion fejlede (SetIpSettingsDHCP)");
                 TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
+                PointTerminalUsercontrol.AdministrationFinished -= AdminFinished;
             }
             return result;
         }
@@ -898,6 +902,7 @@ namespace ElsaVio
             {
                 MessageBox.Show("Funktion fejlede (SetIpSettingsSTATIC)");
                 TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
+                PointTerminalUsercontrol.AdministrationFinished -= AdminFinished;
             }
             return result;
         }
@@ -917,6 +922,7 @@ namespace ElsaVio
             {
                 MessageBox.Show("Funktion fejlede (Reconciliation)");
                 TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
+                PointTerminalUsercontrol.AdministrationFinished -= AdminFinished;
             }
             return result;
         }
@@ -1088,14 +1094,21 @@ namespace ElsaVio
 
         /// <summary>
         /// Starts a CHECKCARD admin function with its own handler instead of AdminFinished. It
-        /// returns the driver's immediate answer without showing a message.
+        /// returns the driver's immediate answer without showing a message; when the driver
+        /// refuses, the busy flag is cleared and the handler detached here.
         /// </summary>
         internal static bool DoAdministrationCheckCard()
         {
             Logger.DoLog("DoAdministrationCheckCard started");
             TerminalInUse = TERMINAL_IN_USE_STATE.IN_USE;
             PointTerminalUsercontrol.AdministrationFinished += CheckCardFinished;
-            return PointTerminalUsercontrol.Administration((int)FLX_ADMIN_FUNCTION.ADMIN_CHECK_CARD);
+            bool result = PointTerminalUsercontrol.Administration((int)FLX_ADMIN_FUNCTION.ADMIN_CHECK_CARD);
+            if (!result)
+            {
+                TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
+                PointTerminalUsercontrol.AdministrationFinished -= CheckCardFinished;
+            }
+            return result;
         }
 
         /// <summary>
@@ -1184,6 +1197,7 @@ namespace ElsaVio
             {
                 MessageBox.Show("Funktion fejlede (Reconciliation)");
                 TerminalInUse = TERMINAL_IN_USE_STATE.NOT_IN_USE;
+                PointTerminalUsercontrol.AdministrationFinished -= AdminFinished;
             }
             return result;
         }

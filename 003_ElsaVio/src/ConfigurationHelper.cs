@@ -80,7 +80,8 @@ namespace ElsaVio
 
         /// <summary>
         /// Only checks that tags nest and close correctly. It does not check tag names, values or
-        /// the order of elements. Returns true when the tag stack ends up empty.
+        /// the order of elements. Returns true when the tag stack ends up empty, false when it does
+        /// not or the text cannot be split into tags.
         /// </summary>
         private static bool ValidateXML(string Config)
         {
@@ -119,7 +120,9 @@ namespace ElsaVio
             }
             catch (Exception ex)
             {
+                // A file too short to split, or a closing tag met with no open tag, is not valid.
                 Logger.DoLog("Error when reading config file", ex);
+                return false;
             }
 
             // Check if the stack is empty

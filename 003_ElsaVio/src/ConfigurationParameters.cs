@@ -179,9 +179,17 @@ namespace ElsaVio
             switch (tag)
             {
                 case "TerminalType":
-                    // This parse has no catch, unlike Currency and PrintType. An unknown terminal
-                    // name throws out of SetParameters, and the remaining tags are not applied.
-                    TerminalType = (TERMINALTYPE)System.Enum.Parse(typeof(TERMINALTYPE), value);
+                    // As for Currency and PrintType, an unknown terminal name falls back to the
+                    // default, so the remaining tags are still applied.
+                    try
+                    {
+                        TerminalType = (TERMINALTYPE)System.Enum.Parse(typeof(TERMINALTYPE), value);
+                    }
+                    catch (Exception e)
+                    {
+                        TerminalType = TERMINALTYPE.PSAM;
+                        Logger.DoLog("Terminal type set to PSAM: ", e);
+                    }
                     break;
                 case "ComType":
                     // Only the exact text "IP" selects TCP/IP. Anything else, including "ip" or
@@ -375,122 +383,122 @@ namespace ElsaVio
                     UserPassword = value;
                     break;
                 case "PaymentPasswordGroup":
-                    // The group value is applied only when the pattern finds a match. Otherwise
+                    // The group value is applied only when it is a single digit 0-3. Otherwise
                     // the field keeps its initial 0 or an earlier value. The same check is used
                     // for every PasswordGroup setting below.
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         PaymentPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "RefundPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         RefundPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "CancellationPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         CancellationPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "AuthorisationPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         AuthorisationPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "SuppAuthPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         SuppAuthPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "CapturePasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         CapturePasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "CancelAuthPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         CancelAuthPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "PrePaymentPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         PrePaymentPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "PreReversalPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         PreReversalPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "PreAuthPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         PreAuthPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "PrePaymentBarCodePasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         PrePaymentBarCodePasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "PreReversalBarCodePasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         PreReversalBarCodePasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "PreAuthBarCodePasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         PreAuthBarCodePasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "PostPurchaseRefundGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         PostPurchaseRefundGroup = System.Convert.ToUInt32(value);
                     break;
                 case "EndOfDayPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         EndOfDayPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "DownloadParamPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         DownloadParamPasswordGroup  = System.Convert.ToUInt32(value);
                     break;
                 case "DownloadTLCMDBPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         DownloadTLCMDBPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "DownloadPANPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         DownloadPANPasswordGroup  = System.Convert.ToUInt32(value);
                     break;
                 case "DownloadBillederPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         DownloadBillederPasswordGroup  = System.Convert.ToUInt32(value);
                     break;
                 case "DownloadDCCSatserPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         DownloadDCCSatserPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "DownloadProgramPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         DownloadProgramPasswordGroup  = System.Convert.ToUInt32(value);
                     break;
                 case "ReconPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         ReconPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "SetBatchNumberPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         SetBatchNumberPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "UpdatePSAMPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         UpdatePSAMPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "UpdateSaltPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         UpdateSaltPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "UpdateFeeTablePasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         UpdateFeeTablePasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "DeleteEventLogPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         DeleteEventLogPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "SetIPConfigurationPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         SetIPConfigurationPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "RestoreTLCMDBPasswordGroup":
-                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "[0-3]"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(value, "^[0-3]$"))
                         RestoreTLCMDBPasswordGroup = System.Convert.ToUInt32(value);
                     break;
                 case "PWECommandFile":

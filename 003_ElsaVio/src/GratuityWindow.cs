@@ -100,7 +100,7 @@ namespace ElsaVio
             {
                 text = text.Substring(1);
             }
-            if (!Regex.IsMatch(text, "^\\d+$")) 
+            if (!Regex.IsMatch(text, "^\\d+$") || !uint.TryParse(text, out _)) 
             {
                 MessageBox.Show("Angiv beløb i tal");
                 this.Gratuity = 0;

@@ -11,13 +11,16 @@ namespace ElsaVio
 
 		internal static void DoLog(string p)
 		{
-			// Millisecond padded to three digits, e.g. 7 becomes "007".
-			Log(DateTime.Now + ":" + DateTime.Now.Millisecond.ToString("D3") + ": " + p);
+			// Millisecond padded to three digits, e.g. 7 becomes "007"; the clock is read once, so
+			// the milliseconds belong to the second shown.
+			DateTime now = DateTime.Now;
+			Log(now + ":" + now.Millisecond.ToString("D3") + ": " + p);
 		}
 
 		internal static void DoLog(string p, Exception e)
 		{
-			Log(string.Concat(new object[] { DateTime.Now, ":", DateTime.Now.Millisecond.ToString("D3"), ": ", p, ": ", ExceptionToString(e) }));
+			DateTime now = DateTime.Now;
+			Log(string.Concat(new object[] { now, ":", now.Millisecond.ToString("D3"), ": ", p, ": ", ExceptionToString(e) }));
 		}
 
 		private static void Log(string str)

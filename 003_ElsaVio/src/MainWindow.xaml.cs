@@ -432,8 +432,9 @@ namespace ElsaVio
         if (!CheckPassword(2)) return;
       }
 
-      // This subscription is removed in UpdatePWEDisplay after the first save, so each opening of
-      // the window adds only one handler.
+      // This subscription is removed in UpdatePWEDisplay after the first save, and any left from
+      // an opening without a save is removed here first, so only one handler is ever attached.
+      ConfigurationWindow.ConfigurationSaved -= ConfigurationSaved;
       ConfigurationWindow.ConfigurationSaved += ConfigurationSaved;
 
       Int32 configurationSucess = ConfigurationHelper.ReadConfiguration();
@@ -746,12 +747,16 @@ namespace ElsaVio
         MessageBox.Show("Indlæs terminal for at lave en betaling.");
         return;
       }
-      // Subscribing here and unsubscribing inside TransactionFinished ties each completion to one
-      // started transaction, so the demo counter rises once per run. If the handler were never
-      // removed, a later transaction would add a second subscription and count twice.
+      // Subscribing here and unsubscribing inside TransactionFinished, or here when the start
+      // fails, ties each completion to one started transaction, so the demo counter rises once per
+      // run. If the handler were never removed, a later transaction would add a second
+      // subscription and count twice.
       Command.PointTerminalUsercontrol.TransactionFinished += TransactionFinished;
       if (!Command.DoTransaction())
+      {
+        Command.PointTerminalUsercontrol.TransactionFinished -= TransactionFinished;
         MessageBox.Show("Fejl i input ved transaktion");
+      }
     }
 
     private void TransactionFinished(object sender, PointTerminal.FlexTransactionData e)
@@ -781,7 +786,8 @@ namespace ElsaVio
     {
       Logger.DoLog("CheckIfCardIsInTerminal");
       Command.PointTerminalUsercontrol.AdministrationFinished += CheckCardFinished;
-      Command.DoAdministrationCheckCard();
+      if (!Command.DoAdministrationCheckCard())
+        Command.PointTerminalUsercontrol.AdministrationFinished -= CheckCardFinished;
     }
 
     private void CheckCardFinished(object sender, PointTerminal.FlexAdminData e)
@@ -816,7 +822,7 @@ namespace ElsaVio
       // Amounts are held in minor units, and each digit shifts the value one place left. For
       // example, 1234 followed by 5 gives 12345, which is shown as "123,45". Anything reaching
       // 1,000,000,000 is refused, so at most nine digits are kept.
-      if ((Command.TransactionAmount * 10 + p) < 1000000000)
+      if (((ulong)Command.TransactionAmount * 10 + p) < 1000000000)
         Command.TransactionAmount = (Command.TransactionAmount * 10 + p);
       else
       {

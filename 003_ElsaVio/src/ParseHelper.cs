@@ -12,8 +12,8 @@ namespace ElsaVio
                 originalAmount = originalAmount.Substring(1);
             }
             // Padding to three digits keeps one digit before the comma: "0,05" plus "7" becomes
-            // "057", then "0,57".
-            originalAmount = (originalAmount + addToAmount).PadLeft(3, '0');
+            // "057", then "0,57". Currencies without decimals get no comma and no padding.
+            originalAmount = (originalAmount + addToAmount).PadLeft(currency != FLX_CURR_CODES.JPY && currency != FLX_CURR_CODES.ISK ? 3 : 1, '0');
             if (currency != FLX_CURR_CODES.JPY && currency != FLX_CURR_CODES.ISK) 
             {
                 originalAmount = originalAmount.Substring(0, originalAmount.Length - 2) + "," + originalAmount.Substring(originalAmount.Length - 2);

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using PointTerminal;
 using Xunit;
 
@@ -56,6 +57,27 @@ namespace ElsaVio.Tests
             Assert.Equal(1, ConfigurationHelper.ReadConfiguration());
             File.WriteAllText(ConfigurationHelper.ConfigFile, "<?xml version=\"1.0\"?><config><LoadAtStart>1</Load></config>");
             Assert.Equal(2, ConfigurationHelper.ReadConfiguration());
+            // A file cut off right after the declaration.
+            File.WriteAllText(ConfigurationHelper.ConfigFile, "<?xml version=\"1.0\"?>\r\n<");
+            Assert.Equal(2, ConfigurationHelper.ReadConfiguration());
+        }
+
+        [Fact]
+        public void RefusedCardCheckFreesTheTerminal()
+        {
+            // A job already runs in the control, so the driver call is refused.
+            FieldInfo busy = typeof(PTUserControl).GetField("busy", BindingFlags.NonPublic | BindingFlags.Instance);
+            busy.SetValue(Command.PointTerminalUsercontrol, 1);
+            try
+            {
+                Assert.False(Command.DoAdministrationCheckCard());
+                Assert.Equal(TERMINAL_IN_USE_STATE.NOT_IN_USE, Command.TerminalInUse);
+                Assert.Null(typeof(PTUserControl).GetField("AdministrationFinished", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Command.PointTerminalUsercontrol));
+            }
+            finally
+            {
+                busy.SetValue(Command.PointTerminalUsercontrol, 0);
+            }
         }
 
         [Fact]
