@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 
 namespace ZALVOTRA
 {
@@ -74,21 +75,21 @@ namespace ZALVOTRA
 		}
 
 		/// <summary>
-		/// Values are concatenated without XML escaping, so text containing quotes or angle
-		/// brackets ends up verbatim in the message.
+		/// Text values are XML-escaped, so quotes, ampersands and angle brackets reach the POS as
+		/// text; plain text is written as it is.
 		/// </summary>
 		public string BuildXMLResponse()
 		{
 			string output = EnumeratedValues.XMLStart;
-			output += "<CardResponse RequestType=\"" + RequestType + "\" PosID=\"" + PosID + "\" RequestID=\"" + RequestID + "\"";
-			output += " TransactionID=\"" + TransactionID + "\"";
+			output += "<CardResponse RequestType=\"" + SecurityElement.Escape(RequestType) + "\" PosID=\"" + SecurityElement.Escape(PosID) + "\" RequestID=\"" + RequestID + "\"";
+			output += " TransactionID=\"" + SecurityElement.Escape(TransactionID) + "\"";
 			output += " OverallResult=\"" + OverallResult + "\"";
 			// SubCodeMessage is always written, but SubCode and Asw1Asw2 only when their flags are
 			// set.
 			if (SubCodeInCardResponse)
 				output += " SubCode=\"" + SubCode + "\"";
 
-			output += " SubCodeMessage=\"" + SubCodeMessage + "\"";
+			output += " SubCodeMessage=\"" + SecurityElement.Escape(SubCodeMessage) + "\"";
 
 			if (Asw1Asw2InCardResponse)
 				output += " Asw1Asw2=\"" + Asw1Asw2 + "\"";
@@ -100,15 +101,15 @@ namespace ZALVOTRA
 			// Padded to at least 8 characters, e.g. "1234" becomes "    1234"; longer numbers are
 			// not cut.
 			if (TerminalIDInCardResponse)
-				output += "<TerminalID>" + TerminalNumber.PadLeft(8, ' ') + "</TerminalID>";
+				output += "<TerminalID>" + SecurityElement.Escape(TerminalNumber.PadLeft(8, ' ')) + "</TerminalID>";
 
 			output += "<RefNo>" + RefNo + "</RefNo>";
 
 			if (PSAMInCardResponse)
-				output += "<PSAM>" + PSAMID + "</PSAM>";
+				output += "<PSAM>" + SecurityElement.Escape(PSAMID) + "</PSAM>";
 
 			if (MerchantInCardResponse)
-				output += "<Merchant>" + Merchant + "</Merchant>";
+				output += "<Merchant>" + SecurityElement.Escape(Merchant) + "</Merchant>";
 
 			// The total is the sum of all five amounts even when fee, VAT or cashback are not
 			// listed; uint addition wraps silently on overflow since no checked context is used.
@@ -116,7 +117,7 @@ namespace ZALVOTRA
 
 			output += "<TotalAmount>" + TotalAmount + "</TotalAmount>";
 			output += "<TransactionAmount>" + TransactionAmount + "</TransactionAmount>";
-			output += "<TransactionCurrency>" + TransactionCurrency + "</TransactionCurrency>";
+			output += "<TransactionCurrency>" + SecurityElement.Escape(TransactionCurrency) + "</TransactionCurrency>";
 
 			if (FeeAmountInCardResponse)
 				output += "<FeeAmount>" + FeeAmount + "</FeeAmount>";
@@ -126,18 +127,18 @@ namespace ZALVOTRA
 				output += "<CashbackAmount>" + CashbackAmount + "</CashbackAmount>";
 
 			if (AcquirerIDInCardResponse)
-				output += "<AcquirerID>" + AcquirerID + "</AcquirerID>";
+				output += "<AcquirerID>" + SecurityElement.Escape(AcquirerID) + "</AcquirerID>";
 
-			output += "<CardPAN>" + CardPAN + "</CardPAN>";
+			output += "<CardPAN>" + SecurityElement.Escape(CardPAN) + "</CardPAN>";
 
 			if (CardCircuitInCardResponse)
-				output += "<CardCircuit>" + CardCircuit + "</CardCircuit>";
+				output += "<CardCircuit>" + SecurityElement.Escape(CardCircuit) + "</CardCircuit>";
 			if (ApprovalCodeInCardResponse)
 				output += "<ApprovalCode>" + ApprovalCode + "</ApprovalCode>";
 			if (TCCInCardResponse)
-				output += "<TCC>" + TCC + "</TCC>";
+				output += "<TCC>" + SecurityElement.Escape(TCC) + "</TCC>";
 			if (EReciptTokenInCardResponse)
-				output += "<EReciptToken>" + EReciptToken + "</EReciptToken>";
+				output += "<EReciptToken>" + SecurityElement.Escape(EReciptToken) + "</EReciptToken>";
 			if (StanInCardResponse)
 				output += "<Stan>" + Stan + "</Stan>";
 			if (TokenDataInCardResponse)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security;
 using System.Text.RegularExpressions;
 
 namespace ZALVOTRA
@@ -55,7 +56,7 @@ namespace ZALVOTRA
 
 			output += "<DeviceRequest RequestType=\"" + RequestType + "\" PosID=\"" + PosID + "\" RequestID=\"" + RequestID + "\" SequenceID=\"" + SequenceID + "\" TransactionID=\"" + transID + "\">";
 			output += "<Output OutDeviceTarget=\"" + OutDeviceTarget + "\">";
-			output += "<TextLine Erase=\"" + Erase + "\" TimeOut=\"" + TimeOut + "\" TextCode=\"" + TextCode + "\" Line=\"" + Line + "\">" + DisplayMessage + "</TextLine>";
+			output += "<TextLine Erase=\"" + Erase + "\" TimeOut=\"" + TimeOut + "\" TextCode=\"" + TextCode + "\" Line=\"" + Line + "\">" + SecurityElement.Escape(DisplayMessage) + "</TextLine>";
 			output += "</Output>";
 			output += "</DeviceRequest>";
 
@@ -83,7 +84,7 @@ namespace ZALVOTRA
 			string[] receiptLines = Receipt.Split('\n');
 			for(int i = 0; i < receiptLines.Length; i++)
 			{
-				output += "<TextLine>" + receiptLines[i] + "</TextLine>";
+				output += "<TextLine>" + SecurityElement.Escape(receiptLines[i]) + "</TextLine>";
 			}
 
 			output += "</Output>";
@@ -98,7 +99,7 @@ namespace ZALVOTRA
 
 			output += "<DeviceRequest RequestType=\"" + RequestType + "\" PosID=\"" + PosID + "\" RequestID=\"" + RequestID + "\" SequenceID=\"" + SequenceID + "\">";
 			output += "<Output OutDeviceTarget=\"" + OutDeviceTarget + "\">";
-			output += "<TextLine>" + Message + "</TextLine>";
+			output += "<TextLine>" + SecurityElement.Escape(Message) + "</TextLine>";
 
 			output += "</Output>";
 			output += "</DeviceRequest>";

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Text.RegularExpressions;
@@ -19,7 +20,7 @@ namespace ZALVOTRA
 
 		private static Queue<LogElement> LogQueue = new Queue<LogElement>();
 
-		private static Thread th = new Thread(WriteLogToDisc);
+		private static Thread th = new Thread(WriteLogToDisc) { IsBackground = true };
 
 		private static string dirPath = EnumeratedValues.MapPath(EnumeratedValues.StaticPath + @"log\");
 
@@ -38,11 +39,13 @@ namespace ZALVOTRA
 				traceType = TraceType.NoSearch;
 			}
 
-			// The writer thread starts on the first call; two threads calling at once can both
-			// find it not alive, and the second Start would throw.
-			if(!th.IsAlive)
+			// The writer thread starts on the first call; the lock lets only one caller start it.
+			lock(th)
 			{
-				th.Start();
+				if(!th.IsAlive)
+				{
+					th.Start();
+				}
 			}
 
 			if(DoLogging)
@@ -141,15 +144,18 @@ namespace ZALVOTRA
 				}
 				try
 				{
-					StreamWriter sw = File.AppendText(logPath + logfile);
-
-					sw.Write(now + ":" + now.Millisecond.ToString().PadLeft(3, '0') + " " + logElement.Text + "\n");
-					sw.Close();
+					using(StreamWriter sw = File.AppendText(logPath + logfile))
+					{
+						sw.Write(now + ":" + now.Millisecond.ToString().PadLeft(3, '0') + " " + logElement.Text + "\n");
+					}
 				}
 				catch(Exception)
 				{
 					//handle exception here by enqueue the logline
-					LogQueue.Enqueue(new LogElement(logElement.Text, logElement.PosID, logElement.Trace));
+					lock(LogQueue)
+					{
+						LogQueue.Enqueue(new LogElement(logElement.Text, logElement.PosID, logElement.Trace));
+					}
 					return;
 				}
 			}
@@ -183,7 +189,7 @@ namespace ZALVOTRA
 							DateTime tempData = DateTime.MinValue;
 							try
 							{
-								tempData = DateTime.Parse(tdir2);
+								tempData = DateTime.ParseExact(tdir2.Replace("-", ""), "yyyyMMdd", CultureInfo.InvariantCulture);
 							}
 							catch(Exception ex)
 							{

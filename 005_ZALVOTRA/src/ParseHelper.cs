@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace ZALVOTRA
 {
@@ -10,14 +11,16 @@ namespace ZALVOTRA
 		public static bool DebugMode = true;
 
 		/// <summary>
-		/// Attribute names match case-insensitively; the value starts after the name plus '="'.
-		/// pos1 cannot be -1 here, so only a missing closing quote returns empty.
+		/// Attribute names match case-insensitively, as a whole name after white space and followed
+		/// by '="'; the value starts after them. pos1 cannot be -1 here, so only a missing closing
+		/// quote returns empty.
 		/// </summary>
 		public static string ReadPropertyValue(string value, string inputXML)
 		{
-			if(inputXML.IndexOf(value, StringComparison.OrdinalIgnoreCase) != -1)
+			Match name = Regex.Match(inputXML, @"\s" + Regex.Escape(value) + "=\"", RegexOptions.IgnoreCase);
+			if(name.Success)
 			{
-				int pos1 = inputXML.IndexOf(value, StringComparison.OrdinalIgnoreCase) + value.Length + 2;
+				int pos1 = name.Index + name.Length;
 				int pos2 = inputXML.IndexOf("\"", pos1, StringComparison.OrdinalIgnoreCase);
 				if(pos1 == -1 || pos2 == -1)
 				{
@@ -36,12 +39,12 @@ namespace ZALVOTRA
 		}
 
 		/// <summary>
-		/// Element names match case-sensitively; a missing closing tag makes Substring throw, which
-		/// returns an empty string.
+		/// Element names match case-sensitively, as the tag without attributes; a missing closing tag
+		/// makes Substring throw, which returns an empty string.
 		/// </summary>
 		public static string ReadXMLValue(string value, string inputXML)
 		{
-			if(inputXML.Contains(value))
+			if(inputXML.Contains("<" + value + ">"))
 			{
 				try
 				{

@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using PointTerminal;
 
 namespace ZALVOTRA
@@ -122,8 +123,8 @@ namespace ZALVOTRA
         /// <summary>
         /// Builds the reply as one string: the XML header, then a ServiceResponse element whose
         /// attributes carry the common result fields, then child elements chosen by RequestType.
-        /// Values are concatenated without escaping, so a quote, '&lt;' or '&amp;' in any field
-        /// becomes part of the markup as it stands.
+        /// The attributes' text is XML-escaped; the child elements' values are concatenated as they
+        /// stand.
         /// </summary>
         public string BuildXMLResponse()
         {
@@ -135,24 +136,24 @@ namespace ZALVOTRA
             {                
                 // For GetPreviousResult, the TransactionID attribute is always written, even when
                 // it is empty.
-                xMLResponse += @"<ServiceResponse RequestType=""" + RequestType + @""" PosID=""" +
-                                PosID + @"""" + @" RequestID=""" + RequestID + @"""" +
-                                @" TransactionID=""" + TransactionID + @"""" +
+                xMLResponse += @"<ServiceResponse RequestType=""" + SecurityElement.Escape(RequestType) + @""" PosID=""" +
+                                SecurityElement.Escape(PosID) + @"""" + @" RequestID=""" + SecurityElement.Escape(RequestID) + @"""" +
+                                @" TransactionID=""" + SecurityElement.Escape(TransactionID) + @"""" +
                                 " OverallResult=\"" + OverallResult + "\"" + " SubCode=\"" + SubCode + "\"" +
-                                " SubCodeMessage=\"" + SubCodeMessage + "\"" + " Asw1Asw2=\"" + Asw1Asw2 + "\">";
+                                " SubCodeMessage=\"" + SecurityElement.Escape(SubCodeMessage) + "\"" + " Asw1Asw2=\"" + Asw1Asw2 + "\">";
             }
             else
             {
-                xMLResponse += @"<ServiceResponse RequestType=""" + RequestType + @""" PosID=""" +
-                                PosID + @"""" + @" RequestID=""" + RequestID + @"""";
+                xMLResponse += @"<ServiceResponse RequestType=""" + SecurityElement.Escape(RequestType) + @""" PosID=""" +
+                                SecurityElement.Escape(PosID) + @"""" + @" RequestID=""" + SecurityElement.Escape(RequestID) + @"""";
                 // For all other request types, TransactionID is left out when it is empty, so a
                 // client sees no attribute at all rather than an empty value.
                 if (TransactionID != "")
                 {
-                    xMLResponse += @" TransactionID=""" + TransactionID + @"""";
+                    xMLResponse += @" TransactionID=""" + SecurityElement.Escape(TransactionID) + @"""";
                 }
                 xMLResponse += " OverallResult=\"" + OverallResult + "\"" + " SubCode=\"" + SubCode + "\"" +
-                                " SubCodeMessage=\"" + SubCodeMessage + "\"" + " Asw1Asw2=\"" + Asw1Asw2 + "\">";
+                                " SubCodeMessage=\"" + SecurityElement.Escape(SubCodeMessage) + "\"" + " Asw1Asw2=\"" + Asw1Asw2 + "\">";
             }
 
             // Reconciliation, Login, Logoff and SetUpdateFlag add no child elements. Their reply
@@ -337,6 +338,7 @@ namespace ZALVOTRA
             TerminalConnectionState = "";
             ForceSignatureCurrentStatus = "";
             ForceOfflineOnOffCurrentStatus = "";
+            ResponseDetails = "";
             RefNo = "";
             TotalAmount = "";
             TransactionAmount = "";

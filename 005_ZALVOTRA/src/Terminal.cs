@@ -43,6 +43,7 @@ namespace ZALVOTRA
         public string SNMPIP = "";
         public string SNMPOid = "";
         bool PortSurveillanceTerminalConnected = true;
+        Thread PortSurveillanceThread = null;
         internal bool FOS5ReceiptPrinted = false;
 
         // Data storage and data generated from POS
@@ -210,7 +211,7 @@ namespace ZALVOTRA
             }
             if (enableSNMP)
             {
-                Thread PortSurveillanceThread = new Thread(new ThreadStart(PortSurveillance));
+                PortSurveillanceThread = new Thread(new ThreadStart(PortSurveillance));
                 PortSurveillanceThread.Start();
             }
         }
@@ -982,7 +983,10 @@ namespace ZALVOTRA
                     sr.clearData();
                 }
                 else
+                {
+                    CloseDeviceConnection();
                     return;
+                }
                 SendRequestDataResponse(response);
             }
             else
@@ -1912,7 +1916,7 @@ namespace ZALVOTRA
             {
                 transactiontype = E_TransType.PURCHASE;
             }
-            else if (rp.Equals("Payment", StringComparison.OrdinalIgnoreCase) && cashbackAmount != "0")
+            else if (rp.Equals("Payment", StringComparison.OrdinalIgnoreCase) && cashbackAmount.Length > 0 && cashbackAmount != "0")
             {
                 transactiontype = E_TransType.PURCHASE_WITH_CASHBACK;
             }
@@ -2895,7 +2899,8 @@ namespace ZALVOTRA
                 test = new Byte[0];
             }
             tokenLength = test.Length;
-            Array.Copy(test, tokenData, tokenLength);
+            if (tokenLength > 0)
+                Array.Copy(test, tokenData, tokenLength);
             cr.TokenData = "";
             if (tokenLength == 0)
             {
@@ -3086,6 +3091,8 @@ namespace ZALVOTRA
             {
                 Logger.DoLog("Could not abort ReceiveDataThread" + e.StackTrace + e.Source + e.Message, PosID);
             }
+            if (PortSurveillanceThread != null)
+                PortSurveillanceThread.Abort();
             try
             {
                 myList.Stop();
@@ -3095,6 +3102,10 @@ namespace ZALVOTRA
             {
                 Logger.DoLog("Could not CloseTcpListener" + e.StackTrace + e.Source + e.Message, PosID);
             }
+            if (socket != null)
+                socket.Close();
+            if (tcpClientSendData != null)
+                tcpClientSendData.Close();
             socket = null;
             myList = null;
             tcpClientSendData = null;

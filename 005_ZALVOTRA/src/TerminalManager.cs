@@ -29,15 +29,15 @@ namespace ZALVOTRA
 		{
 			Logger.DoLog("termList.Count()" + termList.Count, PosID);
 
-			//Check if already initialized
-			if(ReuseInitializedTerminals)
-			{
-				Terminal terminal = findTerminal(PosID, ComPortOrIPAddress);
-				if(terminal != null) return terminal;
-			}
-
 			lock(InstanceLock)
 			{
+				//Check if already initialized
+				if(ReuseInitializedTerminals)
+				{
+					Terminal terminal = findTerminal(PosID, ComPortOrIPAddress);
+					if(terminal != null) return terminal;
+				}
+
 				//Else create new
 				Terminal tempTerminal = new Terminal(IntegrationType, dllPath, enableSNMP, PosID);
 
@@ -75,10 +75,17 @@ namespace ZALVOTRA
 
 				for(int i = 0; i < termList.Count; i++)
 				{
-					if(termList[i].RequestPort == j)
+					if(termList[i].RequestPort == j || termList[i].RequestPort == j + 1 || termList[i].DevicePort == j || termList[i].DevicePort == j + 1)
 					{
 						portIsTaken = true;
 						break;
+					}
+				}
+				for(int i = 0; i < fixedPosSysyems.Count; i++)
+				{
+					if(fixedPosSysyems[i].RequestPort == j || fixedPosSysyems[i].RequestPort == j + 1 || fixedPosSysyems[i].DevicePort == j || fixedPosSysyems[i].DevicePort == j + 1)
+					{
+						portIsTaken = true;
 					}
 				}
 
@@ -109,11 +116,14 @@ namespace ZALVOTRA
 
 		public static Terminal findTerminal(string PosID)
 		{
-			foreach(Terminal t in termList)
+			lock(InstanceLock)
 			{
-				if(t.PosID == PosID)
+				foreach(Terminal t in termList)
 				{
-					return t;
+					if(t.PosID == PosID)
+					{
+						return t;
+					}
 				}
 			}
 			return null;

@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 /// <summary>Starts the FOS5 terminal stand-in (stubs/Fos5Terminal) on 127.0.0.1:29600 and stops it after the tests.</summary>
@@ -58,6 +61,7 @@ public class Fos5Tests : IClassFixture<Fos5Terminal>
         Assert.Equal("10000", Pos.Element("TotalAmount", payment));
         Assert.Contains(pos.Requests("Display"), r => r.Contains(">Indsæt kort<"));
         Assert.Contains(pos.Requests("Print"), r => r.Contains(">Beløb DKK: 100,00<"));
+        Assert.Contains(pos.Requests("Print"), r => r.Contains(">KØB<")); // no CashbackAmount: a plain purchase
 
         Assert.Equal("Success", Pos.Attribute("OverallResult", pos.Send(Card("F5PAY", "Cancellation", 10000))));
         Assert.Equal("Failure", Pos.Attribute("OverallResult", pos.Send(Card("F5PAY", "Cancellation", 10000))));
@@ -99,5 +103,23 @@ public class Fos5Tests : IClassFixture<Fos5Terminal>
         Assert.Equal("On", Pos.Element("CurrentStatus", pos.Send(Service("F5DIA", "SignatureOnOff", ""))));
         Assert.Equal("Off", Pos.Element("CurrentStatus", pos.Send(Service("F5DIA", "SignatureOnOff", ""))));
         Assert.Equal("On", Pos.Element("CurrentStatus", pos.Send(Service("F5DIA", "OfflineOnOff", ""))));
+    }
+
+    [Fact]
+    public void MessageWhoseBodyFollowsItsLengthLaterIsReceived()
+    {
+        TcpListener peer = new TcpListener(IPAddress.Loopback, 0);
+        peer.Start();
+        ZALVOTRA.FOS5.CL_PPCommTCPIP comm = new ZALVOTRA.FOS5.CL_PPCommTCPIP("127.0.0.1", ((IPEndPoint)peer.LocalEndpoint).Port, ZALVOTRA.FOS5.Enums.E_Encoding.ISO_8859_15);
+        Assert.True(comm.blOpenConnection());
+        using(Socket s = peer.AcceptSocket())
+        {
+            s.Send(new byte[] { 0, 8 });
+            new Thread(() => { Thread.Sleep(300); s.Send(System.Text.Encoding.ASCII.GetBytes("ECR[00];")); }).Start();
+            string message;
+            Assert.Equal(0, comm.iRecvMessage(out message, 5));
+            Assert.Equal("[00]", message);
+        }
+        peer.Stop();
     }
 }

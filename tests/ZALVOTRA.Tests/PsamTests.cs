@@ -73,4 +73,14 @@ public class PsamTests
         Assert.Equal("Aborted", Pos.Attribute("OverallResult", response));
         Assert.Equal("1001", Pos.Attribute("Asw1Asw2", response));
     }
+
+    [Fact]
+    public void PutTokenWithoutBufferHandsOverNoToken()
+    {
+        Pos.StartService();
+        ZALVOTRA.Terminal t = new ZALVOTRA.Terminal(ZALVOTRA.INTEGRATIONTYPE.PSAM, @"none\", false, "TOK");
+        object[] args = { 5, null };
+        typeof(ZALVOTRA.Terminal).GetMethod("PutToken", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(t, args);
+        Assert.Equal(0, args[0]);
+    }
 }

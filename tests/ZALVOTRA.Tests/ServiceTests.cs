@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using Xunit;
 
 /// <summary>
@@ -109,6 +111,48 @@ public class ServiceTests
 
             Assert.Contains("Terminal disconnected from SNMP1", Encoding.ASCII.GetString(trap));
             Pos.Init("<InitTermRequest RequestType=\"UninitializeTerminal\" PosID=\"SNMP1\"/>");
+        }
+    }
+
+    [Fact]
+    public void ReplyAndReceiptTextWithAmpersandsAndQuotesStayWellFormed()
+    {
+        ZALVOTRA.CardResponse cr = new ZALVOTRA.CardResponse { Merchant = "Jensen & Søn", MerchantInCardResponse = true, SubCodeMessage = "Kort \"afvist\"" };
+        XmlDocument reply = new XmlDocument();
+        reply.LoadXml(cr.BuildXMLResponse());
+        Assert.Equal("Jensen & Søn", reply.SelectSingleNode("//Merchant").InnerText);
+        Assert.Equal("Kort \"afvist\"", reply.DocumentElement.GetAttribute("SubCodeMessage"));
+
+        ZALVOTRA.DeviceRequest print = new ZALVOTRA.DeviceRequest("Print") { Receipt = "Kaffe & kage\nRabat <10%>" };
+        XmlDocument request = new XmlDocument();
+        request.LoadXml(print.BuildXMLRequestPrint("1"));
+        Assert.Equal("Rabat <10%>", request.SelectNodes("//TextLine")[1].InnerText);
+    }
+
+    [Fact]
+    public void ValuesAreReadFromTheirOwnAttributeAndElementOnly()
+    {
+        Assert.Equal("2", ZALVOTRA.ParseHelper.ReadPropertyValue("ID", "<Terminal PosID=\"1\" ID=\"2\"/>"));
+        Assert.Equal("", ZALVOTRA.ParseHelper.ReadXMLValue("Value", "<DeviceResponse RequestType=\"GetMenu\"><Value Line=\"1\">3</Value></DeviceResponse>"));
+    }
+
+    [Fact]
+    public void OldLogFolderNamedWithoutDashesIsCleanedUp()
+    {
+        Pos.StartService();
+        string old = ZALVOTRA.EnumeratedValues.MapPath(ZALVOTRA.EnumeratedValues.StaticPath + @"log\20000101");
+        Directory.CreateDirectory(old);
+        ZALVOTRA.Logger.LogCleanUpAfterDays = 30;
+        try
+        {
+            ZALVOTRA.Logger.DoLog("cleanup", "CLEAN");
+            for(int i = 0; i < 50 && Directory.Exists(old); i++)
+                Thread.Sleep(100);
+            Assert.False(Directory.Exists(old));
+        }
+        finally
+        {
+            ZALVOTRA.Logger.LogCleanUpAfterDays = 0;
         }
     }
 }

@@ -490,6 +490,7 @@ namespace ZALVOTRA.FOS5
 
 				if (bAborting)
                 {
+					TimerSendRecvTimOut.Stop();
 					btOutMsg = new byte[0];
 					return -1;
 				}

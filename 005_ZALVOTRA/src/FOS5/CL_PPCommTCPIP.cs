@@ -88,16 +88,13 @@ namespace ZALVOTRA.FOS5
         {   
 			if ( TCPIPSocket != null)
             { 
-                if (TCPIPSocket.Connected)
+                try
                 {
-                    try
-                    {
-                        TCPIPSocket.Close ();
-                    }
-                    catch (Exception)
-                    { 
-                        /*ignore*/ 
-                    }
+                    TCPIPSocket.Close ();
+                }
+                catch (Exception)
+                { 
+                    /*ignore*/ 
                 }
                 TCPIPSocket  = null;
             }
@@ -290,7 +287,14 @@ namespace ZALVOTRA.FOS5
                             {
                                 bRecvBuffer = new byte[iRetExpectedRecvLen];
                                 iRetRecvLen = 0;
+                                // The body gets the caller's timeout too.
+                                if (iTimeoutSec > 0)
+                                    TimerSendRecvTimOut.Start();
                             }
+                            // No bytes within 100 ms: round again through the abort check until the
+                            // caller's timeout.
+                            if (!TCPIPSocket.Poll(100000, SelectMode.SelectRead) && !blSendRecvTimedOut)
+                                break;
                             try
                             {
                                 bTmp = new byte[bRecvBuffer.Length - iRetRecvLen];
@@ -298,6 +302,7 @@ namespace ZALVOTRA.FOS5
                             }
                             catch (Exception)
                             {
+                                TimerSendRecvTimOut.Stop();
                                 btOutMsg = new byte[0];
                                 return -1;
                             }
@@ -352,11 +357,13 @@ namespace ZALVOTRA.FOS5
 
                 if (bAborting)
                 {
+                    TimerSendRecvTimOut.Stop();
                     btOutMsg = new byte[0];
                     return -1;
                 }
 			}
 			
+			TimerSendRecvTimOut.Stop();
 			// Drops the 3-byte "ECR" prefix and the closing ";". A length of 4 gives an empty
 			// message.
 			btOutMsg = new byte[bRecvBuffer.Length - 4];

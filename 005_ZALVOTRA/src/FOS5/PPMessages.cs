@@ -601,8 +601,9 @@ namespace ZALVOTRA.FOS5
 						break;
 
 					case ENUM_PENDING_MSG_TYPE.PENDING_ABORT:
-						// The connection is closed and end of test is raised first, because the
-						// thread abort stops this method and its callers.
+						// The timer is stopped, the connection closed and end of test raised first,
+						// because the thread abort stops this method and its callers.
+						timerTimeout.Stop();
 						InCommBase.vCloseConnection();
 						vEndOfTest();
 						System.Threading.Thread.CurrentThread.Abort();
