@@ -134,6 +134,7 @@ namespace SimpleSpinConnectServer
             NetworkStream clientStream = TCPclient.GetStream(); // få stream fra TCP klienten
 
             byte[] message = new byte[4096];
+            int bytesTotal = 0;
 
             while (true) // holdes kørende i evigheder 
             {
@@ -142,8 +143,9 @@ namespace SimpleSpinConnectServer
                 //vi overvåger eventuelle fejl ved read funktionen
                 try
                 {
-                    //blokere indtil der er indkommende data
-                    bytesRead = clientStream.Read(message, 0, 4096);
+                    //blokere indtil der er indkommende data, der lægges efter det allerede læste
+                    bytesRead = clientStream.Read(message, bytesTotal, 4096 - bytesTotal);
+                    bytesTotal += bytesRead;
                 }
                 catch (Exception ex)
                 {
@@ -151,15 +153,15 @@ namespace SimpleSpinConnectServer
                     //en socket fejl forhindre os i at læse
                     break;
                 }
-                //hvis clienten afbryder 
-                if (!clientStream.DataAvailable)
+                //hvis clienten afbryder, eller bufferen er fuld
+                if (!clientStream.DataAvailable || bytesTotal == 4096)
                 { break; }
             }
             clientStream.Flush();
 
             //omgøre den indkommende byte data til en stream. 
             // convert byte to string (stream)
-            string ClientSTR = System.Text.Encoding.GetEncoding("ISO-8859-15").GetString(message, 0, message.Length);
+            string ClientSTR = System.Text.Encoding.GetEncoding("ISO-8859-15").GetString(message, 0, bytesTotal);
 
             try
             {

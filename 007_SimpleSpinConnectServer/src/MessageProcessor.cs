@@ -120,10 +120,15 @@ namespace SimpleSpinConnectServer
             }
 
             // sidste transaction
-            else
+            else if (ReceiptCount > 0)
             {
                 LoadRecipet(ReceiptCount);
-                message = "101;" + RequestID + ";" + ManuelSig + ";" + IntegraSort + ";" + Main.GetResult() + ";" + Main.GetTransactionType() + ";" + TotalTemp + ";250;" + Main.Currency + ";";
+                message = "101;" + RequestID + ";" + ManuelSig + ";" + ReceiptID + ";" + Main.GetResult() + ";" + Main.GetTransactionType() + ";" + TotalTemp + ";250;" + Main.Currency + ";";
+            }
+            //der er ikke en kundkvit.
+            else
+            {
+                message = "101;" + RequestID + ";14;";
             }
         
             return message;

@@ -188,8 +188,11 @@ namespace SimpleSpinConnectServer
                 MenuReciept.SelectedIndexChanged += new EventHandler(ReceiptSelect);
             }
 
-            // This throws if AddR returned no receipts, since index 0 does not exist then.
-            MenuReciept.SelectedIndex = 0;
+            // Nothing is selected if AddR returned no receipts, since index 0 does not exist then.
+            if (ReceiptCount > 0)
+            {
+                MenuReciept.SelectedIndex = 0;
+            }
         }
 
         private void ReceiptSelect(object sender, EventArgs e)
@@ -232,13 +235,16 @@ namespace SimpleSpinConnectServer
                     ComPort = new ToolStripComboBox();
                     ComPort.Items.AddRange(SerialPort.GetPortNames());
                     // GetPortNames returns an empty array when the machine has no serial ports,
-                    // and index 0 then throws.
-                    ComPort.SelectedIndex = 0;
+                    // and nothing is selected then.
+                    if (ComPort.Items.Count > 0)
+                    {
+                        ComPort.SelectedIndex = 0;
+                    }
                     BaudLBL = new ToolStripLabel();
                     BaudLBL.Text = "Baude Rate:";
                     ComBaud = new ToolStripComboBox();
                     ComBaud.Items.Add("9600");
-                    ComBaud.Items.Add("14000");
+                    ComBaud.Items.Add("14400");
                     ComBaud.Items.Add("19200");
                     ComBaud.Items.Add("38400");
                     ComBaud.Items.Add("57600");
@@ -449,9 +455,12 @@ namespace SimpleSpinConnectServer
                     return;
             }
 
-            // The edited total is stored back into column 2 of the shown receipt. RNr holds the
-            // 1-based number, so "3" writes row 2.
-            Reciepts[(Convert.ToInt32(RNr.Text) - 1), 2] = PriseTotal.Text;
+            // The edited total is stored back into column 2 of the shown receipt, if there is one.
+            // RNr holds the 1-based number, so "3" writes row 2.
+            if (ReceiptCount > 0)
+            {
+                Reciepts[(Convert.ToInt32(RNr.Text) - 1), 2] = PriseTotal.Text;
+            }
 
         }
 

@@ -146,6 +146,26 @@ namespace SimpleSpinConnectServer.Tests
             Assert.Equal("101;4;14;", Send("001;4;0;0;9;"));
         }
 
+        [Fact]
+        public void OneToOneGivesLastBillOrNoBill()
+        {
+            EnsureStarted();
+            var mode = (ToolStripComboBox)f.Item("ConnectionTypeSelection");
+            int count = f.Form.ReceiptCount;
+            f.OnUi(() => mode.SelectedIndex = 1); // ONE-TO-ONE
+            try
+            {
+                Assert.Equal("101;3;0;3;0;P;20900;250;DKK;", Send("001;3;0;0;1;"));
+                f.Form.ReceiptCount = 0; // no bill open
+                Assert.Equal("101;4;14;", Send("001;4;0;0;1;"));
+            }
+            finally
+            {
+                f.Form.ReceiptCount = count;
+                f.OnUi(() => mode.SelectedIndex = 0);
+            }
+        }
+
         private const string Result002 = "002;9;1;P;0;0000;ABC123;457112XXXXXX1234;DKK;13450;000123;0;2690;0;0;;0;0;0;12345;42;00;7;h1;h2;h3;;";
 
         [Fact]
