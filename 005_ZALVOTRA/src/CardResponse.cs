@@ -75,14 +75,14 @@ namespace ZALVOTRA
 		}
 
 		/// <summary>
-		/// Text values are XML-escaped, so quotes, ampersands and angle brackets reach the POS as
-		/// text; plain text is written as it is.
+		/// The terminal's text values are XML-escaped, so quotes, ampersands and angle brackets
+		/// reach the POS as text; the request's own fields go back as they came, already XML text.
 		/// </summary>
 		public string BuildXMLResponse()
 		{
 			string output = EnumeratedValues.XMLStart;
-			output += "<CardResponse RequestType=\"" + SecurityElement.Escape(RequestType) + "\" PosID=\"" + SecurityElement.Escape(PosID) + "\" RequestID=\"" + RequestID + "\"";
-			output += " TransactionID=\"" + SecurityElement.Escape(TransactionID) + "\"";
+			output += "<CardResponse RequestType=\"" + RequestType + "\" PosID=\"" + PosID + "\" RequestID=\"" + RequestID + "\"";
+			output += " TransactionID=\"" + TransactionID + "\"";
 			output += " OverallResult=\"" + OverallResult + "\"";
 			// SubCodeMessage is always written, but SubCode and Asw1Asw2 only when their flags are
 			// set.
@@ -117,7 +117,7 @@ namespace ZALVOTRA
 
 			output += "<TotalAmount>" + TotalAmount + "</TotalAmount>";
 			output += "<TransactionAmount>" + TransactionAmount + "</TransactionAmount>";
-			output += "<TransactionCurrency>" + SecurityElement.Escape(TransactionCurrency) + "</TransactionCurrency>";
+			output += "<TransactionCurrency>" + TransactionCurrency + "</TransactionCurrency>";
 
 			if (FeeAmountInCardResponse)
 				output += "<FeeAmount>" + FeeAmount + "</FeeAmount>";

@@ -123,8 +123,8 @@ namespace ZALVOTRA
         /// <summary>
         /// Builds the reply as one string: the XML header, then a ServiceResponse element whose
         /// attributes carry the common result fields, then child elements chosen by RequestType.
-        /// The attributes' text is XML-escaped; the child elements' values are concatenated as they
-        /// stand.
+        /// SubCodeMessage is XML-escaped; the request's own fields go back as they came, already XML
+        /// text, and the child elements' values are concatenated as they stand.
         /// </summary>
         public string BuildXMLResponse()
         {
@@ -136,21 +136,21 @@ namespace ZALVOTRA
             {                
                 // For GetPreviousResult, the TransactionID attribute is always written, even when
                 // it is empty.
-                xMLResponse += @"<ServiceResponse RequestType=""" + SecurityElement.Escape(RequestType) + @""" PosID=""" +
-                                SecurityElement.Escape(PosID) + @"""" + @" RequestID=""" + SecurityElement.Escape(RequestID) + @"""" +
-                                @" TransactionID=""" + SecurityElement.Escape(TransactionID) + @"""" +
+                xMLResponse += @"<ServiceResponse RequestType=""" + RequestType + @""" PosID=""" +
+                                PosID + @"""" + @" RequestID=""" + RequestID + @"""" +
+                                @" TransactionID=""" + TransactionID + @"""" +
                                 " OverallResult=\"" + OverallResult + "\"" + " SubCode=\"" + SubCode + "\"" +
                                 " SubCodeMessage=\"" + SecurityElement.Escape(SubCodeMessage) + "\"" + " Asw1Asw2=\"" + Asw1Asw2 + "\">";
             }
             else
             {
-                xMLResponse += @"<ServiceResponse RequestType=""" + SecurityElement.Escape(RequestType) + @""" PosID=""" +
-                                SecurityElement.Escape(PosID) + @"""" + @" RequestID=""" + SecurityElement.Escape(RequestID) + @"""";
+                xMLResponse += @"<ServiceResponse RequestType=""" + RequestType + @""" PosID=""" +
+                                PosID + @"""" + @" RequestID=""" + RequestID + @"""";
                 // For all other request types, TransactionID is left out when it is empty, so a
                 // client sees no attribute at all rather than an empty value.
                 if (TransactionID != "")
                 {
-                    xMLResponse += @" TransactionID=""" + SecurityElement.Escape(TransactionID) + @"""";
+                    xMLResponse += @" TransactionID=""" + TransactionID + @"""";
                 }
                 xMLResponse += " OverallResult=\"" + OverallResult + "\"" + " SubCode=\"" + SubCode + "\"" +
                                 " SubCodeMessage=\"" + SecurityElement.Escape(SubCodeMessage) + "\"" + " Asw1Asw2=\"" + Asw1Asw2 + "\">";
