@@ -133,10 +133,10 @@ namespace AlnoRia
                 argumentWindow.ShowDialog();
                 if (argumentWindow.CancelOperation)
                     return;
-                TextBox[] texts = { argumentWindow.text1, argumentWindow.text2, argumentWindow.text3, argumentWindow.text4, argumentWindow.text5, argumentWindow.text6 };
+                TextBox[] textBoxes = { argumentWindow.text1, argumentWindow.text2, argumentWindow.text3, argumentWindow.text4, argumentWindow.text5, argumentWindow.text6 };
                 for (int i = 0; i < 6; i++)
                 {
-                    parameters[i] = labels[i] == null ? null : texts[i].Text;
+                    parameters[i] = labels[i] == null ? null : textBoxes[i].Text;
                 }
             }
             string server = ServerAddress.Text;
