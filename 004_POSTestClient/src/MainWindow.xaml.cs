@@ -129,7 +129,7 @@ namespace POSTestClient
                 argumentBox.Visibility = Visibility.Visible;
             }));
             argumentBox.GetAnswer();
-            return (string)Dispatcher.Invoke(new Func<string>(() =>
+            return Dispatcher.Invoke(new Func<string>(() =>
             {
                 argumentBox.Visibility = Visibility.Collapsed;
                 return argumentBox.text1.Text;

@@ -27,7 +27,7 @@ namespace POSTestClient
                 answerready = true;
                 Visibility = Visibility.Hidden;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 MessageBox.Show("Input has to be positive number");
             }
@@ -36,15 +36,15 @@ namespace POSTestClient
         {
 
         }
-        public void SetFunctions(string str)
+        public void SetFunctions(string menuXml)
         {
             string listAdminFuncsStr = "";
-            string[] arr;
-            arr = Regex.Split(str, "</TextLine>");
-            for(int i = 0; i < arr.Length - 1;i++)
+            string[] textLines;
+            textLines = Regex.Split(menuXml, "</TextLine>");
+            for(int i = 0; i < textLines.Length - 1;i++)
             {
-                string cmd = readPropertyValue("Command", arr[i]);
-                string cmdName = arr[i].Substring(arr[i].LastIndexOf(">")+1);
+                string cmd = readPropertyValue("Command", textLines[i]);
+                string cmdName = textLines[i].Substring(textLines[i].LastIndexOf(">")+1);
                 listAdminFuncsStr = listAdminFuncsStr + cmd + ": " + cmdName + "\n";
                     
             }
@@ -52,7 +52,7 @@ namespace POSTestClient
             {
                 listAdminFuncs.Text = listAdminFuncsStr;
             }));
-            Console.WriteLine("text: " + str);
+            Console.WriteLine("text: " + menuXml);
         }
         private void textSelectedAdminFunc_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -67,14 +67,13 @@ namespace POSTestClient
             { Thread.Sleep(10); }
             return answer;
         }
-        public string readPropertyValue(string value, string inputXML)
+        public string readPropertyValue(string name, string inputXML)
         {
-            if (inputXML.Contains(value))
+            if (inputXML.Contains(name))
             {
-                int start = inputXML.IndexOf(value) + value.Length + 2;
+                int start = inputXML.IndexOf(name) + name.Length + 2;
                 int end = inputXML.IndexOf("\"", start);
-                string str = inputXML.Substring(start, end - start);
-                return str;
+                return inputXML.Substring(start, end - start);
             }
             return "";
         }

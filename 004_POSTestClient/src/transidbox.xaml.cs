@@ -38,7 +38,7 @@ namespace POSTestClient
                     posTransIDBox.Visibility = Visibility.Hidden;
                 }));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 MessageBox.Show("Transaction ID has to be positive number");
             }
