@@ -362,7 +362,7 @@ namespace DnsCheck
             errorCount = 0;
 
             // This is the packet string that is sent to the Nets servers to check if the connection works
-            byte[] byte61 = {0x41, 0x36, 0x30, 0x31, 0xE0, 0x1B, 0xC0, 0x02, 0x00, 0x21
+            byte[] clockRequest = {0x41, 0x36, 0x30, 0x31, 0xE0, 0x1B, 0xC0, 0x02, 0x00, 0x21
 			,0xC1, 0x04, 0x30, 0x38, 0x30, 0x34, 0xC2, 0x02, 0x08, 0x52
 			,0xCB, 0x01, 0x00, 0xCC, 0x08, 0x30, 0x30, 0x31, 0x30, 0x30, 0x30, 0x30
 			,0x30, 0x30, 0x38, 0x30, 0x34, 0x00, 0x00, 0x01, 0x00, 0x00, 0x04
@@ -472,19 +472,19 @@ namespace DnsCheck
                     ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("time.payhost.example").Split(',')[0]), 13);
                     client.Connect(ep);
 
-                    // errno is the number of bytes received, not an error code. 0 means the peer
-                    // closed the connection without sending anything.
-                    int errno = client.Client.Receive(Buf);
+                    // Receive returns the number of bytes received; 0 means the peer closed the
+                    // connection without sending anything.
+                    int received = client.Client.Receive(Buf);
 
-                    if (errno != 0)
+                    if (received != 0)
                     {
                         // The last two received bytes (the line end) are dropped; the string holds
                         // only the characters decoded.
-                        char[] decChars2 = new char[errno + 1];
+                        char[] decChars = new char[received + 1];
                         Decoder theDecoder = Encoding.ASCII.GetDecoder();
-                        int decoded = theDecoder.GetChars(Buf, 0, Math.Max(errno - 2, 0), decChars2, 0);
+                        int decoded = theDecoder.GetChars(Buf, 0, Math.Max(received - 2, 0), decChars, 0);
 
-                        String theString = new String(decChars2, 0, decoded);
+                        String theString = new String(decChars, 0, decoded);
                         outs = FormatResult("time.payhost.example", "Verifone clock sync  OK - " + theString);
                         Console.ForegroundColor = ConsoleColor.Green;
                         Console.WriteLine(outs);
@@ -539,7 +539,7 @@ namespace DnsCheck
                     ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("pbs1.payhost.example").Split(',')[0]), 19000);
                     client.Connect(ep);
 
-                    client.Client.Send(byte61, SocketFlags.None);
+                    client.Client.Send(clockRequest, SocketFlags.None);
                     // The byte count returned by Receive is ignored. Parsing runs over the whole
                     // buffer, cleared first, so a host that sends nothing gives APACS Error.
                     Array.Clear(Buf, 0, Buf.Length);
@@ -608,7 +608,7 @@ namespace DnsCheck
                     ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("pbs2.payhost.example").Split(',')[0]), 19000);
                     client.Connect(ep);
 
-                    client.Client.Send(byte61, SocketFlags.None);
+                    client.Client.Send(clockRequest, SocketFlags.None);
                     Array.Clear(Buf, 0, Buf.Length);
                     client.Client.Receive(Buf);
 
@@ -673,7 +673,7 @@ namespace DnsCheck
                     ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("test.payhost.example").Split(',')[0]), 22000);
                     client.Connect(ep);
 
-                    client.Client.Send(byte61, SocketFlags.None);
+                    client.Client.Send(clockRequest, SocketFlags.None);
                     Array.Clear(Buf, 0, Buf.Length);
                     client.Client.Receive(Buf);
 
@@ -736,7 +736,7 @@ namespace DnsCheck
 
                     ep = new IPEndPoint(IPAddress.Parse(GetIPofHost("test2.payhost.example").Split(',')[0]), 22000);
                     client.Connect(ep);
-                    client.Client.Send(byte61, SocketFlags.None);
+                    client.Client.Send(clockRequest, SocketFlags.None);
                     Array.Clear(Buf, 0, Buf.Length);
                     client.Client.Receive(Buf);
 

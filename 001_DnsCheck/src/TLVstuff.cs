@@ -579,7 +579,7 @@ namespace DnsCheck
 			}
 			else
 			{
-				len = (uint)currElem.Length;
+				len = currElem.Length;
 				base_container = 0;
 			}
 
