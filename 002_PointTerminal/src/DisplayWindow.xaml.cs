@@ -393,11 +393,11 @@ namespace PointTerminal
             }));
         }
 
-        internal void SetStopButtonVisible(bool p)
+        internal void SetStopButtonVisible(bool visible)
         {
             Dispatcher.Invoke(new MyDelegate(() =>
             {
-                StopButton.Visibility = p ? Visibility.Visible : Visibility.Hidden;
+                StopButton.Visibility = visible ? Visibility.Visible : Visibility.Hidden;
                 return;
             }));
         }

@@ -103,21 +103,21 @@ namespace PointTerminal
 
         // SAFEARRAY of bytes: cDims, fFeatures (2 bytes each), cbElements, cLocks (4 each), pvData
         // (aligned to the pointer size), then cElements of the first bound.
-        private static readonly int pvData = IntPtr.Size == 8 ? 16 : 12;
+        private static readonly int pvDataOffset = IntPtr.Size == 8 ? 16 : 12;
 
         internal static byte[] SafeArrayData(IntPtr safeArray)
         {
             if (safeArray == IntPtr.Zero) return new byte[0];
-            byte[] data = new byte[Marshal.ReadInt32(safeArray, pvData + IntPtr.Size)];
-            Marshal.Copy(Marshal.ReadIntPtr(safeArray, pvData), data, 0, data.Length);
+            byte[] data = new byte[Marshal.ReadInt32(safeArray, pvDataOffset + IntPtr.Size)];
+            Marshal.Copy(Marshal.ReadIntPtr(safeArray, pvDataOffset), data, 0, data.Length);
             return data;
         }
 
         // Copies data into the driver's array, as much as it holds; returns the count copied.
         internal static int SetSafeArrayData(IntPtr safeArray, byte[] data)
         {
-            int length = safeArray == IntPtr.Zero ? 0 : Math.Min(data.Length, Marshal.ReadInt32(safeArray, pvData + IntPtr.Size));
-            if (length > 0) Marshal.Copy(data, 0, Marshal.ReadIntPtr(safeArray, pvData), length);
+            int length = safeArray == IntPtr.Zero ? 0 : Math.Min(data.Length, Marshal.ReadInt32(safeArray, pvDataOffset + IntPtr.Size));
+            if (length > 0) Marshal.Copy(data, 0, Marshal.ReadIntPtr(safeArray, pvDataOffset), length);
             return length;
         }
     }

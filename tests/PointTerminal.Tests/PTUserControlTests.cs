@@ -66,27 +66,27 @@ namespace PointTerminal.Tests
         {
             CardDataEventArgs card = null;
             terminal.AcceptCard += (s, e) => card = e;
-            FlexTransactionData e1 = Pay(FLX_TRANSTYPE.FLX_TRANS_PURCHASE, 12500, 2000, "");
-            string receipt = File.ReadAllText("Kvitteringer/ID-" + e1.STAN + ".txt", Encoding.GetEncoding(28605));
+            FlexTransactionData payment = Pay(FLX_TRANSTYPE.FLX_TRANS_PURCHASE, 12500, 2000, "");
+            string receipt = File.ReadAllText("Kvitteringer/ID-" + payment.STAN + ".txt", Encoding.GetEncoding(28605));
 
-            Assert.Equal((uint)RETURN_VALUES.SUCCESS, e1.Result);
-            Assert.Equal(0u, e1.Error);
-            Assert.Equal(12500u, e1.Amount);
-            Assert.Equal(2000u, e1.AmountCashback);
+            Assert.Equal((uint)RETURN_VALUES.SUCCESS, payment.Result);
+            Assert.Equal(0u, payment.Error);
+            Assert.Equal(12500u, payment.Amount);
+            Assert.Equal(2000u, payment.AmountCashback);
             Assert.Equal("PBS_CARD", card.CardType);
-            Assert.Equal(card.CardNumber, e1.PAN);
-            Assert.Matches("^[0-9]{6}$", e1.STAN);
-            Assert.Equal(e1.STAN, e1.BinaryStan);
-            Assert.Equal(loaded.Data.TERMINALID, e1.BinaryTerminalID);
+            Assert.Equal(card.CardNumber, payment.PAN);
+            Assert.Matches("^[0-9]{6}$", payment.STAN);
+            Assert.Equal(payment.STAN, payment.BinaryStan);
+            Assert.Equal(loaded.Data.TERMINALID, payment.BinaryTerminalID);
             Assert.Contains("GODKENDT", receipt);
-            Assert.All(new[] { e1.BinaryAuthorizationCode, e1.DTHR, e1.TCC }, Assert.NotEmpty);
-            Assert.Contains("AUT.KODE " + e1.BinaryAuthorizationCode + " ", receipt);
-            Assert.Contains("\n" + e1.DTHR + "\n", receipt);
-            Assert.Contains("\n" + e1.TCC + "\n", receipt);
-            Assert.Equal("14500", e1.BinaryAmountTotal);
+            Assert.All(new[] { payment.BinaryAuthorizationCode, payment.DTHR, payment.TCC }, Assert.NotEmpty);
+            Assert.Contains("AUT.KODE " + payment.BinaryAuthorizationCode + " ", receipt);
+            Assert.Contains("\n" + payment.DTHR + "\n", receipt);
+            Assert.Contains("\n" + payment.TCC + "\n", receipt);
+            Assert.Equal("14500", payment.BinaryAmountTotal);
             Assert.Contains("BELØB DKK 145,00", receipt);
-            Tuple<string, string, string, string, string> stored = terminal.GetTransactionResult(int.Parse(e1.STAN));
-            Assert.Equal(new[] { "14500", "208", e1.STAN }, new[] { stored.Item1, stored.Item2, stored.Item5 });
+            Tuple<string, string, string, string, string> stored = terminal.GetTransactionResult(int.Parse(payment.STAN));
+            Assert.Equal(new[] { "14500", "208", payment.STAN }, new[] { stored.Item1, stored.Item2, stored.Item5 });
         }
 
         [Fact]
