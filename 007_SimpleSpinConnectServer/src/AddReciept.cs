@@ -28,17 +28,17 @@ namespace SimpleSpinConnectServer
         }
         public string[,] ReadRecipts()
         {
-            XmlNodeList RecieptCount = ReceiptXML.GetElementsByTagName("Receipt");
-            string[,] ReceiptNodes = new string[RecieptCount.Count, 3];
+            XmlNodeList RecieptList = ReceiptXML.GetElementsByTagName("Receipt");
+            string[,] ReceiptNodes = new string[RecieptList.Count, 3];
             int i = 0;
 
-            foreach (XmlNode RecieptItem in RecieptCount)
+            foreach (XmlNode RecieptItem in RecieptList)
             {
                 double TotalAmount = 0;
                 string RecieptHead = "", ProductsString = "", Products = "";
 
-                XmlNodeList Products_a = RecieptItem.ChildNodes;
-                foreach (XmlNode ProductItem in Products_a)
+                XmlNodeList ProductItems = RecieptItem.ChildNodes;
+                foreach (XmlNode ProductItem in ProductItems)
                 {
                     XmlNodeList Product = ProductItem.ChildNodes;
                     RecieptHead += Product[0].InnerText + "\r\n";

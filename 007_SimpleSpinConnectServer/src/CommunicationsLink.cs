@@ -20,14 +20,14 @@ namespace SimpleSpinConnectServer
         private SerialPort RS232;
 
         private SpinConnectMainF Main;
-        private MessageProcessor BB;
+        private MessageProcessor Processor;
 
         public string conTyp = "";
         
         public CommunicationsLink(SpinConnectMainF MainT)
         {
             Main = MainT; 
-            BB = new MessageProcessor(Main, this);
+            Processor = new MessageProcessor(Main, this);
         }
 
         /// <summary>
@@ -88,8 +88,8 @@ namespace SimpleSpinConnectServer
                 TcpClient TCPclient = watch.AcceptTcpClient();
 
                 //en tråd for hver client
-                Thread TW = new Thread(HandleClientComm);
-                TW.Start(TCPclient);
+                Thread ClientThread = new Thread(HandleClientComm);
+                ClientThread.Start(TCPclient);
             }
         }
         private bool IPServStarter()
@@ -166,7 +166,7 @@ namespace SimpleSpinConnectServer
             try
             {
                 //vi sender den i add til Processing og får retuneret en svar streng
-                string returnstr = BB.Incomming(ClientSTR)+'\0';
+                string returnstr = Processor.Incomming(ClientSTR)+'\0';
 
                 //svar streng sendes
                 retunmessage(returnstr, clientStream);
@@ -247,7 +247,7 @@ namespace SimpleSpinConnectServer
             {
                 try
                 {
-                    serialIn = BB.Incomming(serialIn);
+                    serialIn = Processor.Incomming(serialIn);
                 }
                 catch (Exception)
                 {
@@ -259,7 +259,7 @@ namespace SimpleSpinConnectServer
         }
         public void ResetCRC()
         {
-            BB.CRCtrue = true;
+            Processor.CRCtrue = true;
         }
   
     }

@@ -37,14 +37,14 @@ namespace SimpleSpinConnectServer
         }
         private void CreateLogFile()
         {
-            StreamWriter KeysFile = new StreamWriter(Path.Combine(Main.HomePath, "Logs.xml"));
-            KeysFile.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-            KeysFile.WriteLine("<Logs>");
-            KeysFile.WriteLine("  <LogCount>0</LogCount>");
-            KeysFile.WriteLine("</Logs>");
+            StreamWriter LogFile = new StreamWriter(Path.Combine(Main.HomePath, "Logs.xml"));
+            LogFile.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+            LogFile.WriteLine("<Logs>");
+            LogFile.WriteLine("  <LogCount>0</LogCount>");
+            LogFile.WriteLine("</Logs>");
             // Dispose already closes the writer. The Close call after it has no further effect.
-            KeysFile.Dispose();
-            KeysFile.Close();
+            LogFile.Dispose();
+            LogFile.Close();
         }
         private void InitLogCounter()
         {
@@ -75,7 +75,7 @@ namespace SimpleSpinConnectServer
             XmlNode GratuityData = LogsXML.CreateNode(XmlNodeType.Element, "Gratuity", null);
             XmlNode TotalData = LogsXML.CreateNode(XmlNodeType.Element, "Total", null);
             XmlNode ClerkId = LogsXML.CreateNode(XmlNodeType.Element, "ClerkID", null);
-            XmlNode Result2 = LogsXML.CreateNode(XmlNodeType.Element, "Result", null);
+            XmlNode ResultData = LogsXML.CreateNode(XmlNodeType.Element, "Result", null);
             XmlNode ASW1ASW2Data = LogsXML.CreateNode(XmlNodeType.Element, "ASW1ASW2", null);
             XmlNode BatchIDData = LogsXML.CreateNode(XmlNodeType.Element, "BatchID", null);
             XmlNode PsamIdData = LogsXML.CreateNode(XmlNodeType.Element, "PsamID", null);
@@ -104,7 +104,7 @@ namespace SimpleSpinConnectServer
             // and CashBack are not added. For example, "DKK", 10000, 150 and 500 give "DKK10650".
             TotalData.InnerText = Currency + Convert.ToString(Amount + Fee + Extra);
             ClerkId.InnerText = ClerkID.ToString();
-            Result2.InnerText = GetResult(Result);
+            ResultData.InnerText = GetResult(Result);
             ASW1ASW2Data.InnerText = ASW1ASW2;
             BatchIDData.InnerText = BatchID;
             PsamIdData.InnerText = PsamID.ToString();
@@ -151,7 +151,7 @@ namespace SimpleSpinConnectServer
                 Log.AppendChild(DCCTotalData);
             }
             Log.AppendChild(ClerkId);
-            Log.AppendChild(Result2);
+            Log.AppendChild(ResultData);
             Log.AppendChild(ASW1ASW2Data);
             Log.AppendChild(BatchIDData);
             Log.AppendChild(PsamIdData);

@@ -223,17 +223,17 @@ namespace SimpleSpinConnectServer
             long Track2, TrackTag;
 
             // læser meddelelsen ind
-            string[] ReiciptArray = message.Split(';');
-            RequestID = Convert.ToInt32(ReiciptArray[0]);
-            API = Convert.ToInt32(ReiciptArray[1]);
-            CustomerCardData = ReiciptArray[2];
-            ExpirityDate = ReiciptArray[3];
-            CardName = ReiciptArray[4];
-            CustomerCardLength = Convert.ToInt32(ReiciptArray[5]);
-            CardNumberLength = Convert.ToInt32(ReiciptArray[6]);
-            Track1Length = Convert.ToInt32(ReiciptArray[7]);
-            TrackTag = Convert.ToInt64(ReiciptArray[8].Substring(0, ReiciptArray[8].IndexOf("=")));
-            Track2 = Convert.ToInt64(ReiciptArray[8].Substring(ReiciptArray[8].IndexOf("=") + 1, ReiciptArray[8].Length - ReiciptArray[8].IndexOf("=") - 1));
+            string[] Fields = message.Split(';');
+            RequestID = Convert.ToInt32(Fields[0]);
+            API = Convert.ToInt32(Fields[1]);
+            CustomerCardData = Fields[2];
+            ExpirityDate = Fields[3];
+            CardName = Fields[4];
+            CustomerCardLength = Convert.ToInt32(Fields[5]);
+            CardNumberLength = Convert.ToInt32(Fields[6]);
+            Track1Length = Convert.ToInt32(Fields[7]);
+            TrackTag = Convert.ToInt64(Fields[8].Substring(0, Fields[8].IndexOf("=")));
+            Track2 = Convert.ToInt64(Fields[8].Substring(Fields[8].IndexOf("=") + 1, Fields[8].Length - Fields[8].IndexOf("=") - 1));
 
 
             //åbner loyalty kortet
@@ -260,10 +260,10 @@ namespace SimpleSpinConnectServer
             int RequestID, PCsortware, Model;
             string PCsortwareTyp, VersionInformation;
             //læser meddelelsen ind
-            string[] ReiciptArray = message.Split(';');
-            RequestID = Convert.ToInt32(ReiciptArray[0]);
-            PCsortwareTyp = ReiciptArray[1];
-            VersionInformation = ReiciptArray[2];
+            string[] Fields = message.Split(';');
+            RequestID = Convert.ToInt32(Fields[0]);
+            PCsortwareTyp = Fields[1];
+            VersionInformation = Fields[2];
 
 
             PCsortware = Convert.ToInt16(PCsortwareTyp.Substring(0, PCsortwareTyp.IndexOf(".")));
@@ -392,8 +392,8 @@ namespace SimpleSpinConnectServer
             TempMsg = TempMsg.Substring(0, TempMsg.LastIndexOf(";"));
             TempMsg = TempMsg.Substring(0, TempMsg.LastIndexOf(";") + 1);
             CRCC.calcCRC(ref TempMsg);
-            string[] Reciept = TempMsg.Split(';');
-            return Convert.ToInt32(Reciept[Reciept.Count() - 2]);
+            string[] Fields = TempMsg.Split(';');
+            return Convert.ToInt32(Fields[Fields.Count() - 2]);
         }
     }
 }
