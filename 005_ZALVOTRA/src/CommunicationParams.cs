@@ -7,7 +7,7 @@ namespace ZALVOTRA
     /// Shared state for one payment session. Fields are public and unsynchronised, so every reader
     /// and writer sees the same values.
     /// </summary>
-    public class communicationParams
+    public class CommunicationParams
     {
         /// <summary>
         /// This initialiser is overwritten by the constructor, which sets 123456. Change the
@@ -82,7 +82,7 @@ namespace ZALVOTRA
         /// Sets the defaults for a new session: zero amount and error, DKK purchase with PIN, a
         /// terminal report as the admin function, and both results at their init value.
         /// </summary>
-        public communicationParams()
+        public CommunicationParams()
         {
             error = 0;
             reference_number = 123456;

@@ -133,37 +133,37 @@ namespace ZALVOTRA
 		public string BuildXMLRequestGetMenu(string Language, string PosID)
 		{
 			Logger.DoLog(Language, PosID);
-			string allinput = String.Join("", System.IO.File.ReadAllLines(EnumeratedValues.StaticPath + "AdminFunctions.xml")).Replace("\t", "");
+			string fileText = String.Join("", System.IO.File.ReadAllLines(EnumeratedValues.StaticPath + "AdminFunctions.xml")).Replace("\t", "");
 			
 			// 16 is the length of "<AdminFunctions>"; this takes the text between the opening and
 			// closing tags and throws if either is missing.
-			String inputStrangest = allinput.Substring(allinput.IndexOf("<AdminFunctions>") + 16, allinput.IndexOf("</AdminFunctions>") - allinput.IndexOf("<AdminFunctions>") - 16);
+			String functionsText = fileText.Substring(fileText.IndexOf("<AdminFunctions>") + 16, fileText.IndexOf("</AdminFunctions>") - fileText.IndexOf("<AdminFunctions>") - 16);
 
 			// Each self-closing element ends with "/>", so each array item holds one function's
 			// attributes; the trailing fragment after the last one also comes through the loop.
-			string[] varr = Regex.Split(inputStrangest, "/>");
+			string[] entries = Regex.Split(functionsText, "/>");
 
 			string output = EnumeratedValues.XMLStart;
 
 			output += "<DeviceRequest RequestType=\"" + RequestType + "\" PosID=\"" + PosID + "\" RequestID=\"" + RequestID + "\" SequenceID=\"" + SequenceID + "\">";
 			output += "<Output OutDeviceTarget=\"" + OutDeviceTarget + "\">";
 			output += "<MenuHeader>Select admin function</MenuHeader>";
-			for (int i = 0; i < varr.Length; i++)
+			for (int i = 0; i < entries.Length; i++)
 			{
 				// An entry that fails to parse is skipped so one bad line does not drop the whole
 				// menu.
 				try
 				{
 					// Only entries for the requested language with MenuActive="1" are listed.
-					if (readPropertyValue("Country", varr[i]).Equals(Language) && readPropertyValue("MenuActive", varr[i]).Equals("1"))
+					if (readPropertyValue("Country", entries[i]).Equals(Language) && readPropertyValue("MenuActive", entries[i]).Equals("1"))
 					{
-						int fctID = Convert.ToInt32(readPropertyValue("FctId", varr[i]));
-						string description = readPropertyValue("Description", varr[i]);
-						string menuTitle = readPropertyValue("MenuTitle", varr[i]);
+						int fctID = Convert.ToInt32(readPropertyValue("FctId", entries[i]));
+						string description = readPropertyValue("Description", entries[i]);
+						string menuTitle = readPropertyValue("MenuTitle", entries[i]);
 
 						output += "<TextLine Command=\"" + fctID + "\" Description=\"" + description + "\">" + menuTitle + "</TextLine>";
 					}
-					Logger.DoLog(varr[i], PosID);
+					Logger.DoLog(entries[i], PosID);
 				}
 				catch (Exception)
 				{
@@ -180,14 +180,13 @@ namespace ZALVOTRA
 		/// (2 characters); it matches a substring, so a name inside another name or value can hit
 		/// first. A missing closing quote throws.
 		/// </summary>
-		public static string readPropertyValue(string value, string inputXML)
+		public static string readPropertyValue(string name, string inputXML)
 		{
-			if(inputXML.Contains(value))
+			if(inputXML.Contains(name))
 			{
-				int pos1 = inputXML.IndexOf(value) + value.Length + 2;
+				int pos1 = inputXML.IndexOf(name) + name.Length + 2;
 				int pos2 = inputXML.IndexOf("\"", pos1);
-				string ret = inputXML.Substring(pos1, pos2-pos1);
-				return ret;
+				return inputXML.Substring(pos1, pos2-pos1);
 			}
 			else
 			{

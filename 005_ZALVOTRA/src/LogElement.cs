@@ -10,11 +10,11 @@ namespace ZALVOTRA
 		public string PosID = null;
 		public TraceType Trace = TraceType.Default;
 
-		public LogElement(string text, string posID, TraceType xml)
+		public LogElement(string text, string posID, TraceType trace)
 		{
 			Text = text;
 			PosID = posID;
-			Trace = xml;
+			Trace = trace;
 		}
 	}
 }

@@ -1,7 +1,5 @@
 namespace ZALVOTRA
 {
-    using SnmpSharpNet;
-
     /// <summary>
     /// Holds one log line together with the file it came from and its line number in that file, so
     /// the line can be reported back with its origin.

@@ -20,7 +20,7 @@ namespace ZALVOTRA
 
 		private static Queue<LogElement> LogQueue = new Queue<LogElement>();
 
-		private static Thread th = new Thread(WriteLogToDisc) { IsBackground = true };
+		private static Thread writerThread = new Thread(WriteLogToDisc) { IsBackground = true };
 
 		private static string dirPath = EnumeratedValues.MapPath(EnumeratedValues.StaticPath + @"log\");
 
@@ -28,9 +28,9 @@ namespace ZALVOTRA
 
 		/// <summary>Writes the message to the console and queues it for writing to the log file</summary>
 		/// <param name="str"></param>
-		/// <param name="POSSystem"></param>
+		/// <param name="PosID"></param>
 		/// <param name="traceType"></param>
-		public static void DoLog(string str, string POSSystem, TraceType traceType)
+		public static void DoLog(string str, string PosID, TraceType traceType)
 		{
 			// Matching lines are redirected to Other.txt so file contents and previous results
 			// stay out of the searchable logs.
@@ -40,11 +40,11 @@ namespace ZALVOTRA
 			}
 
 			// The writer thread starts on the first call; the lock lets only one caller start it.
-			lock(th)
+			lock(writerThread)
 			{
-				if(!th.IsAlive)
+				if(!writerThread.IsAlive)
 				{
-					th.Start();
+					writerThread.Start();
 				}
 			}
 
@@ -54,7 +54,7 @@ namespace ZALVOTRA
 
 				lock(LogQueue)
 				{
-					LogQueue.Enqueue(new LogElement(str, POSSystem, traceType));
+					LogQueue.Enqueue(new LogElement(str, PosID, traceType));
 				}
 			}
 		}
@@ -62,9 +62,9 @@ namespace ZALVOTRA
 		/// <summary>
 		/// Two-argument overload that logs with TraceType.Default.
 		/// </summary>
-		internal static void DoLog(string p, string PosID)
+		internal static void DoLog(string str, string PosID)
 		{
-			DoLog(p, PosID, TraceType.Default);
+			DoLog(str, PosID, TraceType.Default);
 		}
 
 		/// <summary>
@@ -167,13 +167,13 @@ namespace ZALVOTRA
 				{
 					bool deleteFolder = false;
 					List<string> tempDirs = new List<string>(Directory.GetDirectories(dirPath));
-					foreach(string tdir in tempDirs)
+					foreach(string dir in tempDirs)
 					{
-						string tdir2 = Path.GetFileName(tdir);
+						string folderName = Path.GetFileName(dir);
 						// Only folders named like dates (with or without dashes) are touched;
 						// other folders under log stay.
 						string pattern = @"^\d\d\d\d-?\d\d-?\d\d$";
-						Match m = Regex.Match(tdir2, pattern, RegexOptions.IgnoreCase);
+						Match m = Regex.Match(folderName, pattern, RegexOptions.IgnoreCase);
 						if(m.Success)
 						{
 							DateTime iteratorTime = DateTime.MinValue;
@@ -186,18 +186,18 @@ namespace ZALVOTRA
 								DoLog("iteratorTime " + ex.StackTrace + ex.Source + ex.Message, logElement.PosID, logElement.Trace);
 							}
 
-							DateTime tempData = DateTime.MinValue;
+							DateTime folderDate = DateTime.MinValue;
 							try
 							{
-								tempData = DateTime.ParseExact(tdir2.Replace("-", ""), "yyyyMMdd", CultureInfo.InvariantCulture);
+								folderDate = DateTime.ParseExact(folderName.Replace("-", ""), "yyyyMMdd", CultureInfo.InvariantCulture);
 							}
 							catch(Exception ex)
 							{
-								DoLog("tempData error (tdir=" + tdir2 + ") " + ex.StackTrace + ex.Source + ex.Message, logElement.PosID, logElement.Trace);
+								DoLog("tempData error (tdir=" + folderName + ") " + ex.StackTrace + ex.Source + ex.Message, logElement.PosID, logElement.Trace);
 							}
 
 							// One unparsable folder name stops the cleanup for this pass.
-							if(iteratorTime.Equals(DateTime.MinValue) || tempData.Equals(DateTime.MinValue))
+							if(iteratorTime.Equals(DateTime.MinValue) || folderDate.Equals(DateTime.MinValue))
 							{
 								DoLog("Parse error in LogCleanUp", logElement.PosID, logElement.Trace);
 								return;
@@ -205,7 +205,7 @@ namespace ZALVOTRA
 
 							for(int i = 0; i < LogCleanUpAfterDays; i++)
 							{
-								if(iteratorTime.CompareTo(tempData) == 0)
+								if(iteratorTime.CompareTo(folderDate) == 0)
 								{
 									deleteFolder = true;
 									break;
@@ -216,14 +216,14 @@ namespace ZALVOTRA
 							{
 								try
 								{
-									Directory.Delete(dirPath + tdir2, true);
+									Directory.Delete(dirPath + folderName, true);
 								}
 								catch(Exception ex)
 								{
 									DoLog("Could not delete: " + ex.StackTrace + " " + ex.Message, logElement.PosID, logElement.Trace);
 								}
 
-								DoLog("Delete folder: " + dirPath + tdir2, logElement.PosID, logElement.Trace);
+								DoLog("Delete folder: " + dirPath + folderName, logElement.PosID, logElement.Trace);
 							}
 							deleteFolder = false;
 						}

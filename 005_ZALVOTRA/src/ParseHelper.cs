@@ -15,9 +15,9 @@ namespace ZALVOTRA
 		/// by '="'; the value starts after them. pos1 cannot be -1 here, so only a missing closing
 		/// quote returns empty.
 		/// </summary>
-		public static string ReadPropertyValue(string value, string inputXML)
+		public static string ReadPropertyValue(string attributeName, string inputXML)
 		{
-			Match name = Regex.Match(inputXML, @"\s" + Regex.Escape(value) + "=\"", RegexOptions.IgnoreCase);
+			Match name = Regex.Match(inputXML, @"\s" + Regex.Escape(attributeName) + "=\"", RegexOptions.IgnoreCase);
 			if(name.Success)
 			{
 				int pos1 = name.Index + name.Length;
@@ -28,8 +28,7 @@ namespace ZALVOTRA
 				}
 				else
 				{
-					string ret = inputXML.Substring(pos1, pos2 - pos1);
-					return ret;
+					return inputXML.Substring(pos1, pos2 - pos1);
 				}
 			}
 			else
@@ -42,16 +41,15 @@ namespace ZALVOTRA
 		/// Element names match case-sensitively, as the tag without attributes; a missing closing tag
 		/// makes Substring throw, which returns an empty string.
 		/// </summary>
-		public static string ReadXMLValue(string value, string inputXML)
+		public static string ReadXMLValue(string elementName, string inputXML)
 		{
-			if(inputXML.Contains("<" + value + ">"))
+			if(inputXML.Contains("<" + elementName + ">"))
 			{
 				try
 				{
-					int pos1 = inputXML.IndexOf("<" + value + ">") + value.Length + 2;
-					int pos2 = inputXML.IndexOf("</" + value + ">", pos1);
-					string ret = inputXML.Substring(pos1, pos2 - pos1);
-					return ret;
+					int pos1 = inputXML.IndexOf("<" + elementName + ">") + elementName.Length + 2;
+					int pos2 = inputXML.IndexOf("</" + elementName + ">", pos1);
+					return inputXML.Substring(pos1, pos2 - pos1);
 				}
 				catch(Exception)
 				{

@@ -31,7 +31,7 @@ namespace ZALVOTRA
 			foreach(string posSystem in (ConfigurationManager.AppSettings["FixedPosSystems"] ?? "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				string[] p = posSystem.Split(':');
-				TerminalManager.fixedPosSysyems.Add(new POSSystem(p[0], Convert.ToInt32(p[1]), Convert.ToInt32(p[2])));
+				TerminalManager.fixedPosSystems.Add(new POSSystem(p[0], Convert.ToInt32(p[1]), Convert.ToInt32(p[2])));
 			}
 			int initPort = Convert.ToInt32(ConfigurationManager.AppSettings["InitPort"]);
 			TcpListener listener = new TcpListener(IPAddress.Parse(ServerIP), initPort);

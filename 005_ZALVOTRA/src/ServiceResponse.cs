@@ -128,7 +128,7 @@ namespace ZALVOTRA
         /// </summary>
         public string BuildXMLResponse()
         {
-            string xMLResponse = EnumeratedValues.XMLStart;
+            string xmlResponse = EnumeratedValues.XMLStart;
             // This test is an exact, case-sensitive match, but the body section further down
             // matches GetPreviousResult ignoring case. A request type in other casing therefore
             // takes the else branch here and still gets ResponseDetails below.
@@ -136,7 +136,7 @@ namespace ZALVOTRA
             {                
                 // For GetPreviousResult, the TransactionID attribute is always written, even when
                 // it is empty.
-                xMLResponse += @"<ServiceResponse RequestType=""" + RequestType + @""" PosID=""" +
+                xmlResponse += @"<ServiceResponse RequestType=""" + RequestType + @""" PosID=""" +
                                 PosID + @"""" + @" RequestID=""" + RequestID + @"""" +
                                 @" TransactionID=""" + TransactionID + @"""" +
                                 " OverallResult=\"" + OverallResult + "\"" + " SubCode=\"" + SubCode + "\"" +
@@ -144,15 +144,15 @@ namespace ZALVOTRA
             }
             else
             {
-                xMLResponse += @"<ServiceResponse RequestType=""" + RequestType + @""" PosID=""" +
+                xmlResponse += @"<ServiceResponse RequestType=""" + RequestType + @""" PosID=""" +
                                 PosID + @"""" + @" RequestID=""" + RequestID + @"""";
                 // For all other request types, TransactionID is left out when it is empty, so a
                 // client sees no attribute at all rather than an empty value.
                 if (TransactionID != "")
                 {
-                    xMLResponse += @" TransactionID=""" + TransactionID + @"""";
+                    xmlResponse += @" TransactionID=""" + TransactionID + @"""";
                 }
-                xMLResponse += " OverallResult=\"" + OverallResult + "\"" + " SubCode=\"" + SubCode + "\"" +
+                xmlResponse += " OverallResult=\"" + OverallResult + "\"" + " SubCode=\"" + SubCode + "\"" +
                                 " SubCodeMessage=\"" + SecurityElement.Escape(SubCodeMessage) + "\"" + " Asw1Asw2=\"" + Asw1Asw2 + "\">";
             }
 
@@ -176,11 +176,11 @@ namespace ZALVOTRA
             }
             else if (RequestType.Equals(EnumeratedValues.Diagnosis, StringComparison.OrdinalIgnoreCase))
             {
-                xMLResponse += @"<SystemState>" + SystemState + @"</SystemState>";
-                xMLResponse += @"<Error>" + Error + @"</Error>";
-                xMLResponse += @"<TerminalConnectionState>" + TerminalConnectionState + @"</TerminalConnectionState>";                
-                xMLResponse += @"<IntegrationType>" + IntegrationType + @"</IntegrationType>";
-                xMLResponse += @"<LogCleanUpAfterDays>" + LogCleanUpAfterDays + @"</LogCleanUpAfterDays>";
+                xmlResponse += @"<SystemState>" + SystemState + @"</SystemState>";
+                xmlResponse += @"<Error>" + Error + @"</Error>";
+                xmlResponse += @"<TerminalConnectionState>" + TerminalConnectionState + @"</TerminalConnectionState>";                
+                xmlResponse += @"<IntegrationType>" + IntegrationType + @"</IntegrationType>";
+                xmlResponse += @"<LogCleanUpAfterDays>" + LogCleanUpAfterDays + @"</LogCleanUpAfterDays>";
                 // Maps the trace level enum to the digit the client expects: TRACE = 1, EXTTRACE =
                 // 2, EXTTRACE_PLUS = 3. Any other enum value falls back to "1".
                 string traceLevel = "1";
@@ -196,62 +196,62 @@ namespace ZALVOTRA
                 {
                     traceLevel = "3";
                 }                
-                xMLResponse += @"<TerminalTraceLevel>" + traceLevel + @"</TerminalTraceLevel>";
+                xmlResponse += @"<TerminalTraceLevel>" + traceLevel + @"</TerminalTraceLevel>";
                 // All boolean fields in this section are written as "Y" or "N", never as true or
                 // false.
-                xMLResponse += @"<SendAdviceFlag>" + (SendAdviceFlag == true ? "Y" : "N") + @"</SendAdviceFlag>";
-                xMLResponse += @"<SendGetCardConfirmation>" + (SendGetCardConfirmation == true ? "Y" : "N") +
+                xmlResponse += @"<SendAdviceFlag>" + (SendAdviceFlag == true ? "Y" : "N") + @"</SendAdviceFlag>";
+                xmlResponse += @"<SendGetCardConfirmation>" + (SendGetCardConfirmation == true ? "Y" : "N") +
                                 @"</SendGetCardConfirmation>";
-                xMLResponse += @"<AskForAuthCode>" + (AskForAuthCode == true ? "Y" : "N") + @"</AskForAuthCode>";
-                xMLResponse += @"<ComType>" + ComType + @"</ComType>";
-                xMLResponse += @"<ComPortOrIPAddress>" + ComPortOrIPAddress + @"</ComPortOrIPAddress>";
-                xMLResponse += @"<BAUDRATEorTCPIPPORT>" + BAUDRATEorTCPIPPORT + @"</BAUDRATEorTCPIPPORT>";
-                xMLResponse += @"<SNMPEnabled>" + (EnableSNMP == true ? "Y" : "N") + @"</SNMPEnabled>";
-                xMLResponse += @"<SNMPIP>" + SNMPIP + @"</SNMPIP>";
-                xMLResponse += @"<SNMPOid>" + SNMPOid + @"</SNMPOid>";
-                xMLResponse += @"<InCardOrServiceRequest>" + (inCardOrServiceRequest == true ? "Y" : "N") +
+                xmlResponse += @"<AskForAuthCode>" + (AskForAuthCode == true ? "Y" : "N") + @"</AskForAuthCode>";
+                xmlResponse += @"<ComType>" + ComType + @"</ComType>";
+                xmlResponse += @"<ComPortOrIPAddress>" + ComPortOrIPAddress + @"</ComPortOrIPAddress>";
+                xmlResponse += @"<BAUDRATEorTCPIPPORT>" + BAUDRATEorTCPIPPORT + @"</BAUDRATEorTCPIPPORT>";
+                xmlResponse += @"<SNMPEnabled>" + (EnableSNMP == true ? "Y" : "N") + @"</SNMPEnabled>";
+                xmlResponse += @"<SNMPIP>" + SNMPIP + @"</SNMPIP>";
+                xmlResponse += @"<SNMPOid>" + SNMPOid + @"</SNMPOid>";
+                xmlResponse += @"<InCardOrServiceRequest>" + (inCardOrServiceRequest == true ? "Y" : "N") +
                                 @"</InCardOrServiceRequest>";
-                xMLResponse += @"<ForceSignatureOn>" + (ForceSignatureOn == true ? "Y" : "N") + @"</ForceSignatureOn>";
-                xMLResponse += @"<ForceOfflineOn>" + (ForceOfflineOn == true ? "Y" : "N") + @"</ForceOfflineOn>";
-                xMLResponse += @"<TERMINALID>" + TERMINALID + @"</TERMINALID>";
-                xMLResponse += @"<RECEIPTTYPE>" + RECEIPTTYPE + @"</RECEIPTTYPE>";
-                xMLResponse += @"<GRATUITYMODEL>" + GRATUITYMODEL + @"</GRATUITYMODEL>";
-                xMLResponse += @"<DCC>" + DCC + @"</DCC>";
-                xMLResponse += @"<TOKEN>" + TOKEN + @"</TOKEN>";
-                xMLResponse += @"<PREPAID>" + PREPAID + @"</PREPAID>";
-                xMLResponse += @"<KEYENTRY>" + KEYENTRY + @"</KEYENTRY>";
-                xMLResponse += @"<OFFLINE>" + OFFLINE + @"</OFFLINE>";
-                xMLResponse += @"<IP_ROUTING>" + IP_ROUTING + @"</IP_ROUTING>";
-                xMLResponse += @"<MERCHANTNUMBER>" + MERCHANTNUMBER + @"</MERCHANTNUMBER>";
-                xMLResponse += @"<MERCHANTNAME>" + MERCHANTNAME + @"</MERCHANTNAME>";
-                xMLResponse += @"<MERCHANTCITY>" + MERCHANTCITY + @"</MERCHANTCITY>";
-                xMLResponse += @"<MERCHANTADDRESS>" + MERCHANTADDRESS + @"</MERCHANTADDRESS>";
-                xMLResponse += @"<MERCHANTZIP>" + MERCHANTZIP + @"</MERCHANTZIP>";
-                xMLResponse += @"<MERCHANTPHONE>" + MERCHANTPHONE + @"</MERCHANTPHONE>";
-                xMLResponse += @"<MERCHANTBRN>" + MERCHANTBRN + @"</MERCHANTBRN>";
-                xMLResponse += @"<FLXTRACELEVEL>" + FLXTRACELEVEL + @"</FLXTRACELEVEL>";
-                xMLResponse += @"<LANGUAGE>" + LANGUAGE + @"</LANGUAGE>";
-                xMLResponse += @"<VAT>" + VAT + @"</VAT>";
-                xMLResponse += @"<USERINPUT>" + USERINPUT + @"</USERINPUT>";
-                xMLResponse += @"<COUNTRYCODE>" + COUNTRYCODE + "</COUNTRYCODE>";
-                xMLResponse += @"<DEFAULTCURRENCY>" + DEFAULTCURRENCY + "</DEFAULTCURRENCY>";
-                xMLResponse += @"<CONTACTLESSFLAGS>" + CONTACTLESSFLAGS + "</CONTACTLESSFLAGS>";
-                xMLResponse += @"<TERMINALTYPE>" + TERMINALTYPE + "</TERMINALTYPE>";
-                xMLResponse += @"<DCCMARKUP>" + DCCMARKUP + "</DCCMARKUP>";
-                xMLResponse += @"<TCS>" + TCS + "</TCS>";
-                xMLResponse += @"<SOFTWARE_VERSION>" + SOFTWARE_VERSION + "</SOFTWARE_VERSION>";
-                xMLResponse += @"<CDP>" + CDP + "</CDP>";
-                xMLResponse += @"<PSAM_CDP>" + PSAM_CDP + "</PSAM_CDP>";                
-                xMLResponse += @"<HARWARENAME>" + HARWARENAME + "</HARWARENAME>";
-                xMLResponse += @"<EIE>" + EIE + "</EIE>";
-                xMLResponse += @"<PSAM_EIE>" + PSAM_EIE + "</PSAM_EIE>";
-                xMLResponse += @"<ISSUER_ENVELOPE_NON_EMV_SIZE>" + ISSUER_ENVELOPE_NON_EMV_SIZE + "</ISSUER_ENVELOPE_NON_EMV_SIZE>";
-                xMLResponse += @"<ISSUER_ENVELOPE_EMV_SIZE>" + ISSUER_ENVELOPE_EMV_SIZE + "</ISSUER_ENVELOPE_EMV_SIZE>";
-                xMLResponse += @"<TOTAL_ISSUER_ENVELOPE_NON_EMV_SIZE>" + TOTAL_ISSUER_ENVELOPE_NON_EMV_SIZE + "</TOTAL_ISSUER_ENVELOPE_NON_EMV_SIZE>";
-                xMLResponse += @"<TOTAL_ISSUER_ENVELOPE_EMV_SIZE>" + TOTAL_ISSUER_ENVELOPE_EMV_SIZE + "</TOTAL_ISSUER_ENVELOPE_EMV_SIZE>";
-                xMLResponse += @"<ERECEIPTSCHEMES>" + ERECEIPTSCHEMES + "</ERECEIPTSCHEMES>";
-                xMLResponse += @"<PSAMVERSION>" + PSAMVERSION + "</PSAMVERSION>";
-                xMLResponse += @"<OTHER>" + OTHER + "</OTHER>";                                              
+                xmlResponse += @"<ForceSignatureOn>" + (ForceSignatureOn == true ? "Y" : "N") + @"</ForceSignatureOn>";
+                xmlResponse += @"<ForceOfflineOn>" + (ForceOfflineOn == true ? "Y" : "N") + @"</ForceOfflineOn>";
+                xmlResponse += @"<TERMINALID>" + TERMINALID + @"</TERMINALID>";
+                xmlResponse += @"<RECEIPTTYPE>" + RECEIPTTYPE + @"</RECEIPTTYPE>";
+                xmlResponse += @"<GRATUITYMODEL>" + GRATUITYMODEL + @"</GRATUITYMODEL>";
+                xmlResponse += @"<DCC>" + DCC + @"</DCC>";
+                xmlResponse += @"<TOKEN>" + TOKEN + @"</TOKEN>";
+                xmlResponse += @"<PREPAID>" + PREPAID + @"</PREPAID>";
+                xmlResponse += @"<KEYENTRY>" + KEYENTRY + @"</KEYENTRY>";
+                xmlResponse += @"<OFFLINE>" + OFFLINE + @"</OFFLINE>";
+                xmlResponse += @"<IP_ROUTING>" + IP_ROUTING + @"</IP_ROUTING>";
+                xmlResponse += @"<MERCHANTNUMBER>" + MERCHANTNUMBER + @"</MERCHANTNUMBER>";
+                xmlResponse += @"<MERCHANTNAME>" + MERCHANTNAME + @"</MERCHANTNAME>";
+                xmlResponse += @"<MERCHANTCITY>" + MERCHANTCITY + @"</MERCHANTCITY>";
+                xmlResponse += @"<MERCHANTADDRESS>" + MERCHANTADDRESS + @"</MERCHANTADDRESS>";
+                xmlResponse += @"<MERCHANTZIP>" + MERCHANTZIP + @"</MERCHANTZIP>";
+                xmlResponse += @"<MERCHANTPHONE>" + MERCHANTPHONE + @"</MERCHANTPHONE>";
+                xmlResponse += @"<MERCHANTBRN>" + MERCHANTBRN + @"</MERCHANTBRN>";
+                xmlResponse += @"<FLXTRACELEVEL>" + FLXTRACELEVEL + @"</FLXTRACELEVEL>";
+                xmlResponse += @"<LANGUAGE>" + LANGUAGE + @"</LANGUAGE>";
+                xmlResponse += @"<VAT>" + VAT + @"</VAT>";
+                xmlResponse += @"<USERINPUT>" + USERINPUT + @"</USERINPUT>";
+                xmlResponse += @"<COUNTRYCODE>" + COUNTRYCODE + "</COUNTRYCODE>";
+                xmlResponse += @"<DEFAULTCURRENCY>" + DEFAULTCURRENCY + "</DEFAULTCURRENCY>";
+                xmlResponse += @"<CONTACTLESSFLAGS>" + CONTACTLESSFLAGS + "</CONTACTLESSFLAGS>";
+                xmlResponse += @"<TERMINALTYPE>" + TERMINALTYPE + "</TERMINALTYPE>";
+                xmlResponse += @"<DCCMARKUP>" + DCCMARKUP + "</DCCMARKUP>";
+                xmlResponse += @"<TCS>" + TCS + "</TCS>";
+                xmlResponse += @"<SOFTWARE_VERSION>" + SOFTWARE_VERSION + "</SOFTWARE_VERSION>";
+                xmlResponse += @"<CDP>" + CDP + "</CDP>";
+                xmlResponse += @"<PSAM_CDP>" + PSAM_CDP + "</PSAM_CDP>";                
+                xmlResponse += @"<HARWARENAME>" + HARWARENAME + "</HARWARENAME>";
+                xmlResponse += @"<EIE>" + EIE + "</EIE>";
+                xmlResponse += @"<PSAM_EIE>" + PSAM_EIE + "</PSAM_EIE>";
+                xmlResponse += @"<ISSUER_ENVELOPE_NON_EMV_SIZE>" + ISSUER_ENVELOPE_NON_EMV_SIZE + "</ISSUER_ENVELOPE_NON_EMV_SIZE>";
+                xmlResponse += @"<ISSUER_ENVELOPE_EMV_SIZE>" + ISSUER_ENVELOPE_EMV_SIZE + "</ISSUER_ENVELOPE_EMV_SIZE>";
+                xmlResponse += @"<TOTAL_ISSUER_ENVELOPE_NON_EMV_SIZE>" + TOTAL_ISSUER_ENVELOPE_NON_EMV_SIZE + "</TOTAL_ISSUER_ENVELOPE_NON_EMV_SIZE>";
+                xmlResponse += @"<TOTAL_ISSUER_ENVELOPE_EMV_SIZE>" + TOTAL_ISSUER_ENVELOPE_EMV_SIZE + "</TOTAL_ISSUER_ENVELOPE_EMV_SIZE>";
+                xmlResponse += @"<ERECEIPTSCHEMES>" + ERECEIPTSCHEMES + "</ERECEIPTSCHEMES>";
+                xmlResponse += @"<PSAMVERSION>" + PSAMVERSION + "</PSAMVERSION>";
+                xmlResponse += @"<OTHER>" + OTHER + "</OTHER>";                                              
             }
             else if (RequestType.Equals(EnumeratedValues.AdminFunction, StringComparison.OrdinalIgnoreCase))
             {
@@ -259,58 +259,58 @@ namespace ZALVOTRA
                 // command replies with attributes only.
                 if (AdminCommand == "2")
                 {
-                    xMLResponse += @"<HostTimeStamp>" + HostTimeStamp + @"</HostTimeStamp>";
+                    xmlResponse += @"<HostTimeStamp>" + HostTimeStamp + @"</HostTimeStamp>";
                 }
             }
             else if (RequestType.Equals(EnumeratedValues.SignatureOnOff, StringComparison.OrdinalIgnoreCase))
             {
-                xMLResponse += @"<CurrentStatus>" + ForceSignatureCurrentStatus + @"</CurrentStatus>";                
+                xmlResponse += @"<CurrentStatus>" + ForceSignatureCurrentStatus + @"</CurrentStatus>";                
             }
             else if (RequestType.Equals(EnumeratedValues.OfflineOnOff, StringComparison.OrdinalIgnoreCase))
             {
-                xMLResponse += @"<CurrentStatus>" + ForceOfflineOnOffCurrentStatus + @"</CurrentStatus>";
+                xmlResponse += @"<CurrentStatus>" + ForceOfflineOnOffCurrentStatus + @"</CurrentStatus>";
             }
             else if (RequestType.Equals(EnumeratedValues.GetPreviousResult, StringComparison.OrdinalIgnoreCase))
             {
-                xMLResponse += @"<ResponseDetails>" + ResponseDetails + @"</ResponseDetails>";
+                xmlResponse += @"<ResponseDetails>" + ResponseDetails + @"</ResponseDetails>";
             }
             else if (RequestType.Equals(EnumeratedValues.GetUpdateFlag, StringComparison.OrdinalIgnoreCase))
             {
                 // When no update is due, both interval elements are still written but left empty,
                 // so the client always finds the same set of elements.
                 string doUpDate = (DoUpdate == true) ? "Y" : "N";
-                xMLResponse += @"<DoUpdate>" + doUpDate + @"</DoUpdate>";
+                xmlResponse += @"<DoUpdate>" + doUpDate + @"</DoUpdate>";
                 // DateTime.ToString() without a format uses the current culture, so the text of
                 // these dates follows the service machine's regional settings.
                 string updateStart = DoUpdate == true ? UpdateIntervalStart.ToString() : "";
                 string updateEnd = DoUpdate == true ? UpdateIntervalEnd.ToString() : "";
-                xMLResponse += @"<UpdateIntervalStart>" + updateStart + @"</UpdateIntervalStart>";
-                xMLResponse += @"<UpdateIntervalEnd>" + updateEnd + @"</UpdateIntervalEnd>";
+                xmlResponse += @"<UpdateIntervalStart>" + updateStart + @"</UpdateIntervalStart>";
+                xmlResponse += @"<UpdateIntervalEnd>" + updateEnd + @"</UpdateIntervalEnd>";
             }
             else if (RequestType.Equals(EnumeratedValues.GetUpdateFile, StringComparison.OrdinalIgnoreCase))
             {
                 // A file is Base64-encoded only when its hash is non-empty. The hash is what
                 // decides this, not whether the byte array was set, so a non-empty hash needs its
                 // matching file array filled in first.
-                xMLResponse += @"<IntegrationType>" + IntegrationType + @"</IntegrationType>";
-                xMLResponse += @"<ZALVOTRAHash>" + ZALVOTRAHash + @"</ZALVOTRAHash>";
+                xmlResponse += @"<IntegrationType>" + IntegrationType + @"</IntegrationType>";
+                xmlResponse += @"<ZALVOTRAHash>" + ZALVOTRAHash + @"</ZALVOTRAHash>";
                 if (ZALVOTRAHash != null && ZALVOTRAHash.Length > 0)
                 {
-                    xMLResponse += @"<ZALVOTRAFile>" + Convert.ToBase64String(ZALVOTRAFile) + @"</ZALVOTRAFile>";
+                    xmlResponse += @"<ZALVOTRAFile>" + Convert.ToBase64String(ZALVOTRAFile) + @"</ZALVOTRAFile>";
                 }
                 else
-                    xMLResponse += @"<ZALVOTRAFile>" + @"</ZALVOTRAFile>";
-                xMLResponse += @"<DLLHash>" + DLLHash + @"</DLLHash>";
+                    xmlResponse += @"<ZALVOTRAFile>" + @"</ZALVOTRAFile>";
+                xmlResponse += @"<DLLHash>" + DLLHash + @"</DLLHash>";
                 if (DLLHash != null && DLLHash.Length > 0)
                 {
-                    xMLResponse += @"<DLLFile>" + Convert.ToBase64String(DLLFile) + @"</DLLFile>";
+                    xmlResponse += @"<DLLFile>" + Convert.ToBase64String(DLLFile) + @"</DLLFile>";
                 }
                 else
-                    xMLResponse += @"<DLLFile>" + @"</DLLFile>";                
+                    xmlResponse += @"<DLLFile>" + @"</DLLFile>";                
             }
             // Close XML response back to client
-            xMLResponse += "</ServiceResponse>";
-            return xMLResponse;
+            xmlResponse += "</ServiceResponse>";
+            return xmlResponse;
         }
 
         /// <summary>

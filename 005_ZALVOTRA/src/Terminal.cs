@@ -49,10 +49,10 @@ namespace ZALVOTRA
         // Data storage and data generated from POS
         // General
         internal COM_TYPE RS232orTCPIP;
-        internal string ComPortORIPAdress;
+        internal string ComPortOrIPAddress;
         internal int BAUDRATEorTCPIPPORT;
         private int abort_transaction_selected = 0; // 0 = do not abort , 1 = abort
-        public communicationParams cParam;
+        public CommunicationParams cParam;
         public FLX_TRACE_LEVEL TerminalTraceLevel = FLX_TRACE_LEVEL.FLX_CONF_EXTTRACE;
         public int RequestPort;
         public int DevicePort;
@@ -79,7 +79,7 @@ namespace ZALVOTRA
         Thread ReceiveDataThread = null;
 
         // ZALVOTRA as server properties
-        TcpListener myList = null;
+        TcpListener tcpListener = null;
         System.Net.Sockets.Socket socket = null;
 
         // Serviceresponse for ZALVOTRA
@@ -90,7 +90,7 @@ namespace ZALVOTRA
         public bool ForceSignatureOn = false;
         public bool ForceOfflineOn = false;
         bool CardPlacedCorrectAnswer = false;
-        bool CarcPlacedCorrectAnswerReady = false;
+        bool CardPlacedCorrectAnswerReady = false;
 
         // Global properties to both PSAM and FOS5
         TerminalPropertiesData myTerminalPropertiesData = new TerminalPropertiesData();
@@ -201,7 +201,7 @@ namespace ZALVOTRA
             // Initializing for PSAM
             if (IntegrationType.Equals(INTEGRATIONTYPE.PSAM))
             {
-                cParam = new communicationParams();
+                cParam = new CommunicationParams();
                 RegisterCallBacks();
                 Logger.DoLog("Initialized: " + EnumeratedValues.StaticPath + DLLPath + "flxdrv.dll", PosID);
             }
@@ -461,7 +461,7 @@ namespace ZALVOTRA
         {
             while (true)
             {
-                if (ComPortORIPAdress != null)
+                if (ComPortOrIPAddress != null)
                 {
                     string[] SerialPorts = SerialPort.GetPortNames();
 
@@ -470,7 +470,7 @@ namespace ZALVOTRA
                         PortSurveillanceTerminalConnected = false;
                         foreach (string item in SerialPorts)
                         {
-                            if (ComPortORIPAdress.Equals(item, StringComparison.OrdinalIgnoreCase))
+                            if (ComPortOrIPAddress.Equals(item, StringComparison.OrdinalIgnoreCase))
                             {
                                 PortSurveillanceTerminalConnected = true;
                             }
@@ -705,13 +705,13 @@ namespace ZALVOTRA
                     Logger.DoLog("terminalConnectionState: " + cParam.terminalConnectionState.ToString(), PosID);
                     if (cParam.terminalConnectionState != CONNECTION_STATE.OPEN && cParam.terminalConnectionState != CONNECTION_STATE.OPEN_NP)
                     {
-                        Logger.DoLog("IP address " + ComPortORIPAdress + " and IP Port " + BAUDRATEorTCPIPPORT.ToString(), PosID);
-                        Logger.DoLog("applying flxSetConfiguration(1, " + (int)RS232orTCPIP + ", " + ComPortORIPAdress + ", " + BAUDRATEorTCPIPPORT + ")", PosID);
+                        Logger.DoLog("IP address " + ComPortOrIPAddress + " and IP Port " + BAUDRATEorTCPIPPORT.ToString(), PosID);
+                        Logger.DoLog("applying flxSetConfiguration(1, " + (int)RS232orTCPIP + ", " + ComPortOrIPAddress + ", " + BAUDRATEorTCPIPPORT + ")", PosID);
                         flxSetTrace(TerminalTraceLevel);
                         string traceLogPath = EnumeratedValues.MapPath(EnumeratedValues.StaticPath + "log\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + PosID + "\\");
                         Directory.CreateDirectory(traceLogPath);
                         flxSetConfiguration(5, (int)RS232orTCPIP, traceLogPath, 0);
-                        flxSetConfiguration(1, (int)RS232orTCPIP, ComPortORIPAdress, BAUDRATEorTCPIPPORT);
+                        flxSetConfiguration(1, (int)RS232orTCPIP, ComPortOrIPAddress, BAUDRATEorTCPIPPORT);
                         Logger.DoLog("TerminalTraceLevel: " + TerminalTraceLevel, PosID);
                         sr.OverallResult = EnumeratedValues.Failure;
                         RunConnect();
@@ -733,7 +733,7 @@ namespace ZALVOTRA
                     Logger.DoLog("connect_result: " + cParam.connect_result.ToString(), PosID);
                     Logger.DoLog("error: " + cParam.error.ToString(), PosID);
                     Logger.DoLog("terminalConnectionState: " + cParam.terminalConnectionState.ToString(), PosID);
-                    if (cParam.terminalConnectionState == 0 || cParam.terminalConnectionState == CONNECTION_STATE.CONNECTED)
+                    if (cParam.terminalConnectionState == CONNECTION_STATE.DISCONNECTED || cParam.terminalConnectionState == CONNECTION_STATE.CONNECTED)
                     {
                         sr.OverallResult = EnumeratedValues.Failure;
                         RunOpen();
@@ -803,15 +803,15 @@ namespace ZALVOTRA
         {
             IPAddress ipAddress = IPAddress.Parse(ServerIP);
             socket = new System.Net.Sockets.Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-            myList = new TcpListener(ipAddress, RequestPort);
+            tcpListener = new TcpListener(ipAddress, RequestPort);
             socket.ReceiveTimeout = RequestPortReceiveTimeout;
             socket.SendTimeout = RequestPortSendTimeout;
-            myList.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            myList.Start();
+            tcpListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            tcpListener.Start();
             Logger.DoLog("OpenTcpListener " + ipAddress + " " + RequestPort, PosID);
             try
             {
-                socket = myList.AcceptSocket();
+                socket = tcpListener.AcceptSocket();
             }
             catch (Exception e)
             {
@@ -826,8 +826,8 @@ namespace ZALVOTRA
             {
                 socket.Shutdown(SocketShutdown.Both);
                 socket.Close();
-                myList.Stop();
-                myList = null;
+                tcpListener.Stop();
+                tcpListener = null;
             }
             catch (Exception e)
             {
@@ -839,7 +839,7 @@ namespace ZALVOTRA
         public void CloseTcpConnections()
         {
             Logger.DoLog("CloseTcpConnections", PosID);
-            myList = null;
+            tcpListener = null;
         }
 
         private string ReceiveRequestData()
@@ -895,8 +895,8 @@ namespace ZALVOTRA
             {
                 data = CalcFourBytePrefix(data) + data;
                 Logger.DoLog("Send:\n" + data, PosID, TraceType.XML);
-                Encoding utf8 = Encoding.GetEncoding("ISO-8859-15");
-                socket.Send(utf8.GetBytes(data));
+                Encoding iso = Encoding.GetEncoding("ISO-8859-15");
+                socket.Send(iso.GetBytes(data));
             }
             catch (Exception)
             {
@@ -910,8 +910,8 @@ namespace ZALVOTRA
             if (!FourBytePrefix)
                 return "";
 
-            Encoding utf8 = Encoding.GetEncoding("ISO-8859-15");
-            int numBytes = utf8.GetByteCount(data);
+            Encoding iso = Encoding.GetEncoding("ISO-8859-15");
+            int numBytes = iso.GetByteCount(data);
             numBytes += 4;
             string numBytesAsStr = "";
             if (numBytes < 10)
@@ -933,7 +933,7 @@ namespace ZALVOTRA
             bool IsXMLData = true;
             if (IsXMLData)
             {
-                AccumulateData = ParseHelper.ReadPropertyValue("AccumulateData", data).Equals("1") ? true : false;
+                AccumulateData = ParseHelper.ReadPropertyValue("AccumulateData", data).Equals("1");
                 cr.clearData();
                 cr.OverallResult = EnumeratedValues.Failure;
                 sr.clearData();
@@ -1056,12 +1056,12 @@ namespace ZALVOTRA
 
         public string getComPortOrIPAddress()
         {
-            return ComPortORIPAdress;
+            return ComPortOrIPAddress;
         }
 
         public void setComPortOrIPAddress(string p)
         {
-            ComPortORIPAdress = p;
+            ComPortOrIPAddress = p;
             Logger.DoLog("ComPortOrIPAddress: " + p, PosID);
         }
 
@@ -1163,7 +1163,7 @@ namespace ZALVOTRA
                 sr.SNMPOid = SNMPOid;
                 sr.inCardOrServiceRequest = inCardOrServiceRequest;
                 sr.ComType = RS232orTCPIP.ToString();
-                sr.ComPortOrIPAddress = ComPortORIPAdress;
+                sr.ComPortOrIPAddress = ComPortOrIPAddress;
                 sr.BAUDRATEorTCPIPPORT = BAUDRATEorTCPIPPORT.ToString();
                 sr.IntegrationType = IntegrationType;
                 try
@@ -1407,23 +1407,23 @@ namespace ZALVOTRA
             ser.OverallResult = EnumeratedValues.NoData;
 
             string path = EnumeratedValues.MapPath(EnumeratedValues.StaticPath + "log\\");
-            string[] dirs;
+            string[] logFiles;
             DateTime dateTimeToday = DateTime.Now;
             dateTimeToday = dateTimeToday.Date;
-            dirs = Directory.GetFiles(path + dateTimeToday.ToString("yyyy-MM-dd"), "*.log", SearchOption.AllDirectories);
+            logFiles = Directory.GetFiles(path + dateTimeToday.ToString("yyyy-MM-dd"), "*.log", SearchOption.AllDirectories);
 
-            for (int i = 0; i < dirs.Length; i++)
+            for (int i = 0; i < logFiles.Length; i++)
             {
-                Logger.DoLog("file: " + dirs[i], PosID, TraceType.NoSearch);
-                string myStringBuffer = null;
+                Logger.DoLog("file: " + logFiles[i], PosID, TraceType.NoSearch);
+                string logText = null;
                 int j = 0;
-                while ((myStringBuffer == null) && (j < 100))
+                while ((logText == null) && (j < 100))
                 {
                     try
                     {
-                        StreamReader myLogFileReader = new StreamReader(dirs[i]);
-                        myStringBuffer = myLogFileReader.ReadToEnd();
-                        myLogFileReader.Close();
+                        StreamReader reader = new StreamReader(logFiles[i]);
+                        logText = reader.ReadToEnd();
+                        reader.Close();
                     }
                     catch (Exception)
                     {
@@ -1431,15 +1431,14 @@ namespace ZALVOTRA
                         j++;
                     }
                 }
-                if (myStringBuffer != null)
+                if (logText != null)
                 {
                     Logger.DoLog("Log found", PosID, TraceType.NoSearch);
-                    string cardResponse = GetCorrectCardresponseOrServiceResponse(myStringBuffer, transID);
+                    string cardResponse = GetCorrectCardresponseOrServiceResponse(logText, transID);
                     if (cardResponse != null)
                     {
                         ser.ResponseDetails = cardResponse;
-                        string stan = ParseHelper.ReadXMLValue("STAN", ser.ResponseDetails);
-                        SendPreviousDisplayMessagesAndReceipts(transID, myStringBuffer);
+                        SendPreviousDisplayMessagesAndReceipts(transID, logText);
                         ser.ResponseDetails = ser.ResponseDetails.Replace("<ResponseDetails>", "");
                         ser.ResponseDetails = ser.ResponseDetails.Replace("</ResponseDetails>", "");
                         ser.OverallResult = ParseHelper.ReadPropertyValue("OverallResult", cardResponse);
@@ -1472,15 +1471,15 @@ namespace ZALVOTRA
 
         private string GetCorrectCardresponseOrServiceResponse(string log, string transID)
         {
-            string compSTr = @"TransactionID=""" + transID + @"""";
-            Logger.DoLog("Looking for: " + compSTr, PosID, TraceType.NoSearch);
+            string transactionIDAttribute = @"TransactionID=""" + transID + @"""";
+            Logger.DoLog("Looking for: " + transactionIDAttribute, PosID, TraceType.NoSearch);
             string cardResponse = "";
             for (string logCpy = log; logCpy.Contains("<CardResponse") && logCpy.Contains("</CardResponse>"); )
             {
                 int indexStart = logCpy.IndexOf("<CardResponse ");
                 int indexEnd = logCpy.IndexOf("</CardResponse>", indexStart) + "</CardResponse>".Length;
                 cardResponse = logCpy.Substring(indexStart, indexEnd - indexStart);
-                if (cardResponse.Contains(compSTr))
+                if (cardResponse.Contains(transactionIDAttribute))
                 {
                     return cardResponse;
                 }
@@ -1492,7 +1491,7 @@ namespace ZALVOTRA
                 int indexStart = logCpy.IndexOf("<ServiceResponse ");
                 int indexEnd = logCpy.IndexOf("</ServiceResponse>", indexStart) + "</ServiceResponse>".Length;
                 cardResponse = logCpy.Substring(indexStart, indexEnd - indexStart);
-                if (cardResponse.Contains(compSTr))
+                if (cardResponse.Contains(transactionIDAttribute))
                 {
                     return cardResponse;
                 }
@@ -1821,11 +1820,11 @@ namespace ZALVOTRA
             CL_TestCaseBase tc = null;
             if (RS232orTCPIP == COM_TYPE.RS232_COMM)
             {
-                communication = new CL_PPCommRS232(ComPortORIPAdress.Trim(), int.Parse(BAUDRATEorTCPIPPORT.ToString().Trim()), E_Encoding.ISO_8859_15);
+                communication = new CL_PPCommRS232(ComPortOrIPAddress.Trim(), int.Parse(BAUDRATEorTCPIPPORT.ToString().Trim()), E_Encoding.ISO_8859_15);
             }
             else
             {
-                communication = new CL_PPCommTCPIP(ComPortORIPAdress.Trim(), int.Parse(BAUDRATEorTCPIPPORT.ToString().Trim()), E_Encoding.ISO_8859_15);
+                communication = new CL_PPCommTCPIP(ComPortOrIPAddress.Trim(), int.Parse(BAUDRATEorTCPIPPORT.ToString().Trim()), E_Encoding.ISO_8859_15);
             }
             tc = new CL_TestCaseVoid(test, E_Encoding.ISO_8859_15, null, null);
             testCasesFOS5 = new TestCases(ref tc, ref communication);
@@ -1904,41 +1903,41 @@ namespace ZALVOTRA
             CL_TestCaseBase tc = null;
             if (RS232orTCPIP == COM_TYPE.RS232_COMM)
             {
-                communication = new CL_PPCommRS232(ComPortORIPAdress.Trim(), int.Parse(BAUDRATEorTCPIPPORT.ToString().Trim()), E_Encoding.ISO_8859_15);
+                communication = new CL_PPCommRS232(ComPortOrIPAddress.Trim(), int.Parse(BAUDRATEorTCPIPPORT.ToString().Trim()), E_Encoding.ISO_8859_15);
             }
             else
             {
-                communication = new CL_PPCommTCPIP(ComPortORIPAdress.Trim(), int.Parse(BAUDRATEorTCPIPPORT.ToString().Trim()), E_Encoding.ISO_8859_15);
+                communication = new CL_PPCommTCPIP(ComPortOrIPAddress.Trim(), int.Parse(BAUDRATEorTCPIPPORT.ToString().Trim()), E_Encoding.ISO_8859_15);
             }
-            string rp = ParseHelper.ReadPropertyValue("RequestType", inputXML);
+            string requestType = ParseHelper.ReadPropertyValue("RequestType", inputXML);
             E_TransType transactiontype = E_TransType.PURCHASE;
-            if (rp.Equals("Payment", StringComparison.OrdinalIgnoreCase) && cashbackAmount == "0")
+            if (requestType.Equals("Payment", StringComparison.OrdinalIgnoreCase) && cashbackAmount == "0")
             {
                 transactiontype = E_TransType.PURCHASE;
             }
-            else if (rp.Equals("Payment", StringComparison.OrdinalIgnoreCase) && cashbackAmount.Length > 0 && cashbackAmount != "0")
+            else if (requestType.Equals("Payment", StringComparison.OrdinalIgnoreCase) && cashbackAmount.Length > 0 && cashbackAmount != "0")
             {
                 transactiontype = E_TransType.PURCHASE_WITH_CASHBACK;
             }
-            else if (rp.Equals("Refund", StringComparison.OrdinalIgnoreCase))
+            else if (requestType.Equals("Refund", StringComparison.OrdinalIgnoreCase))
             {
                 transactiontype = E_TransType.REFUND;
             }
-            else if (rp.Equals("Cancellation", StringComparison.OrdinalIgnoreCase))
+            else if (requestType.Equals("Cancellation", StringComparison.OrdinalIgnoreCase))
             {
                 transactiontype = E_TransType.CASH_WITHDRAWAL;
             }
             bool bSignatureOnlyTrans = false;
-            string str1 = transAmount.Length > 0 ? transAmount : "1";
-            string str2 = vatAmount.Length > 0 ? vatAmount : "0";
-            string str3 = cashbackAmount.Length > 0 ? cashbackAmount : "0";
+            string amount = transAmount.Length > 0 ? transAmount : "1";
+            string vat = vatAmount.Length > 0 ? vatAmount : "0";
+            string cashback = cashbackAmount.Length > 0 ? cashbackAmount : "0";
             if (transactiontype == E_TransType.CASH_WITHDRAWAL)
             {
                 tc = new CL_TestCaseVoid(E_TestCase.TC_00_04_START_VOID, E_Encoding.ISO_8859_15, FOS5strDateTime, FOS5strRefNr);
             }
             else
             {
-                tc = new CL_TestCaseTrans(E_TestCase.TC_00_03_START_TRANS, E_Encoding.ISO_8859_15, transactiontype, bSignatureOnlyTrans, str1, str2, str3);
+                tc = new CL_TestCaseTrans(E_TestCase.TC_00_03_START_TRANS, E_Encoding.ISO_8859_15, transactiontype, bSignatureOnlyTrans, amount, vat, cashback);
             }
             testCasesFOS5 = new TestCases(ref tc, ref communication);
             testCasesFOS5.EvtDisplayECR += new TestCases.EvtDisplay(DISPLAY);
@@ -2105,8 +2104,8 @@ namespace ZALVOTRA
                         return "";
                     }
                     request = CalcFourBytePrefix(request) + request;
-                    Encoding utf8 = Encoding.GetEncoding("ISO-8859-15");
-                    Byte[] requestBuffer = utf8.GetBytes(request);
+                    Encoding iso = Encoding.GetEncoding("ISO-8859-15");
+                    Byte[] requestBuffer = iso.GetBytes(request);
                     Logger.DoLog(string.Format("Sending ({0}):\n{1}", DevicePort, request), PosID, TraceType.XML);
                     DeviceStream.Write(requestBuffer, 0, requestBuffer.Length);
 
@@ -2141,7 +2140,7 @@ namespace ZALVOTRA
 
         public void RunConnect()
         {
-            Logger.DoLog("RunConnect: " + DLLPath + " " + ComPortORIPAdress + " " + BAUDRATEorTCPIPPORT.ToString(), PosID);
+            Logger.DoLog("RunConnect: " + DLLPath + " " + ComPortOrIPAddress + " " + BAUDRATEorTCPIPPORT.ToString(), PosID);
             cParam.connect_result = flxConnect(0x04);
             Logger.DoLog("flxConnect(0x04): " + cParam.connect_result.ToString(), PosID);
             if (cParam.connect_result == CONNECT_RETURN_VALUES.CONNECT_OK)
@@ -2240,7 +2239,6 @@ namespace ZALVOTRA
             if (cParam.connect_result == CONNECT_RETURN_VALUES.CONNECT_OK)
             {
                 cParam.terminalConnectionState = CONNECTION_STATE.OPEN;
-                string BUF_PROP = new string('0', 1024);
 
                 // GET METHOD
                 try
@@ -2274,18 +2272,18 @@ namespace ZALVOTRA
                     {
                         if (cParam.tprops != null && cParam.tprops_labels != null)
                         {
-                            int tmp_ctr = 0;
+                            int index = 0;
                             foreach (string propsdata in cParam.tprops)
                             {
-                                if (tmp_ctr < cParam.tprops_labels.Length)
+                                if (index < cParam.tprops_labels.Length)
                                 {
-                                    Logger.DoLog((tmp_ctr + 1).ToString().PadLeft(2) + ". " + cParam.tprops_labels[tmp_ctr].PadRight(35) + ": " + propsdata, PosID);
+                                    Logger.DoLog((index + 1).ToString().PadLeft(2) + ". " + cParam.tprops_labels[index].PadRight(35) + ": " + propsdata, PosID);
                                 }
                                 else
                                 {
-                                    Logger.DoLog((tmp_ctr + 1).ToString().PadLeft(2) + ". " + "No property defined".PadRight(35) + ": " + propsdata, PosID);
+                                    Logger.DoLog((index + 1).ToString().PadLeft(2) + ". " + "No property defined".PadRight(35) + ": " + propsdata, PosID);
                                 }
-                                tmp_ctr++;
+                                index++;
                             }
                             
                             // Set TerminalNumber & Merchant
@@ -2318,7 +2316,7 @@ namespace ZALVOTRA
         {
             Logger.DoLog("RunDisconnect: " + DLLPath, PosID);
             cParam.connect_result = flxDisconnect();
-            if (cParam.connect_result == 0 || cParam.connect_result == CONNECT_RETURN_VALUES.OPEN_NO_RECEIPT)
+            if (cParam.connect_result == CONNECT_RETURN_VALUES.CONNECT_OK || cParam.connect_result == CONNECT_RETURN_VALUES.OPEN_NO_RECEIPT)
             {
                 cParam.terminalConnectionState = CONNECTION_STATE.DISCONNECTED;
             }
@@ -2329,7 +2327,7 @@ namespace ZALVOTRA
         {
             Logger.DoLog("RunClose: " + DLLPath, PosID);
             cParam.connect_result = flxClose();
-            if (cParam.connect_result == 0 || cParam.connect_result == CONNECT_RETURN_VALUES.OPEN_NO_RECEIPT)
+            if (cParam.connect_result == CONNECT_RETURN_VALUES.CONNECT_OK || cParam.connect_result == CONNECT_RETURN_VALUES.OPEN_NO_RECEIPT)
             {
                 cParam.terminalConnectionState = CONNECTION_STATE.DISCONNECTED;
             }
@@ -2359,7 +2357,7 @@ namespace ZALVOTRA
             Logger.DoLog("cParam.result: " + cParam.result, PosID);
             Logger.DoLog("cParam.error: " + cParam.error, PosID);
 
-            if (cParam.result == 0 && cParam.error == 0)
+            if (cParam.result == RETURN_VALUES.SUCCESS && cParam.error == 0)
             {
                 cr.OverallResult = EnumeratedValues.Success;
             }
@@ -2639,7 +2637,7 @@ namespace ZALVOTRA
             try { cr.CashbackAmount = Convert.ToUInt32(ParseHelper.ReadXMLValue(EnumeratedValues.CashbackAmount, inputXML)); }
             catch (Exception) { Logger.DoLog("CashbackAmount: " + ParseHelper.ReadXMLValue(EnumeratedValues.CashbackAmount, inputXML), PosID); cr.CashbackAmount = 0; }
             cr.TransactionCurrency = ParseHelper.ReadXMLValue(EnumeratedValues.TransactionCurrency, inputXML);
-            cr.Keyentered = (ParseHelper.ReadXMLValue(EnumeratedValues.KeyEntered, inputXML) == "Y" ? true : false);
+            cr.Keyentered = ParseHelper.ReadXMLValue(EnumeratedValues.KeyEntered, inputXML) == "Y";
         }
 
         public void parseXMLServiceRequest(String inputXML)
@@ -2674,17 +2672,17 @@ namespace ZALVOTRA
             if (cParam.admin_func == FLX_ADMIN_FUNCTION.ADMIN_REPORT_TPROPS_CVS)
             {
                 receipt = receipt.Replace("  ", " ");
-                string[] printCvsArr = receipt.Split(',');
-                string tmpStr = "";
-                for (int i = 0; i < printCvsArr.Length; i++)
+                string[] csvFields = receipt.Split(',');
+                string lines = "";
+                for (int i = 0; i < csvFields.Length; i++)
                 {
                     if (i != 0)
-                        tmpStr += "<Textline>";
-                    tmpStr += printCvsArr[i];
-                    if (i != printCvsArr.Length - 1)
-                        tmpStr += "</Textline>";
+                        lines += "<Textline>";
+                    lines += csvFields[i];
+                    if (i != csvFields.Length - 1)
+                        lines += "</Textline>";
                 }
-                receipt = tmpStr;
+                receipt = lines;
             }
             bool ImmediatePrint = false;
             if (status == 2)
@@ -2693,16 +2691,16 @@ namespace ZALVOTRA
             {
                 if (cr.TCCInCardResponse)
                 {
-                    string tmpReceipt = receipt;
-                    tmpReceipt = tmpReceipt.Replace("\n", "");
-                    string[] tmpStrArr = Regex.Split(tmpReceipt, @"\d{8}-\d{6}", RegexOptions.None);
-                    foreach (string tmpStr in tmpStrArr)
+                    string receiptText = receipt;
+                    receiptText = receiptText.Replace("\n", "");
+                    string[] parts = Regex.Split(receiptText, @"\d{8}-\d{6}", RegexOptions.None);
+                    foreach (string part in parts)
                     {
-                        string tmpTCC = tmpStr.Substring(0, 3);
-                        if (Regex.IsMatch(tmpTCC, @"\w\w\d", RegexOptions.None) ||
-                            Regex.IsMatch(tmpTCC, @"\w\@\d", RegexOptions.None))
+                        string tcc = part.Substring(0, 3);
+                        if (Regex.IsMatch(tcc, @"\w\w\d", RegexOptions.None) ||
+                            Regex.IsMatch(tcc, @"\w\@\d", RegexOptions.None))
                         {
-                            cr.TCC = tmpTCC;
+                            cr.TCC = tcc;
                         }
                     }
                 }
@@ -2721,13 +2719,13 @@ namespace ZALVOTRA
             sendDeviceMessage(FLX_CALLBACK.FLX_CALLBACK_DISPLAY_STATUS, status, line, false);
         }
 
-        private void sendDeviceMessage(FLX_CALLBACK cmd, string st, int li, bool immediatePrint)
+        private void sendDeviceMessage(FLX_CALLBACK cmd, string text, int line, bool immediatePrint)
         {
             if (cmd.Equals(FLX_CALLBACK.FLX_CALLBACK_DISPLAY_STATUS))
             {
                 DeviceRequest dr = new DeviceRequest(EnumeratedValues.Display);
-                dr.DisplayMessage = st;
-                dr.Line = li;
+                dr.DisplayMessage = text;
+                dr.Line = line;
                 dr.PosID = PosID;
                 dr.RequestID = requestID;
                 dr.SequenceID = sequenceID.ToString();
@@ -2735,8 +2733,8 @@ namespace ZALVOTRA
                 dr.Erase = "True";
                 dr.TimeOut = "5000";
                 dr.TextCode = "6505";
-                string tmpTID = cr.TransactionID.Length > 0 ? cr.TransactionID : sr.TransactionID;
-                SendDeviceData(dr.BuildXMLRequestDisplay(tmpTID));
+                string transactionID = cr.TransactionID.Length > 0 ? cr.TransactionID : sr.TransactionID;
+                SendDeviceData(dr.BuildXMLRequestDisplay(transactionID));
             }
             else if (cmd.Equals(FLX_CALLBACK.FLX_CALLBACK_PRINT_RECEIPT))
             {
@@ -2745,11 +2743,11 @@ namespace ZALVOTRA
                 dr.RequestID = requestID;
                 dr.SequenceID = sequenceID.ToString();
                 dr.OutDeviceTarget = EnumeratedValues.Printer;
-                dr.Status = li;
-                dr.Receipt = st;
+                dr.Status = line;
+                dr.Receipt = text;
                 dr.ImmediatePrint = immediatePrint ? "True" : "False";
-                string tmpTID = cr.TransactionID.Length > 0 ? cr.TransactionID : sr.TransactionID;
-                SendDeviceData(dr.BuildXMLRequestPrint(tmpTID));
+                string transactionID = cr.TransactionID.Length > 0 ? cr.TransactionID : sr.TransactionID;
+                SendDeviceData(dr.BuildXMLRequestPrint(transactionID));
             }
         }
 
@@ -2883,8 +2881,8 @@ namespace ZALVOTRA
                 if (response != "")
                 {
                     string result = ParseHelper.ReadXMLValue("Value", response);
-                    CardPlacedCorrectAnswer = result.Equals("Y", StringComparison.OrdinalIgnoreCase) ? true : false;
-                    CarcPlacedCorrectAnswerReady = true;
+                    CardPlacedCorrectAnswer = result.Equals("Y", StringComparison.OrdinalIgnoreCase);
+                    CardPlacedCorrectAnswerReady = true;
                 }
             }
         }
@@ -2892,15 +2890,15 @@ namespace ZALVOTRA
         private void PutToken(ref Int32 tokenLength, ref Byte[] tokenData)
         {
             Logger.DoLog("PutToken", PosID, TraceType.Default);
-            Byte[] test = Convert.FromBase64String(cr.TokenData);
-            if (tokenData == null || test.Length > tokenData.Length)
+            Byte[] token = Convert.FromBase64String(cr.TokenData);
+            if (tokenData == null || token.Length > tokenData.Length)
             {
-                Logger.DoLog("PutToken data length " + test.Length + " exceeds token buffer", PosID, TraceType.Default);
-                test = new Byte[0];
+                Logger.DoLog("PutToken data length " + token.Length + " exceeds token buffer", PosID, TraceType.Default);
+                token = new Byte[0];
             }
-            tokenLength = test.Length;
+            tokenLength = token.Length;
             if (tokenLength > 0)
-                Array.Copy(test, tokenData, tokenLength);
+                Array.Copy(token, tokenData, tokenLength);
             cr.TokenData = "";
             if (tokenLength == 0)
             {
@@ -2937,13 +2935,13 @@ namespace ZALVOTRA
         private void PcbMenuResult(ref Int32 rc, ref Int32 res)
         {
             Logger.DoLog("PcbMenuResult", PosID);
-            if (CarcPlacedCorrectAnswerReady)
+            if (CardPlacedCorrectAnswerReady)
             {
                 if (CardPlacedCorrectAnswer)
                     rc = 1;
                 else
                     rc = -1;
-                CarcPlacedCorrectAnswerReady = false;
+                CardPlacedCorrectAnswerReady = false;
             }
             else
             {
@@ -3047,18 +3045,18 @@ namespace ZALVOTRA
             cParam.ext_receipt = receipt.Split(';');
             if (cParam.ext_receipt != null && cParam.ext_receipt_labels != null)
             {
-                int tmp_ctr = 0;
+                int index = 0;
                 foreach (string propsdata in cParam.ext_receipt)
                 {
-                    if (tmp_ctr < cParam.ext_receipt_labels.Length)
+                    if (index < cParam.ext_receipt_labels.Length)
                     {
-                        Logger.DoLog((tmp_ctr + 1).ToString().PadLeft(2) + ". " + cParam.ext_receipt_labels[tmp_ctr].PadRight(35) + ": " + propsdata, PosID);
+                        Logger.DoLog((index + 1).ToString().PadLeft(2) + ". " + cParam.ext_receipt_labels[index].PadRight(35) + ": " + propsdata, PosID);
                     }
                     else
                     {
-                        Logger.DoLog((tmp_ctr + 1).ToString().PadLeft(2) + ". " + "No receipt label defined".PadRight(35) + ": " + propsdata, PosID);
+                        Logger.DoLog((index + 1).ToString().PadLeft(2) + ". " + "No receipt label defined".PadRight(35) + ": " + propsdata, PosID);
                     }
-                    tmp_ctr++;
+                    index++;
                 }
                 sr.PSAMID = cParam.ext_receipt[9];
                 cr.PSAMID = cParam.ext_receipt[9];
@@ -3071,7 +3069,7 @@ namespace ZALVOTRA
         {
             if (RS232orTCPIP.Equals(COM_TYPE.ETHERNET_COMM))
             {
-                flxKillCOMPortConnection(ComPortORIPAdress, TerminalNumber, 0);
+                flxKillCOMPortConnection(ComPortOrIPAddress, TerminalNumber, 0);
             }
         }
         #endregion
@@ -3082,7 +3080,7 @@ namespace ZALVOTRA
 
         public void CloseTerminalAndFreeResources()
         {
-            Logger.DoLog("Closing terminal: " + PosID + " " + ComPortORIPAdress, PosID);
+            Logger.DoLog("Closing terminal: " + PosID + " " + ComPortOrIPAddress, PosID);
             try
             {
                 ReceiveDataThread.Abort();
@@ -3095,8 +3093,8 @@ namespace ZALVOTRA
                 PortSurveillanceThread.Abort();
             try
             {
-                myList.Stop();
-                myList = null;
+                tcpListener.Stop();
+                tcpListener = null;
             }
             catch (Exception e)
             {
@@ -3107,7 +3105,7 @@ namespace ZALVOTRA
             if (tcpClientSendData != null)
                 tcpClientSendData.Close();
             socket = null;
-            myList = null;
+            tcpListener = null;
             tcpClientSendData = null;
             DeviceStream = null;
             bool isLibraryFreed = false;
@@ -3115,11 +3113,11 @@ namespace ZALVOTRA
             catch (Exception e) { Logger.DoLog("FreeLibrary: " + e.Message, PosID); }
             if (isLibraryFreed)
             {
-                Logger.DoLog("Closed terminal: " + PosID + " " + ComPortORIPAdress, PosID);
+                Logger.DoLog("Closed terminal: " + PosID + " " + ComPortOrIPAddress, PosID);
             }
             else
             {
-                Logger.DoLog("Could not free library: " + PosID + " " + ComPortORIPAdress, PosID);
+                Logger.DoLog("Could not free library: " + PosID + " " + ComPortOrIPAddress, PosID);
             }
             try { File.Delete(EnumeratedValues.MapPath(EnumeratedValues.StaticPath + DLLPath + "flxdrv.dll")); }
             catch (Exception e) { Logger.DoLog("Could not delete flxdrv.dll: " + e.StackTrace + " " + e.Source + " " + e.Message, PosID); }
@@ -3130,14 +3128,14 @@ namespace ZALVOTRA
         internal void EnableContactless(bool enable)
         {
             int contactlessFlag = 512;
-            int result = flxGetSetExtendedEcrFunctions(133, ref ECRExtendedFunctions);
+            int result = flxGetSetExtendedEcrFunctions((byte)FLX_ECREXTCMD.ADMIN_GET_ECR_EXTENDED_FUNCTIONS, ref ECRExtendedFunctions);
             Logger.DoLog("ADMIN_GET_ECR_EXTENDED_FUNCTIONS result: " + result + " value: " + ECRExtendedFunctions.ToString("X4"), PosID);
             if (enable)
             {
                 if ((ECRExtendedFunctions & contactlessFlag) != contactlessFlag)
                 {
                     ECRExtendedFunctions |= contactlessFlag;
-                    result = flxGetSetExtendedEcrFunctions(132, ref ECRExtendedFunctions);
+                    result = flxGetSetExtendedEcrFunctions((byte)FLX_ECREXTCMD.ADMIN_SET_ECR_EXTENDED_FUNCTIONS, ref ECRExtendedFunctions);
                     Logger.DoLog("ADMIN_SET_ECR_EXTENDED_FUNCTIONS result: " + result + " value: " + ECRExtendedFunctions.ToString("X4"), PosID);
                 }
                 else
@@ -3150,7 +3148,7 @@ namespace ZALVOTRA
                 if ((ECRExtendedFunctions & contactlessFlag) > 0)
                 {
                     ECRExtendedFunctions ^= contactlessFlag;
-                    result = flxGetSetExtendedEcrFunctions(132, ref ECRExtendedFunctions);
+                    result = flxGetSetExtendedEcrFunctions((byte)FLX_ECREXTCMD.ADMIN_SET_ECR_EXTENDED_FUNCTIONS, ref ECRExtendedFunctions);
                     Logger.DoLog("ADMIN_SET_ECR_EXTENDED_FUNCTIONS result: (" + result + ")(" + ECRExtendedFunctions.ToString("X4") + ")", PosID);
                 }
                 else

@@ -13,7 +13,7 @@ namespace ZALVOTRA
 		public static int DynamicPortAllocationStart = 0;
 		public static bool ReuseInitializedTerminals = false;
 
-		public static List<POSSystem> fixedPosSysyems = new List<POSSystem>();
+		public static List<POSSystem> fixedPosSystems = new List<POSSystem>();
 
 		private static object InstanceLock = new object();
 
@@ -39,18 +39,18 @@ namespace ZALVOTRA
 				}
 
 				//Else create new
-				Terminal tempTerminal = new Terminal(IntegrationType, dllPath, enableSNMP, PosID);
+				Terminal newTerminal = new Terminal(IntegrationType, dllPath, enableSNMP, PosID);
 
 				//Assign free ports
 				int[] ports = findAvailablePorts(PosID);
-				tempTerminal.setRequestPort(ports[0]);
-				tempTerminal.setDevicePort(ports[1]);
-				tempTerminal.setComPortOrIPAddress(ComPortOrIPAddress);
+				newTerminal.setRequestPort(ports[0]);
+				newTerminal.setDevicePort(ports[1]);
+				newTerminal.setComPortOrIPAddress(ComPortOrIPAddress);
 
-				Logger.DoLog("Ports: " + tempTerminal.getRequestPort() + " " + tempTerminal.getDevicePort(), PosID);
+				Logger.DoLog("Ports: " + newTerminal.getRequestPort() + " " + newTerminal.getDevicePort(), PosID);
 
-				termList.Add(tempTerminal);
-				return tempTerminal;
+				termList.Add(newTerminal);
+				return newTerminal;
 			}
 		}
 
@@ -59,12 +59,11 @@ namespace ZALVOTRA
 		private static int[] findAvailablePorts(string posID)
 		{
 			//Check if a port is fixed
-			for(int i = 0; i < fixedPosSysyems.Count; i++)
+			for(int i = 0; i < fixedPosSystems.Count; i++)
 			{
-				if(fixedPosSysyems[i].POSID.Equals(posID, StringComparison.OrdinalIgnoreCase))
+				if(fixedPosSystems[i].POSID.Equals(posID, StringComparison.OrdinalIgnoreCase))
 				{
-					int[] fixedPorts = new int[] { fixedPosSysyems[i].RequestPort, fixedPosSysyems[i].DevicePort };
-					return fixedPorts;
+					return new int[] { fixedPosSystems[i].RequestPort, fixedPosSystems[i].DevicePort };
 				}
 			}
 
@@ -81,9 +80,9 @@ namespace ZALVOTRA
 						break;
 					}
 				}
-				for(int i = 0; i < fixedPosSysyems.Count; i++)
+				for(int i = 0; i < fixedPosSystems.Count; i++)
 				{
-					if(fixedPosSysyems[i].RequestPort == j || fixedPosSysyems[i].RequestPort == j + 1 || fixedPosSysyems[i].DevicePort == j || fixedPosSysyems[i].DevicePort == j + 1)
+					if(fixedPosSystems[i].RequestPort == j || fixedPosSystems[i].RequestPort == j + 1 || fixedPosSystems[i].DevicePort == j || fixedPosSystems[i].DevicePort == j + 1)
 					{
 						portIsTaken = true;
 					}
@@ -94,8 +93,7 @@ namespace ZALVOTRA
 					break;
 				}
 			}
-			int[] ports = new int[] { j, j + 1 };
-			return ports;
+			return new int[] { j, j + 1 };
 		}
 
 		/// <summary>Uses PosID and ComPortOrIPAddress to identify a unique Terminal from the termList</summary>
@@ -134,21 +132,20 @@ namespace ZALVOTRA
 		/// </summary>
 		public static void RemoveTerminal(string PosID, string COMPortOrIPAddress)
 		{
-			int tempStorePlaceHolder = -1;
+			int lastMatch = -1;
 
 			for(int i = 0; i < termList.Count; i++)
 			{
-				Terminal tempTerminal;
-				tempTerminal = termList[i];
-				if(tempTerminal.PosID == PosID && tempTerminal.getComPortOrIPAddress() == COMPortOrIPAddress)
+				Terminal terminal = termList[i];
+				if(terminal.PosID == PosID && terminal.getComPortOrIPAddress() == COMPortOrIPAddress)
 				{
-					tempStorePlaceHolder = i;
+					lastMatch = i;
 				}
 			}
 
-			if(tempStorePlaceHolder != -1)
+			if(lastMatch != -1)
 			{
-				termList.RemoveAt(tempStorePlaceHolder);
+				termList.RemoveAt(lastMatch);
 			}
 		}
 

@@ -7,7 +7,7 @@ using System.Threading;
 using Xunit;
 
 /// <summary>Starts the FOS5 terminal stand-in (stubs/Fos5Terminal) on 127.0.0.1:29600 and stops it after the tests.</summary>
-public sealed class Fos5Terminal : IDisposable
+public sealed class Fos5TerminalStandIn : IDisposable
 {
     readonly Process process = Process.Start(new ProcessStartInfo("mono", "Fos5Terminal.exe 29600")
     {
@@ -16,7 +16,7 @@ public sealed class Fos5Terminal : IDisposable
         RedirectStandardOutput = true
     });
 
-    public Fos5Terminal()
+    public Fos5TerminalStandIn()
     {
         process.BeginOutputReadLine();
         System.Threading.Thread.Sleep(1000);
@@ -31,7 +31,7 @@ public sealed class Fos5Terminal : IDisposable
 /// <summary>
 /// ZALVOTRA's FOS5 jobs on the FOS5 terminal stand-in, as a POS on loopback sees them.
 /// </summary>
-public class Fos5Tests : IClassFixture<Fos5Terminal>
+public class Fos5Tests : IClassFixture<Fos5TerminalStandIn>
 {
     static Pos Login(string posID)
     {

@@ -189,9 +189,9 @@ namespace ZALVOTRA.FOS5
 
             // The timer only raises a flag. The Read timeout exceptions in the loop below poll
             // that flag.
-            System.Timers.Timer TimerSendRecvTimOut = new System.Timers.Timer(3000);
-            TimerSendRecvTimOut.Elapsed += new ElapsedEventHandler(this.vOnSendRecvTimerElapsed );
-            TimerSendRecvTimOut.AutoReset = false;
+            System.Timers.Timer TimerSendRecvTimeOut = new System.Timers.Timer(3000);
+            TimerSendRecvTimeOut.Elapsed += new ElapsedEventHandler(this.vOnSendRecvTimerElapsed );
+            TimerSendRecvTimeOut.AutoReset = false;
 
             while ( !bAborting && ( iCnt < 3 ) )
             {
@@ -218,12 +218,12 @@ namespace ZALVOTRA.FOS5
 					// inside the frame. Each one is sent as 0x01 followed by the byte OR 0x04.
 					if ( (bIntMsg[i] == 0x01) || (bIntMsg[i] == 0x02) || (bIntMsg[i] == 0x03) ) {
 						Array.Resize( ref bBuffer, bBuffer.Length + 2 );
-						bBuffer[bBuffer.Length - 2] = (byte)0x01;
+						bBuffer[bBuffer.Length - 2] = 0x01;
 						bBuffer[bBuffer.Length - 1] = (byte)(bIntMsg[i] | SEND_MASK);
 					}
 					else {
 						Array.Resize( ref bBuffer, bBuffer.Length + 1 );
-						bBuffer[bBuffer.Length - 1] = (byte)(bIntMsg[i]);
+						bBuffer[bBuffer.Length - 1] = bIntMsg[i];
 					}
 				}
 
@@ -241,7 +241,7 @@ namespace ZALVOTRA.FOS5
 
 				// The LRC byte is escaped by the same rule as the data.
 				if ( (btLRC == 0x01) || (btLRC == 0x02) || (btLRC == 0x03) ) {
-					bBuffer = new byte[] { (byte)0x01, btLRC };
+					bBuffer = new byte[] { 0x01, btLRC };
 					bBuffer[bBuffer.Length - 1] |= SEND_MASK;
 				}
 				else {
@@ -271,7 +271,7 @@ namespace ZALVOTRA.FOS5
 
                 // Wait for ACK/NACK
                 blSendRecvTimedOut = false;
-                TimerSendRecvTimOut.Start();
+                TimerSendRecvTimeOut.Start();
                 while ( !bAborting )
                 {
 
@@ -284,32 +284,32 @@ namespace ZALVOTRA.FOS5
                     {
                         if (blSendRecvTimedOut)
                         {
-                            TimerSendRecvTimOut.Stop();
+                            TimerSendRecvTimeOut.Stop();
                             break;
                         }
                         continue;
                     }
                     catch (Exception)
                     {
-                        TimerSendRecvTimOut.Stop();
+                        TimerSendRecvTimeOut.Stop();
                         return false;
                     }
 
                     if (bBuffer[0] == 0x06)
                     {
-                        TimerSendRecvTimOut.Stop();
+                        TimerSendRecvTimeOut.Stop();
                         return true;
                     }
                     else if (bBuffer[0] == 0x15)
                     {
-                        TimerSendRecvTimOut.Stop();
+                        TimerSendRecvTimeOut.Stop();
                         // NACK ends the wait. The outer loop then resends the whole frame.
                         break;
                     }
                 }
             
             }
-            TimerSendRecvTimOut.Stop();
+            TimerSendRecvTimeOut.Stop();
 
 			return false;
 		}
@@ -329,13 +329,13 @@ namespace ZALVOTRA.FOS5
 
             // Math.Max keeps the timer interval positive even when no timeout is wanted. In that
             // case the timer is simply never started.
-            System.Timers.Timer TimerSendRecvTimOut = new System.Timers.Timer( Math.Max(iTimeoutSec, 1) * 1000 );
-            TimerSendRecvTimOut.Elapsed += new ElapsedEventHandler(this.vOnSendRecvTimerElapsed);
-            TimerSendRecvTimOut.AutoReset = false;
+            System.Timers.Timer TimerSendRecvTimeOut = new System.Timers.Timer( Math.Max(iTimeoutSec, 1) * 1000 );
+            TimerSendRecvTimeOut.Elapsed += new ElapsedEventHandler(this.vOnSendRecvTimerElapsed);
+            TimerSendRecvTimeOut.AutoReset = false;
             blSendRecvTimedOut = false;
             if (iTimeoutSec > 0)
             {
-                TimerSendRecvTimOut.Start();
+                TimerSendRecvTimeOut.Start();
             }
 
             while (eState != E_RecvState.EXIT)
@@ -352,7 +352,7 @@ namespace ZALVOTRA.FOS5
                             {
                                 if (blSendRecvTimedOut)
                                 {
-                                    TimerSendRecvTimOut.Stop();
+                                    TimerSendRecvTimeOut.Stop();
                                     btOutMsg = new byte[0];
                                     return -2;//comm timeout
                                 }
@@ -362,7 +362,7 @@ namespace ZALVOTRA.FOS5
                             }
                             catch (Exception)
                             {
-                                TimerSendRecvTimOut.Stop();
+                                TimerSendRecvTimeOut.Stop();
                                 btOutMsg = new byte[0];
                                 return -1;
                             }
@@ -371,7 +371,7 @@ namespace ZALVOTRA.FOS5
                             {
                                 // Once STX arrives the overall timeout stops applying to the rest
                                 // of the frame.
-                                TimerSendRecvTimOut.Stop();
+                                TimerSendRecvTimeOut.Stop();
                                 blSendRecvTimedOut = false;
                                 eState = E_RecvState.READ_TILL_ETX;
 							}
@@ -416,7 +416,7 @@ namespace ZALVOTRA.FOS5
 									return -1;
 								}
 								//mask out the 2 MSB
-								bRecvBuf[iRecvLen] = (byte)(bBuffer[0] & (byte)0x03);
+								bRecvBuf[iRecvLen] = (byte)(bBuffer[0] & RECV_MASK);
 								iRecvLen++;
 								blRecvPrevMSB = false;
 							}
@@ -470,7 +470,7 @@ namespace ZALVOTRA.FOS5
                                 blSendRecvTimedOut = false;
                                 if (iTimeoutSec > 0)
                                 {
-                                    TimerSendRecvTimOut.Start();
+                                    TimerSendRecvTimeOut.Start();
                                 }
 								eState = E_RecvState.WAIT_FOR_STX;
 							}
@@ -490,7 +490,7 @@ namespace ZALVOTRA.FOS5
 
 				if (bAborting)
                 {
-					TimerSendRecvTimOut.Stop();
+					TimerSendRecvTimeOut.Stop();
 					btOutMsg = new byte[0];
 					return -1;
 				}

@@ -205,13 +205,13 @@ namespace ZALVOTRA.FOS5
 			int    iRetRecv             = 0;
 			int    iRetRecvLen          = 0;
 			int    iRetExpectedRecvLen = 0;
-            System.Timers.Timer TimerSendRecvTimOut = new System.Timers.Timer(Math.Max(iTimeoutSec, 1) * 1000);
-            TimerSendRecvTimOut.Elapsed += new ElapsedEventHandler(this.vOnSendRecvTimerElapsed);
-            TimerSendRecvTimOut.AutoReset = false;
+            System.Timers.Timer TimerSendRecvTimeOut = new System.Timers.Timer(Math.Max(iTimeoutSec, 1) * 1000);
+            TimerSendRecvTimeOut.Elapsed += new ElapsedEventHandler(this.vOnSendRecvTimerElapsed);
+            TimerSendRecvTimeOut.AutoReset = false;
             blSendRecvTimedOut = false;
             if (iTimeoutSec > 0)
             {
-                TimerSendRecvTimOut.Start();
+                TimerSendRecvTimeOut.Start();
             }
 
             while (eState != E_RecvState.EXIT)
@@ -224,13 +224,13 @@ namespace ZALVOTRA.FOS5
                             // 2 length bytes are buffered.
                             if (TCPIPSocket.Available >= 2)
                             {
-                                TimerSendRecvTimOut.Stop();
+                                TimerSendRecvTimeOut.Stop();
                                 blSendRecvTimedOut = false;
                                 eState = E_RecvState.READ_MSG_LENGTH;
                             }
                             else if (blSendRecvTimedOut)
                             {
-                                TimerSendRecvTimOut.Stop();
+                                TimerSendRecvTimeOut.Stop();
                                 btOutMsg = new byte[0];
                                 return -2;
                             }
@@ -267,7 +267,7 @@ namespace ZALVOTRA.FOS5
                             }
                             if (iRetRecvLen == bMsgLengthBuf.Length)
                             {
-                                iRetExpectedRecvLen = (int)(bMsgLengthBuf[0] * 256) + (int)(bMsgLengthBuf[1]);
+                                iRetExpectedRecvLen = bMsgLengthBuf[0] * 256 + bMsgLengthBuf[1];
                                 // Anything under 4 bytes cannot hold "ECR" and ";".
                                 if (iRetExpectedRecvLen < 4)
                                 {
@@ -289,7 +289,7 @@ namespace ZALVOTRA.FOS5
                                 iRetRecvLen = 0;
                                 // The body gets the caller's timeout too.
                                 if (iTimeoutSec > 0)
-                                    TimerSendRecvTimOut.Start();
+                                    TimerSendRecvTimeOut.Start();
                             }
                             // No bytes within 100 ms: round again through the abort check until the
                             // caller's timeout.
@@ -302,7 +302,7 @@ namespace ZALVOTRA.FOS5
                             }
                             catch (Exception)
                             {
-                                TimerSendRecvTimOut.Stop();
+                                TimerSendRecvTimeOut.Stop();
                                 btOutMsg = new byte[0];
                                 return -1;
                             }
@@ -343,27 +343,27 @@ namespace ZALVOTRA.FOS5
 
                 if (!TCPIPSocket.Connected)
                 {
-                    TimerSendRecvTimOut.Stop();
+                    TimerSendRecvTimeOut.Stop();
                     btOutMsg = new byte[0];
                     return -1;
                 }
 
                 if (!bStatus)
                 {
-                    TimerSendRecvTimOut.Stop();
+                    TimerSendRecvTimeOut.Stop();
                     btOutMsg = new byte[0];
                     return -1;
                 }
 
                 if (bAborting)
                 {
-                    TimerSendRecvTimOut.Stop();
+                    TimerSendRecvTimeOut.Stop();
                     btOutMsg = new byte[0];
                     return -1;
                 }
 			}
 			
-			TimerSendRecvTimOut.Stop();
+			TimerSendRecvTimeOut.Stop();
 			// Drops the 3-byte "ECR" prefix and the closing ";". A length of 4 gives an empty
 			// message.
 			btOutMsg = new byte[bRecvBuffer.Length - 4];

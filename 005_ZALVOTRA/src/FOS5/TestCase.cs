@@ -6,7 +6,7 @@ namespace ZALVOTRA.FOS5
 		private Enums.E_TestCase eTestCase = Enums.E_TestCase.NONE;
 
 		/// <summary>
-		/// Constructro
+		/// Constructor
 		/// </summary>
 		public CL_TestCaseBase(Enums.E_TestCase eInTestCase, Enums.E_Encoding eEncoding)
 		{
@@ -92,7 +92,7 @@ namespace ZALVOTRA.FOS5
 		{
 			if (TestThread != null)
 			{
-				this.TestCases.vSendTextInputResult(strAuthCode);;
+				this.TestCases.vSendTextInputResult(strAuthCode);
 			}
 		}
 

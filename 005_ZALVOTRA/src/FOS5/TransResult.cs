@@ -15,9 +15,9 @@ namespace ZALVOTRA.FOS5
 		/// <summary>
 		/// TransRes true means the transaction succeeded, and it is set only here.
 		/// </summary>
-		public TransResult(bool p)
+		public TransResult(bool transRes)
 		{
-			this.TransRes = p;
+			this.TransRes = transRes;
 		}
 	}
 }
