@@ -844,20 +844,20 @@ namespace ElsaVio
 
 
         /// <summary>
-        /// Passes p1 to p4 to the driver unchanged after logging them; the result arrives through
-        /// AdminFinished.
+        /// Passes the PSAM slot, file ID, file type and STAN to the driver unchanged after logging
+        /// them; the result arrives through AdminFinished.
         /// </summary>
-        internal static bool DoAdministrationExcludeDatastoreWithSTAN(uint p1,
-                                                                      uint p2, 
-                                                                      uint p3, 
-                                                                      uint p4)
+        internal static bool DoAdministrationExcludeDatastoreWithSTAN(uint psamSlot,
+                                                                      uint fileId, 
+                                                                      uint fileType, 
+                                                                      uint stan)
 
         {
-            Logger.DoLog("DoAdministrationExcludeDatastoreWithSTAN: " + p1 + ", " + p2 + ", " + p3 + ", " + p4);
+            Logger.DoLog("DoAdministrationExcludeDatastoreWithSTAN: " + psamSlot + ", " + fileId + ", " + fileType + ", " + stan);
             TerminalInUse = TERMINAL_IN_USE_STATE.IN_USE;
             PointTerminalUsercontrol.AdministrationFinished += AdminFinished;
 
-            bool result = PointTerminalUsercontrol.AdministrationExcludeDatastoreWithSTAN(p1, p2, p3, p4);
+            bool result = PointTerminalUsercontrol.AdministrationExcludeDatastoreWithSTAN(psamSlot, fileId, fileType, stan);
             if (result == false)    // if not true then transaction failed
             {
                 MessageBox.Show("Funktion fejlede (ExcludeDatastoreWithSTAN)");

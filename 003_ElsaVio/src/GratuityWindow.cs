@@ -17,8 +17,8 @@ namespace ElsaVio
         public GratuityWindow() 
         {
             this.InitializeComponent();
-            this.Top = (double)ConfigurationParameters.ElsaVioPositionTop;
-            this.Left = (double)ConfigurationParameters.ElsaVioPositionLeft;
+            this.Top = ConfigurationParameters.ElsaVioPositionTop;
+            this.Left = ConfigurationParameters.ElsaVioPositionLeft;
             this.Gratuity = 0;
             this.GratuityText.Text = "0,00";
             this.GratuityLabel.Content = "Drikkepenge (" + ConfigurationParameters.Currency + "):";

@@ -14,8 +14,8 @@ namespace ElsaVio
         public KeyboardWindow(ref TextBox textBox, int posTop, int posLeft) 
         {
             this.InitializeComponent();
-            this.Top = (double)posTop;
-            this.Left = (double)posLeft;
+            this.Top = posTop;
+            this.Left = posLeft;
             this.MyTextBox = textBox;
             this.MyTextBox.Text = "";
         }

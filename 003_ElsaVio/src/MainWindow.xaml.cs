@@ -479,7 +479,7 @@ namespace ElsaVio
       UpdatePosition();
       // Saving the configuration also discards any amount being entered, because the currency may
       // have changed.
-      Command.TransactionAmount = (uint)0;
+      Command.TransactionAmount = 0;
       SetAmountText();
       ConfigurationWindow.ConfigurationSaved -= ConfigurationSaved;
     }
@@ -614,11 +614,11 @@ namespace ElsaVio
     private void SletAltButton_Click(object sender, RoutedEventArgs e)
     {
       if (TerminalInActionCheck()) return;
-      Command.TransactionAmount = (uint)0;
-      Command.FeeAmount = (uint)0;
-      Command.GratuityAmount = (uint)0;
-      Command.VatAmount = (uint)0;
-      Command.CashbackAmount = (uint)0;
+      Command.TransactionAmount = 0;
+      Command.FeeAmount = 0;
+      Command.GratuityAmount = 0;
+      Command.VatAmount = 0;
+      Command.CashbackAmount = 0;
       SetAmountText();
     }
     private void SletButton_Click(object sender, RoutedEventArgs e)
@@ -629,7 +629,7 @@ namespace ElsaVio
         // With no extra amounts set, "Slet" drops the last digit, so 1234 becomes 123. If any fee,
         // gratuity, VAT or cashback is set, it clears everything instead, because those parts
         // cannot be unwound digit by digit.
-        Command.TransactionAmount = (uint)(Command.TransactionAmount / 10);
+        Command.TransactionAmount = Command.TransactionAmount / 10;
       }
       else
       {
@@ -1615,10 +1615,10 @@ namespace ElsaVio
 
       ExcludeDatastoreWithStanWindow excludeDatastoreWindow = new ExcludeDatastoreWithStanWindow();
       excludeDatastoreWindow.ShowDialog();
-      var currStr = excludeDatastoreWindow.GetParams();
+      var excludeParams = excludeDatastoreWindow.GetParams();
       // UInt32.MaxValue in either of the first two fields marks a cancelled dialog.
-      if (currStr.Item1 != UInt32.MaxValue && currStr.Item2 != UInt32.MaxValue)
-        Command.DoAdministrationExcludeDatastoreWithSTAN(currStr.Item1, currStr.Item2, currStr.Item3, currStr.Item4);
+      if (excludeParams.Item1 != UInt32.MaxValue && excludeParams.Item2 != UInt32.MaxValue)
+        Command.DoAdministrationExcludeDatastoreWithSTAN(excludeParams.Item1, excludeParams.Item2, excludeParams.Item3, excludeParams.Item4);
     }
     #endregion
 
@@ -1646,9 +1646,9 @@ namespace ElsaVio
 
     private void SetSwippParam()
     {
-      SwippTransactionWindow sbcw = new SwippTransactionWindow();
-      sbcw.ShowDialog();
-      Command.BarCode = sbcw.GetSwippPhoneNumber();
+      SwippTransactionWindow swippWindow = new SwippTransactionWindow();
+      swippWindow.ShowDialog();
+      Command.BarCode = swippWindow.GetSwippPhoneNumber();
       if (Command.BarCode != null)
       {
         DoTransaction();
@@ -1727,8 +1727,8 @@ namespace ElsaVio
     #region Cashbak
     private void SetCashBack()
     {
-      CashbackWindow gw = new CashbackWindow { Owner = this };
-      gw.ShowDialog();
+      CashbackWindow cashbackWindow = new CashbackWindow { Owner = this };
+      cashbackWindow.ShowDialog();
       SetAmountText();
     }
     #endregion
@@ -1861,7 +1861,7 @@ namespace ElsaVio
       {
         // Delete and Clear reset only the purchase amount, whereas "Slet alt" also clears the
         // extra amounts.
-        Command.TransactionAmount = (uint)0;
+        Command.TransactionAmount = 0;
         SetAmountText();
       }
       else if (e.Key == Key.Return)

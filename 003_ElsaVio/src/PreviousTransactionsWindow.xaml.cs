@@ -119,11 +119,11 @@ namespace ElsaVio
             // cleared, but a saved receipt may still be printed.
             if (Command.TerminalState == TERMINALSTATE.OPEN && Command.TerminalInUse == TERMINAL_IN_USE_STATE.NOT_IN_USE)
             {
-                Tuple<string, string, string, string, string> ReceiptListBox = Command.GetTransactionResult(iSTAN);
-                Logger.DoLog("ReceiptListBox: " + ReceiptListBox);
+                Tuple<string, string, string, string, string> transactionResult = Command.GetTransactionResult(iSTAN);
+                Logger.DoLog("ReceiptListBox: " + transactionResult);
                 // A result of "0" for both amount and currency means the terminal does not know
                 // the STAN.
-                if (ReceiptListBox.Item1 == "0" && ReceiptListBox.Item2 == "0")
+                if (transactionResult.Item1 == "0" && transactionResult.Item2 == "0")
                 {
                     this.ResultSTAN.Content = "";
                     this.ResultTransaction.Content = "Ikke kendt";
@@ -132,18 +132,18 @@ namespace ElsaVio
                 }
                 else
                 {
-                    this.ResultSTAN.Content = ReceiptListBox.Item5;
+                    this.ResultSTAN.Content = transactionResult.Item5;
                     this.ResultTransaction.Content = "Godkendt";
-                    this.ResultCurrency.Content = (FLX_CURR_CODES)Convert.ToInt32(ReceiptListBox.Item2);
-                    // Codes 392 and 352 get no decimal separator inserted; every other currency is
+                    this.ResultCurrency.Content = (FLX_CURR_CODES)Convert.ToInt32(transactionResult.Item2);
+                    // JPY and ISK get no decimal separator inserted; every other currency is
                     // shown with two decimals.
-                    if (Convert.ToInt32(ReceiptListBox.Item2) != 392 && Convert.ToInt32(ReceiptListBox.Item2) != 352)
+                    if (Convert.ToInt32(transactionResult.Item2) != (int)FLX_CURR_CODES.JPY && Convert.ToInt32(transactionResult.Item2) != (int)FLX_CURR_CODES.ISK)
                     {
-                        this.ResultAmount.Content = SetAmount(ReceiptListBox.Item1);
+                        this.ResultAmount.Content = SetAmount(transactionResult.Item1);
                     }
                     else
                     {
-                        this.ResultAmount.Content = ReceiptListBox.Item1;
+                        this.ResultAmount.Content = transactionResult.Item1;
                     }
                     
                 }

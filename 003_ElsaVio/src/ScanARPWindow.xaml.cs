@@ -28,11 +28,11 @@ namespace ElsaVio
 		{
 			this.InitializeComponent();
 			CW = cW;
-			string T = ConfigurationHelper.FindPOSIPAddress();
-			if (T == null)
+			string posIPAddress = ConfigurationHelper.FindPOSIPAddress();
+			if (posIPAddress == null)
 				IPText.Text = "";
 			else
-				IPText.Text = T;
+				IPText.Text = posIPAddress;
 		}
 		
 		private void ScanButton_Click(object sender, RoutedEventArgs e)

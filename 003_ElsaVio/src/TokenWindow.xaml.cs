@@ -70,32 +70,32 @@ namespace ElsaVio
                     string POS = Info[9];
 
                     // Transaction currency
-                    string Amount = Info[4];
+                    string Currency = Info[4];
 
                     // Get the transaction amount
-                    string AmountCurrency = Info[3];
+                    string Amount = Info[3];
 
                     // Check if the currency is not JPY
-                    if (Amount != "JPY")
+                    if (Currency != "JPY")
                     {
                         // The amount is stored in minor units without a separator. It gets a comma
                         // before the last two digits: "" gives "0,00", "5" gives "0,05", "42"
                         // gives "0,42", "12345" gives "123,45". JPY amounts are shown as stored.
-                        if (AmountCurrency.Length == 0)
-                            AmountCurrency = "0,00";
-                        else if (AmountCurrency.Length == 1)
-                            AmountCurrency = "0,0" + AmountCurrency;
-                        else if (AmountCurrency.Length == 2)
-                            AmountCurrency = "0," + AmountCurrency;
-                        else if (AmountCurrency.Length > 2)
-                            AmountCurrency = AmountCurrency.Substring(0, AmountCurrency.Length - 2) + ',' + AmountCurrency.Substring(AmountCurrency.Length - 2);
+                        if (Amount.Length == 0)
+                            Amount = "0,00";
+                        else if (Amount.Length == 1)
+                            Amount = "0,0" + Amount;
+                        else if (Amount.Length == 2)
+                            Amount = "0," + Amount;
+                        else if (Amount.Length > 2)
+                            Amount = Amount.Substring(0, Amount.Length - 2) + ',' + Amount.Substring(Amount.Length - 2);
                     }
 
                     // Get the token file creation time
                     DateTime TokTime = File.GetCreationTime(Files[i]);
 
                     // Create a string with transaction details
-                    string Trans = Files[i].Substring(Files[i].LastIndexOf("\\") + 1) + " - " + TokTime + " - " + AmountCurrency + " " + Amount + " - " + TransType + " - Signatur: " + PacketAborted + " - Gebyr: " + Fee + " % - Forretning: " + POS;
+                    string Trans = Files[i].Substring(Files[i].LastIndexOf("\\") + 1) + " - " + TokTime + " - " + Amount + " " + Currency + " - " + TransType + " - Signatur: " + PacketAborted + " - Gebyr: " + Fee + " % - Forretning: " + POS;
 
                     // Insert the transaction details into the TokenListBox
                     TokenListBox.Items.Add(Trans);

@@ -73,8 +73,8 @@ namespace ElsaVio
         {
             LockOkButton = true;
 
-            KeyboardWindow horizontal = new KeyboardWindow(ref PSAMSlotText, Convert.ToInt32(Top), Convert.ToInt32(Left + 310));
-            horizontal.ShowDialog();
+            KeyboardWindow key = new KeyboardWindow(ref PSAMSlotText, Convert.ToInt32(Top), Convert.ToInt32(Left + 310));
+            key.ShowDialog();
 
             LockOkButton = false;
         }
@@ -83,8 +83,8 @@ namespace ElsaVio
         {
             LockOkButton = true;
 
-            KeyboardWindow horizontal = new KeyboardWindow(ref FileIDText, Convert.ToInt32(Top), Convert.ToInt32(Left + 310));
-            horizontal.ShowDialog();
+            KeyboardWindow key = new KeyboardWindow(ref FileIDText, Convert.ToInt32(Top), Convert.ToInt32(Left + 310));
+            key.ShowDialog();
 
             LockOkButton = false;
         }
@@ -93,8 +93,8 @@ namespace ElsaVio
         {
             LockOkButton = true;
 
-            KeyboardWindow horizontal = new KeyboardWindow(ref FileTypeText, Convert.ToInt32(Top), Convert.ToInt32(Left + 310));
-            horizontal.ShowDialog();
+            KeyboardWindow key = new KeyboardWindow(ref FileTypeText, Convert.ToInt32(Top), Convert.ToInt32(Left + 310));
+            key.ShowDialog();
 
             LockOkButton = false;
         }
@@ -103,8 +103,8 @@ namespace ElsaVio
         {
             LockOkButton = true;
 
-            KeyboardWindow horizontal = new KeyboardWindow(ref STANText, Convert.ToInt32(Top), Convert.ToInt32(Left + 310));
-            horizontal.ShowDialog();
+            KeyboardWindow key = new KeyboardWindow(ref STANText, Convert.ToInt32(Top), Convert.ToInt32(Left + 310));
+            key.ShowDialog();
 
             LockOkButton = false;
         }
